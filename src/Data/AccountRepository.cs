@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using Newtonsoft.Json;
+using BralaVik.Data.Models;
+using BralaVik.Helpers;
+using BralaVik.RestClient.HostApiData;
+using SQLite;
+using System.Linq;
+
+
+namespace BralaVik.Data
+{
+    [ExcludeFromCodeCoverage]
+    public class AccountRepository
+    {
+        private readonly SQLiteConnectionWithLock _db;
+
+        public AccountRepository(SQLiteConnectionWithLock dbConn)
+        {
+            _db = dbConn;
+        }
+
+        public void CreateTable()
+        {
+            lock (_db.Lock()) _db.CreateTable<Account>();
+        }
+
+        public void DropTable()
+        {
+            lock (_db.Lock()) _db.DropTable<Account>();
+        }
+
+        public IEnumerable<Account> GetList()
+        {
+            lock (_db.Lock()) 
+            {
+                // Each row is decrypted before it is returned, so callers receive plain values.
+                var accounts = _db.Query<Account>("SELECT * FROM [" + typeof (Account).Name + "]");
+                foreach (var account in accounts)
+                {
+                    account.Decrypt();
+                }
+                return accounts;
+            }
+        }
+
+        public List<AccountProperty> GetAllAccountProperies()
+        {
+            List<AccountProperty> properties = new List<AccountProperty>();
+            lock (_db.Lock())
+            {
+                // Rows here are not decrypted. Only PropertiesJson is read, so it must be stored
+                // unencrypted for this to deserialize.
+                var accounts = _db.Query<Account>("SELECT * FROM [" + typeof(Account).Name + "]");
+                foreach (var account in accounts)
+                {
+                    if (!string.IsNullOrEmpty(account.PropertiesJson))
+                    {
+                        var accountProps = JsonConvert.DeserializeObject<List<AccountProperty>>(account.PropertiesJson);
+                        foreach (var prop in accountProps)
+                        {
+                            properties.Add(prop);
+                        }
+                    }
+
+                }
+            }
+            return properties;
+        }
+        
+
+        public Account GetById(string accountId)
+        {
+            lock (_db.Lock()) 
+            {
+                var account = _db.Query<Account>("SELECT * FROM [" + typeof(Account).Name + "] WHERE [Id] = ?", accountId).SingleOrDefault();
+                if (account != null)
+                {
+                    account.Decrypt();
+                    return account;
+                }
+                else
+                    return null;
+            }
+        }
+
+        public Account GetByNumber(string accountNumber)
+        {
+            lock (_db.Lock())
+            {
+                var account = _db.Query<Account>("SELECT * FROM [" + typeof(Account).Name + "] WHERE [AccountNumber] = ?", accountNumber).SingleOrDefault();
+                if (account != null)
+                {
+                    account.Decrypt();
+                    return account;
+                }
+                else
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// The whole table is replaced. Accounts are encrypted in place before the lock, so the
+        /// caller's list ends up encrypted even if the insert fails.
+        /// </summary>
+        public void SaveList(List<Account> accounts)
+        {
+            try
+            {
+                foreach (var account in accounts)
+                {
+                    account.Encrypt();
+                }
+                lock (_db.Lock())
+                {
+                    _db.DeleteAll<Account>();
+                    // Inserting inside a transaction means a duplicate key rolls back the inserts,
+                    // but the earlier DeleteAll is not part of that transaction and stays in
+                    // effect. The failure is logged and not rethrown.
+                    _db.InsertAll(accounts, true);
+                }
+            }
+            catch (Exception ex)
+            {
+                Logging.GetInstance().Log(BralaVik.Helpers.Logging.Level.Fatal, "Duplicated accounts in list", ex.StackTrace);
+            }
+        }
+    }
+}

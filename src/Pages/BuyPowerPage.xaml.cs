@@ -1,0 +1,20 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using BralaVik.PageModels;
+using BralaVik.Models;
+using BralaVik.Services;
+using BralaVik.Messages;
+
+namespace BralaVik.Pages
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class BuyPowerPage : BasePage
+	{
+		public BuyPowerPage()
+		{
+			// Builds the XAML layout; bindings are compiled against BuyPowerPageModel.
+			InitializeComponent();
+		}
+	}
+}
