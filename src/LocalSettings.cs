@@ -28,6 +28,15 @@ namespace BralaVik
             set => Preferences.Set(nameof(PendingPaymentTransactionId), value);
         }
 
+        /// <summary>
+        /// The back end that the app initialises from; config/get hands out every other address.
+        /// </summary>
+        public static string ServerUrl
+        {
+            get => Preferences.Get(nameof(ServerUrl), "https://mobile.sync-host.example/main/");
+            set => Preferences.Set(nameof(ServerUrl), value);
+        }
+
         public static string Credentials
         {
             get => Preferences.Get(nameof(Credentials), null);

@@ -28,7 +28,7 @@ namespace BralaVik.RestClient.Clients
             // Every endpoint name below is resolved against this base, so it has to keep its
             // trailing slash. Without it, "auth/login" would replace the last path segment instead
             // of being appended.
-            HttpClient.BaseAddress = new System.Uri(@"https://mobile.sync-host.example/main/");
+            HttpClient.BaseAddress = new System.Uri(LocalSettings.ServerUrl);
         }
 
         /// <summary>
