@@ -23,7 +23,7 @@ namespace BralaVik
             cfg.CreateMap<PropertyInfo, AccountProperty>().ReverseMap();
             cfg.CreateMap<DataSyncMilaTro, MilaTro>().ReverseMap();
             cfg.CreateMap<Plan, BralaVik.Models.BralaVik>().ReverseMap();
-            cfg.CreateMap<DataSyncNotification, Notification>().ReverseMap();
+            cfg.CreateMap<DataSyncNotification, Data.Models.Notification>().ReverseMap();
         });
     }
 }

@@ -1,6 +1,5 @@
 using BralaVik.Helpers;
 using BralaVik.Models;
-using BralaVik.ViewModels;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

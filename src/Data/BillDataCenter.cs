@@ -1,6 +1,6 @@
 using BralaVik.Data.Models;
 using BralaVik.Helpers;
-using BralaVik.Services.DataRepositoryService;
+using static BralaVik.Services.DataRepositoryService;
 using System;
 using System.Linq;
 
@@ -17,7 +17,7 @@ namespace BralaVik.Data
             // Falls back to today's date for both ends when there is no forecast for the primary
             // property, so the range shows the same day twice. The "???" passed as the second
             // argument of ToShortString is used for both dates.
-            var period = UsageForecastSummaryRepository.GetList(SessionInfo.PrimaryAccountNumber).ToList()?.FirstOrDefault(f =>  f.ConsumerNumber == SessionInfo.PrimaryPropertyInfo.ConsumerNumber);
+            var period = Services.DataRepositoryService.UsageForecastSummaryRepository.GetList(SessionInfo.PrimaryAccountNumber).ToList()?.FirstOrDefault(f =>  f.ConsumerNumber == SessionInfo.PrimaryPropertyInfo.ConsumerNumber);
             var from = DateUtil.ToShortString(period?.CycleStartDate ?? DateTime.Now, "???");
             var to = DateUtil.ToShortString(period?.CycleEndDate ?? DateTime.Now, "???");
             return $"{from} - {to}";

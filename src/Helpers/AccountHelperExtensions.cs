@@ -17,13 +17,13 @@ namespace BralaVik.Helpers
             return !double.IsInfinity(aValue) && !double.IsNaN(aValue);
         }
 
-        public static bool IsPositive(double aValue)
+        public static bool IsPositive(this double aValue)
         {
             // Values below half a cent, such as 0.004, round to 0 and do not count as positive.
             return IsFinite(aValue) && CurrencyRound(aValue) > 0;
         }
 
-        public static bool IsNegative(double aValue)
+        public static bool IsNegative(this double aValue)
         {
             return IsFinite(aValue) && CurrencyRound(aValue) < 0;
         }

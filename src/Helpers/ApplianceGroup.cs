@@ -5,12 +5,10 @@ using System.Runtime.CompilerServices;
 using Plugin.FirebaseAnalytics;
 using BralaVik.Data.Models;
 using BralaVik.RestClient.HostApiData;
-using BralaVik.RestClient.Services;
 using BralaVik.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using BralaVik.PageModels;
-using BralaVik.ElectricityQuery;
 using Debug = System.Diagnostics.Debug;
 
 namespace BralaVik.Helpers

@@ -3,10 +3,8 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using BralaVik.Data.Models;
-using BralaVik.Resources;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using BralaVik.ElectricityQuery.FormComponents;
 using BralaVik.Services;
 
 namespace BralaVik.Helpers

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;
-using BralaVik.ElectricityQuery;
 
 namespace BralaVik.Helpers
 {

@@ -10,7 +10,7 @@ namespace BralaVik.Helpers
 			return value;
 		}
 
-		public static string ToShortString (DateTime? dt, string defaultValue)
+		public static string ToShortString (this DateTime? dt, string defaultValue)
 		{
 			var value = dt.HasValue ? dt.Value.ToString ("d MMMM") : defaultValue;
 			return value;

@@ -1,14 +1,14 @@
 using Newtonsoft.Json;
-using BralaVik.Data;
 using BralaVik.Data.Models;
 using BralaVik.Models;
 using BralaVik.RestClient.HostApiData;
-using BralaVik.Services.DataRepositoryService;
+using static BralaVik.Services.DataRepositoryService;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
+using Meter = BralaVik.Data.Models.Meter;
 
 namespace BralaVik.Helpers
 {

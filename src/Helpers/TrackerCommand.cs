@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Input;
 using BralaVik.PageModels;
-using static BralaVik.RestClient.HostApiData;
+using BralaVik.RestClient.HostApiData;
 
 namespace BralaVik.Helpers
 {

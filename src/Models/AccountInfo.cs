@@ -5,7 +5,7 @@ using System.Linq;
 using BralaVik.Data.Models;
 using BralaVik.Helpers;
 using BralaVik.RestClient.HostApiData;
-using BralaVik.Services.DataRepositoryService;
+using static BralaVik.Services.DataRepositoryService;
 
 namespace BralaVik.Models
 {

@@ -62,22 +62,22 @@ namespace BralaVik.Models
             switch (_cardType)
             {
                 case "HealthCareCard":
-                    Icon = ImageSource.FromResource("BralaVik.Images.Concessions.healthcard.jpg", null);
+                    Icon = ImageSource.FromResource("BralaVik.Images.Concessions.healthcard.jpg", typeof(ConcessionCard));
                     break;
                 case "PensionerConcessionCard":
-                    Icon = ImageSource.FromResource("BralaVik.Images.Concessions.pensionercard.jpg", null);
+                    Icon = ImageSource.FromResource("BralaVik.Images.Concessions.pensionercard.jpg", typeof(ConcessionCard));
                     break;
                 case "CommenwealthSeniorsHealthCard":
-                    Icon = ImageSource.FromResource("BralaVik.Images.Concessions.seniorscard.jpg", null);
+                    Icon = ImageSource.FromResource("BralaVik.Images.Concessions.seniorscard.jpg", typeof(ConcessionCard));
                     break;
                 case "VeteransAffairsCard":
-                    Icon = ImageSource.FromResource("BralaVik.Images.Concessions.veteranscard.jpg", null);
+                    Icon = ImageSource.FromResource("BralaVik.Images.Concessions.veteranscard.jpg", typeof(ConcessionCard));
                     break;
                 case "VeteransAffairsGoldCard":
-                    Icon = ImageSource.FromResource("BralaVik.Images.Concessions.veteransgoldcard.jpg", null);
+                    Icon = ImageSource.FromResource("BralaVik.Images.Concessions.veteransgoldcard.jpg", typeof(ConcessionCard));
                     break;
                 default:
-                    Icon = ImageSource.FromResource("BralaVik.Images.Concessions.unknowncard.png", null);
+                    Icon = ImageSource.FromResource("BralaVik.Images.Concessions.unknowncard.png", typeof(ConcessionCard));
                     break;
             }
         }

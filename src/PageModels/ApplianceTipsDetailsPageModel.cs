@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Xamarin.Forms;
+using ApplianceCategory = BralaVik.Helpers.ApplianceCategory;
 
 namespace BralaVik.PageModels
 {

@@ -7,6 +7,7 @@ using BralaVik.RestClient.HostApiData;
 using BralaVik.Pages;
 using System.Threading.Tasks;
 using System.Collections.Generic;
+using ApplianceCategory = BralaVik.Helpers.ApplianceCategory;
 
 namespace BralaVik.PageModels
 {

@@ -80,7 +80,7 @@ namespace BralaVik.PageModels
 
         #region Constructors
 
-        public BalancePageModel() : base(HostApiData.NavPageNames.Balance)
+        public BalancePageModel() : base(RestClient.HostApiData.NavPageNames.Balance)
         {
             this.Title = "Balance";
             // The payment service is given this page model along with navigation and pop-ups, so
@@ -99,7 +99,7 @@ namespace BralaVik.PageModels
             this.FeedbackNeedMoreTimeCommand = new Command(async () =>
             {
                 //Send Details for Feedback
-                await this.NavigationService.GoToAsync(HostApiData.NavPageNames.UserFeedbackForm, new UserFeedbackPageModel.NavigationTypeInputParameter
+                await this.NavigationService.GoToAsync(RestClient.HostApiData.NavPageNames.UserFeedbackForm, new UserFeedbackPageModel.NavigationTypeInputParameter
                 {
                     Topic = "RequestAssistance",
                     SubTopic = "Payments"

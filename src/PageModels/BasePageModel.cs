@@ -170,6 +170,15 @@ namespace BralaVik.PageModels
         }
 
         /// <summary>
+        /// Raise the <see cref="PropertyChanged"/> event for the named property
+        /// </summary>
+        /// <param name="propertyName">Name of the property that changed; the caller's name when omitted</param>
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
         /// The default does nothing. Derived models override it to receive the navigation
         /// parameter.
         /// </summary>
@@ -188,7 +197,7 @@ namespace BralaVik.PageModels
             // Listen for server data new data message
             MessagingCenter.Subscribe<ServerDataSyncService, ServerDataSyncService.ServerMessageParameter>(
                 this,
-                ServerDataSyncService.ServerMessageParameter.NewServerDataReceivedMessage,
+                ServerDataSyncService.NewServerDataReceivedMessage,
                 GotNewData);
 
             // Listen for logged in event
@@ -248,7 +257,7 @@ namespace BralaVik.PageModels
             // Remove message subscriptions
             MessagingCenter.Unsubscribe<ServerDataSyncService, ServerDataSyncService.ServerMessageParameter>(
                 this,
-                ServerDataSyncService.ServerMessageParameter.NewServerDataReceivedMessage);
+                ServerDataSyncService.NewServerDataReceivedMessage);
             MessagingCenter.Unsubscribe<object>(
                 this,
                 "UserLoggedInMessage");

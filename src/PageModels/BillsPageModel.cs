@@ -5,15 +5,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using BralaVik.Data;
-using BralaVik.Data.Constants;
 using BralaVik.Helpers;
-using BralaVik.Helpers.ExceptionHandling;
-using BralaVik.Helpers.ExceptionHandling.Exceptions;
 using BralaVik.Models;
 using BralaVik.Pages;
 using BralaVik.RestClient.HostApiData;
 using BralaVik.Services;
-using PowerPipeBase;
 using Syncfusion.SfChart.XForms;
 using Xamarin.Forms;
 

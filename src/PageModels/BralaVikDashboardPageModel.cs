@@ -558,6 +558,40 @@ namespace BralaVik.PageModels
             }
         }
 
+        /// <summary>
+        /// On-peak: the units left of this hour's allowance and the minutes left in the hour are
+        /// shown as bars, green while the hour's usage is within the allowance and red once it is
+        /// over.
+        /// </summary>
+        private void OnPeakHandling()
+        {
+            var used = SessionInfo.CurrentPeakHourUsage;
+            var exceeded = used > _currentPlan.PeakAllowance;
+            RemaingUnits = Math.Max(_currentPlan.PeakAllowance - used, 0);
+            TrafficStatusText = exceeded ? "Allowance exceeded this hour" : "On track this hour";
+            TrafficStatusDetailText = $"{used:0.##} of {_currentPlan.PeakAllowance} units used this hour";
+            HappyIndicatorFontIcon = exceeded ? StyleSheetValues.FontIcons.SadFace : StyleSheetValues.FontIcons.HappyFace;
+            UnitsRemainingText = $"{RemaingUnits:0.##} units left";
+            MinutesRemainingText = $"{RemaingMinutes:0} minutes left";
+            TrafficStatusColor = LightningColor = exceeded ? StyleSheetValues.FunctionColors.TrafficExceededColor : StyleSheetValues.FunctionColors.TrafficOnTrackColor;
+            PlanTypeColor = TimeBoxColor = ClockColor = exceeded ? StyleSheetValues.FunctionColors.TrafficExceededDarkColor : StyleSheetValues.FunctionColors.TrafficOnTrackDarkColor;
+            ShowProgressBar = true;
+            CalculateProgressBar();
+        }
+
+        /// <summary>
+        /// Off-peak and peak-free hours have no allowance, so no bars are shown; the caller sets
+        /// the status text.
+        /// </summary>
+        private void OffPeakAndPeakFreeHandling()
+        {
+            TrafficStatusDetailText = string.Empty;
+            HappyIndicatorFontIcon = StyleSheetValues.FontIcons.HappyFace;
+            TrafficStatusColor = StyleSheetValues.FunctionColors.TrafficNoLimitColor;
+            PlanTypeColor = StyleSheetValues.FunctionColors.TrafficNoLimitDarkColor;
+            ShowProgressBar = false;
+        }
+
         private void LoadPlanData()
         {
             // Clearing first means a property whose plan has no JSON leaves _currentPlan null.

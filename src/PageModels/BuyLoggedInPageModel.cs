@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Input;
-using BralaVik.Data.Constants;
 using BralaVik.Pages;
 using BralaVik.RestClient.HostApiData;
 using Xamarin.Forms;

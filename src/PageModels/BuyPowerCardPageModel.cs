@@ -16,12 +16,11 @@ using BralaVik.Services.Interfaces;
 using StandardExceptions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static StandardExceptions.Standard;
-using static BralaVik.Models.ConfigInfo;
+using static BralaVik.ConfigInfo;
 using static BralaVik.Services.DataRepositoryService;
-using static SystemTools.SystemContracts;
 using Command = Xamarin.Forms.Command;
 using ICommand = System.Windows.Input.ICommand;
+using PaymentReceipt = BralaVik.Data.Models.PaymentReceipt;
 using BralaVik.Pages;
 
 namespace BralaVik.PageModels

@@ -186,7 +186,7 @@ namespace BralaVik.PageModels
         {
 
             // An empty amount counts as 0 and so fails any positive minimum.
-            var amount = BuyPowerModel.Amount ?? 0;
+            var amount = BuyPowerModel.Amount;
             // Checks use the raw config limits, not MinPaymentAmount, so a non-positive configured
             // minimum lets any amount from 0 up through this check.
             if (amount < ConfigInfo.PaymentConfig.MinBuyPowerValuePrePaid)

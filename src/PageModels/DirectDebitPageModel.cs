@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using BralaVik.Pages;
 using BralaVik.RestClient;
 using BralaVik.Services;
-using BralaVik.PopUp;
 using BralaVik.Data.Models;
 
 namespace BralaVik.PageModels

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using BralaVik.Models;
-using BralaVik.PopUp;
 using BralaVik.Services;
 using Xamarin.Forms;
 

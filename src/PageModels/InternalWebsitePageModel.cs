@@ -12,7 +12,6 @@ namespace BralaVik.PageModels
     using Xamarin.Essentials;
     using Xamarin.Forms;
 
-    using static BralaVik.PageModels.FinancesPageModel;
 
     /// <summary>
     ///     Model for the internal webview page

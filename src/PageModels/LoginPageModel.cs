@@ -14,7 +14,7 @@ using Syncfusion.XForms.ProgressBar;
 using System.Collections.ObjectModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static BralaVik.RestClient.HostApiData;
+using BralaVik.RestClient.HostApiData;
 
 namespace BralaVik.PageModels
 {

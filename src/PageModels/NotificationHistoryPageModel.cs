@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using BralaVik.Helpers;
 using BralaVik.Models;
 using BralaVik.Pages;
-using BralaVik.Resources.Strings;
 using BralaVik.RestClient.HostApiData;
 using BralaVik.Services;
 using Xamarin.Forms;

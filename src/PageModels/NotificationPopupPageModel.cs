@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Windows.Input;
 
 using BralaVik.RestClient.HostApiData;
@@ -227,6 +228,22 @@ namespace BralaVik.PageModels
             // Stored only after the address work ends, so confirming before Init finishes closes
             // the popup without acknowledging.
             _notification = notification;
+        }
+
+        /// <summary>
+        /// Shared instances used when raising change events so property names are spelled once.
+        /// </summary>
+        public static class Props
+        {
+            public static readonly PropertyChangedEventArgs Subject = new PropertyChangedEventArgs( "Subject" );
+            public static readonly PropertyChangedEventArgs Body = new PropertyChangedEventArgs( "Body" );
+            public static readonly PropertyChangedEventArgs Address1 = new PropertyChangedEventArgs( "Address1" );
+            public static readonly PropertyChangedEventArgs Address2 = new PropertyChangedEventArgs( "Address2" );
+            public static readonly PropertyChangedEventArgs CreatedDateTime = new PropertyChangedEventArgs( "CreatedDateTime" );
+            public static readonly PropertyChangedEventArgs BackgroundImage = new PropertyChangedEventArgs( "BackgroundImage" );
+            public static readonly PropertyChangedEventArgs LightBulbIcon = new PropertyChangedEventArgs( "LightBulbIcon" );
+            public static readonly PropertyChangedEventArgs LogoIcon = new PropertyChangedEventArgs( "LogoIcon" );
+            public static readonly PropertyChangedEventArgs ConfirmCommand = new PropertyChangedEventArgs( "ConfirmCommand" );
         }
     }
 }

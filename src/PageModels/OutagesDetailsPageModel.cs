@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -266,6 +267,21 @@ namespace BralaVik.PageModels
             {
                 await Services.Share.ShareScreen("BrightgridOutageMap.png", "Outages");
             }
+        }
+
+        /// <summary>
+        /// Shared instances used when raising change events so property names are spelled once.
+        /// </summary>
+        public static class Props
+        {
+            public static readonly PropertyChangedEventArgs CurrentOutage = new PropertyChangedEventArgs( "CurrentOutage" );
+            public static readonly PropertyChangedEventArgs DepotInfoText = new PropertyChangedEventArgs( "DepotInfoText" );
+            public static readonly PropertyChangedEventArgs CurrentLocation = new PropertyChangedEventArgs( "CurrentLocation" );
+            public static readonly PropertyChangedEventArgs MapOutages = new PropertyChangedEventArgs( "MapOutages" );
+            public static readonly PropertyChangedEventArgs IsMapImageVisible = new PropertyChangedEventArgs( "IsMapImageVisible" );
+            public static readonly PropertyChangedEventArgs MapImage = new PropertyChangedEventArgs( "MapImage" );
+            public static readonly PropertyChangedEventArgs MakeAClaimCommand = new PropertyChangedEventArgs( "MakeAClaimCommand" );
+            public static readonly PropertyChangedEventArgs ShareCommand = new PropertyChangedEventArgs( "ShareCommand" );
         }
     }
 }

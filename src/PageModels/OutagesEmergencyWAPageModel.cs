@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
@@ -66,6 +67,14 @@ namespace BralaVik.PageModels
             {
                 Logging.GetInstance().Log(Logging.Level.Error, "no url for Emergency WA provided from backend");
             }
+        }
+
+        /// <summary>
+        /// Shared instances used when raising change events so property names are spelled once.
+        /// </summary>
+        public static class Props
+        {
+            public static readonly PropertyChangedEventArgs EmergencyLinkCommand = new PropertyChangedEventArgs( "EmergencyLinkCommand" );
         }
     }
 }

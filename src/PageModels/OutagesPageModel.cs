@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using BralaVik.Data.Attributes;
 using BralaVik.Helpers;
 using BralaVik.Models;
 using BralaVik.Pages;

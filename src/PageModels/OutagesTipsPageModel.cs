@@ -6,7 +6,6 @@ using BralaVik.Data.Models;
 using BralaVik.Models;
 using BralaVik.Pages;
 using BralaVik.RestClient.HostApiData;
-using BralaVik.RestClient.ServerApiData;
 using BralaVik.Services;
 using Xamarin.Forms;
 

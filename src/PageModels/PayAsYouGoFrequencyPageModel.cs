@@ -4,14 +4,13 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using BralaVik.Data.Models;
 using BralaVik.Models;
-using Foundation;
 using BralaVik.RestClient;
 using Syncfusion.XForms.ProgressBar;
 using Xamarin.Forms;
 using System.Collections.ObjectModel;
 using BralaVik.Pages;
 using BralaVik.Helpers;
-using BralaVik.Services.DataRepositoryService;
+using static BralaVik.Services.DataRepositoryService;
 
 namespace BralaVik.PageModels
 {
@@ -21,7 +20,7 @@ namespace BralaVik.PageModels
     /// </summary>
     public class PayAsYouGoFrequencyPageModel:BasePageModel
     {
-        public PayAsYouGoFrequencyPageModel() : base(HostApiData.NavPageNames.PayAsYouGoFrequency)
+        public PayAsYouGoFrequencyPageModel() : base(RestClient.HostApiData.NavPageNames.PayAsYouGoFrequency)
         {
             Title = "Pay As You Go frequency";
             InitialiseCommands();
@@ -34,7 +33,7 @@ namespace BralaVik.PageModels
 
         private void InitialiseCommands()
         {
-            CancelCommand = new Command(async () => await NavigationService.GoToAsync(HostApiData.NavPageNames.Home));
+            CancelCommand = new Command(async () => await NavigationService.GoToAsync(RestClient.HostApiData.NavPageNames.Home));
             NextPageCommand = new Command(async () => await NextPage());
         }
 

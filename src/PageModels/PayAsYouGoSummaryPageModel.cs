@@ -8,10 +8,9 @@ using System.Windows.Input;
 using BralaVik.Data.Models;
 using BralaVik.Helpers;
 using BralaVik.Models;
-using Foundation;
 using BralaVik.RestClient;
 using BralaVik.Services;
-using BralaVik.Services.DataRepositoryService;
+using static BralaVik.Services.DataRepositoryService;
 using Syncfusion.XForms.ProgressBar;
 using Xamarin.Forms;
 
@@ -25,7 +24,7 @@ namespace BralaVik.PageModels
     /// </summary>
     public class PayAsYouGoSummaryPageModel : BasePageModel
     {
-        public PayAsYouGoSummaryPageModel() : base(HostApiData.NavPageNames.PayAsYouDoSummary)
+        public PayAsYouGoSummaryPageModel() : base(RestClient.HostApiData.NavPageNames.PayAsYouDoSummary)
         {
             Title = "Pay As You Go summary";
         }
@@ -119,7 +118,7 @@ namespace BralaVik.PageModels
                 StoredPaymentOptionsRepository.SaveDirectDebitOption(_paymentOption);
                 await PopUpService.Alert("Thank you. Your direct debit request has been submitted", "Ok");
                 
-                await NavigationService.GoToAsync(HostApiData.NavPageNames.Home);
+                await NavigationService.GoToAsync(RestClient.HostApiData.NavPageNames.Home);
             }
             catch (Exception e)
             {
@@ -357,7 +356,7 @@ namespace BralaVik.PageModels
         private string _summaryText;
         private DirectDebitOption _paymentOption;
 
-        public ICommand CancelCommand => new Command(async () => await NavigationService.GoToAsync(HostApiData.NavPageNames.Home));
+        public ICommand CancelCommand => new Command(async () => await NavigationService.GoToAsync(RestClient.HostApiData.NavPageNames.Home));
         
         public string FootNote      
         {

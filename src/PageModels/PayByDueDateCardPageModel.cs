@@ -3,12 +3,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using BralaVik.Data.Models;
-using BralaVik.Data.Repositories;
 using BralaVik.Models;
-using BralaVik.ModelServices;
 using BralaVik.Pages;
 using BralaVik.RestClient.HostApiData;
-using BralaVik.Services.DataRepositoryService;
+using static BralaVik.Services.DataRepositoryService;
 using Syncfusion.XForms.ProgressBar;
 using Xamarin.Forms;
 

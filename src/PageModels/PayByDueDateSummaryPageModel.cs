@@ -8,7 +8,7 @@ using BralaVik.Helpers;
 using BralaVik.Models;
 using BralaVik.RestClient.HostApiData;
 using BralaVik.Services;
-using BralaVik.Services.DataRepositoryService;
+using static BralaVik.Services.DataRepositoryService;
 using Syncfusion.XForms.ProgressBar;
 using Xamarin.Essentials;
 using Xamarin.Forms;

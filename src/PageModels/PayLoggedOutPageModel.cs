@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using BralaVik.Constants;
 using BralaVik.Helpers;
 using BralaVik.Pages;
 using BralaVik.RestClient.HostApiData;

@@ -11,13 +11,10 @@ namespace BralaVik.PageModels
     using Xamarin.Forms;
     using Pages;
     using Services.Interfaces;
-    using Constants;
     using System.Collections.ObjectModel;
     using Syncfusion.XForms.ProgressBar;
-    using Resources;
     using RestClient.Clients;
     using RestClient.HostApiData;
-    using Utilities;
     using Converters;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;

@@ -1,11 +1,9 @@
 namespace BralaVik.PageModels
 {
-    using Constants;
     using Data.Models;
     using Helpers;
     using Models;
     using RestClient.HostApiData;
-    using Resources;
     using Services;
     using Syncfusion.XForms.ProgressBar;
     using System;

@@ -2,7 +2,6 @@ namespace BralaVik.PageModels
 {
     using System.Threading.Tasks;
     using System.Windows.Input;
-    using Constants;
     using Models;
     using RestClient.HostApiData;
     using Xamarin.Forms;

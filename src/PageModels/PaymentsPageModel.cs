@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using BralaVik.Constants;
 using BralaVik.Data.Models;
 using BralaVik.Models;
 using BralaVik.Pages;

@@ -156,7 +156,7 @@ namespace BralaVik.PageModels
         }
 
 
-        public PrepaidRegisterPageModel() : base(HostApiData.NavPageNames.PrepaidRegister)
+        public PrepaidRegisterPageModel() : base(RestClient.HostApiData.NavPageNames.PrepaidRegister)
         {
             Title = "Register";
 
@@ -196,7 +196,7 @@ namespace BralaVik.PageModels
             {
                 return new Command(async () =>
                 {
-                    await NavigationService.GoToAsync(HostApiData.NavPageNames.Home);
+                    await NavigationService.GoToAsync(RestClient.HostApiData.NavPageNames.Home);
                 });
             }
         }
@@ -235,7 +235,7 @@ namespace BralaVik.PageModels
 
                         var appInfo = DependencyService.Get<IAppInfo>();
                         aDetails["DeviceId"] = appInfo.DeviceId;
-                        var response = await Clients.NordeVelInitialisingClient.InitPostAsyncJObject(apiName, aDetails, true);
+                        var response = await RestClient.Clients.NordeVelInitialisingClient.InitPostAsyncJObject(apiName, aDetails, true);
                         if (response == null)
                         {
                             // A missing response is turned into an exception so the wrapper
@@ -350,7 +350,7 @@ namespace BralaVik.PageModels
                 if (SessionInfo.UserInfo.AuthToken == null)
                 {
                     Logging.GetInstance().Log(Logging.Level.Fatal,"Invalid credentials from backend",$"username: {username}");
-                    await NavigationService.GoToAsync(HostApiData.NavPageNames.Home);
+                    await NavigationService.GoToAsync(RestClient.HostApiData.NavPageNames.Home);
                     return;
                 }
 
@@ -371,7 +371,7 @@ namespace BralaVik.PageModels
         {
             // jsono is not used; the message is a fixed help entry looked up by key.
             await PopUpService.Alert(ConfigInfo.LookupHelpMessageWithFailure("PrePaid_Register_Cannot_Verify"), "Ok");
-            await NavigationService.GoToAsync(HostApiData.NavPageNames.Home);
+            await NavigationService.GoToAsync(RestClient.HostApiData.NavPageNames.Home);
         }
 
         #endregion

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 
-using BralaVik.Cache;
 using BralaVik.Data;
 using BralaVik.Data.Models;
 using BralaVik.Helpers;
@@ -14,6 +13,8 @@ using BralaVik.RestClient.HostApiData;
 using BralaVik.Services;
 using static BralaVik.Services.DataRepositoryService;
 using Xamarin.Forms;
+using NotificationSetting = BralaVik.Data.Models.NotificationSetting;
+using Outage = BralaVik.Data.Models.Outage;
 
 namespace BralaVik.PageModels
 {
@@ -222,16 +223,16 @@ namespace BralaVik.PageModels
             // gaps of 10 leave room for Custom tiles from the server to slot in between.
             List<QuickSummaryModel> headlines = new List<QuickSummaryModel>
                 {
-                    new QuickSummaryModel() { TileKey = QuickSummaryModel.QuickSummaryModelTile.Outages.ToString(), FeatureSet = "LOGIN_ONLY", Position = 10 },
-                    new QuickSummaryModel() { TileKey = QuickSummaryModel.QuickSummaryModelTile.PeriodSummary.ToString(), FeatureSet = "MA_NB, MA_GEN, MP_NB, MP_GEN", Position = 20 },
-                    new QuickSummaryModel() { TileKey = QuickSummaryModel.QuickSummaryModelTile.DailyUsage.ToString(), FeatureSet = "LOGIN_ONLY", Position = 30 },
-                    new QuickSummaryModel() { TileKey = QuickSummaryModel.QuickSummaryModelTile.HourlyUsage.ToString(), FeatureSet = "MP_GEN, MP_NB", Position = 40 },
-                    new QuickSummaryModel() { TileKey = QuickSummaryModel.QuickSummaryModelTile.PeriodREBuyback.ToString(), FeatureSet = "MP_GEN, MA_GEN", Position = 50 },
-                    new QuickSummaryModel() { TileKey = QuickSummaryModel.QuickSummaryModelTile.DailyREBuyback.ToString(), FeatureSet = "MP_GEN, MA_GEN", Position = 60 },
-                    new QuickSummaryModel() { TileKey = QuickSummaryModel.QuickSummaryModelTile.AccountBalance.ToString(), FeatureSet = "MP_GEN, MA_GEN, MP_NB, MA_NB", Position = 70 },
-                    new QuickSummaryModel() { TileKey = QuickSummaryModel.QuickSummaryModelTile.MeterBalance.ToString(), FeatureSet = "PPM", Position = 80 },
-                    new QuickSummaryModel() { TileKey = QuickSummaryModel.QuickSummaryModelTile.ProjectedBill.ToString(), FeatureSet = "MA_NB, MA_GEN, MP_NB, MP_GEN", Position = 90 },
-                    new QuickSummaryModel() { TileKey = QuickSummaryModel.QuickSummaryModelTile.DailyCost.ToString(), FeatureSet = "PPM", Position = 100 },                    
+                    new QuickSummaryModel() { TileKey = QuickSummaryTileKey.Outages, FeatureSet = "LOGIN_ONLY", Position = 10 },
+                    new QuickSummaryModel() { TileKey = QuickSummaryTileKey.PeriodSummary, FeatureSet = "MA_NB, MA_GEN, MP_NB, MP_GEN", Position = 20 },
+                    new QuickSummaryModel() { TileKey = QuickSummaryTileKey.DailyUsage, FeatureSet = "LOGIN_ONLY", Position = 30 },
+                    new QuickSummaryModel() { TileKey = QuickSummaryTileKey.HourlyUsage, FeatureSet = "MP_GEN, MP_NB", Position = 40 },
+                    new QuickSummaryModel() { TileKey = QuickSummaryTileKey.PeriodREBuyback, FeatureSet = "MP_GEN, MA_GEN", Position = 50 },
+                    new QuickSummaryModel() { TileKey = QuickSummaryTileKey.DailyREBuyback, FeatureSet = "MP_GEN, MA_GEN", Position = 60 },
+                    new QuickSummaryModel() { TileKey = QuickSummaryTileKey.AccountBalance, FeatureSet = "MP_GEN, MA_GEN, MP_NB, MA_NB", Position = 70 },
+                    new QuickSummaryModel() { TileKey = QuickSummaryTileKey.MeterBalance, FeatureSet = "PPM", Position = 80 },
+                    new QuickSummaryModel() { TileKey = QuickSummaryTileKey.ProjectedBill, FeatureSet = "MA_NB, MA_GEN, MP_NB, MP_GEN", Position = 90 },
+                    new QuickSummaryModel() { TileKey = QuickSummaryTileKey.DailyCost, FeatureSet = "PPM", Position = 100 },                    
                 };
 
             string configHeadlinesSettings = ConfigInfo.LookupHelpMessage("HeadlineTiles");
@@ -246,7 +247,7 @@ namespace BralaVik.PageModels
                     // NOW only introduce Custom tiles from business rules
                     foreach (var businessRuleHeadline in businessRuleHeadlines)
                     {
-                        if (businessRuleHeadline.TileKey == QuickSummaryModel.QuickSummaryModelTile.Custom.ToString())
+                        if (businessRuleHeadline.TileKey == QuickSummaryTileKey.Custom)
                         {
                             headlines.Add(businessRuleHeadline);
                         }
@@ -281,14 +282,14 @@ namespace BralaVik.PageModels
 
                     switch (tile.TileKey)
                     {
-                        case nameof(QuickSummaryModel.QuickSummaryModelTile.AccountBalance):
+                        case nameof(QuickSummaryTileKey.AccountBalance):
                             {
                                 tile.TitleLeft = "Account balance";
                                 tile.ContentLeft = "Overdue";
 
                                 isTileAlert = false;
 
-                                DateTime lastTimeSynced2 = DataSyncScheduleRepository.LastTimeSynced(typeof(BillingBalanceDataSyncService).Name, SessionInfo.UserInfo.Name, "");
+                                DateTime lastTimeSynced2 = DataRepositoryService.DataSyncScheduleRepository.LastTimeSynced(typeof(BillingBalanceDataSyncService).Name, SessionInfo.UserInfo.Name, "");
                                 // DateTime.MinValue means the billing balance has never synced for
                                 // this user; the tile stays hidden until it has.
                                 if (lastTimeSynced2.CompareTo(DateTime.MinValue) != 0)
@@ -330,9 +331,9 @@ namespace BralaVik.PageModels
 
                                 break;
                             }
-                        case nameof(QuickSummaryModel.QuickSummaryModelTile.DailyCost):
+                        case nameof(QuickSummaryTileKey.DailyCost):
                             {
-                                PrepaidBalance balance = PrepaidBalanceRepository.GetBalance(SessionInfo.PrimaryAccountNumber);
+                                PrepaidBalance balance = DataRepositoryService.PrepaidBalanceRepository.GetBalance(SessionInfo.PrimaryAccountNumber);
 
                                 if (balance != null)
                                 {
@@ -358,7 +359,7 @@ namespace BralaVik.PageModels
                                 break;
                             }
 
-                        case nameof(QuickSummaryModel.QuickSummaryModelTile.DailyREBuyback):
+                        case nameof(QuickSummaryTileKey.DailyREBuyback):
                             {
                                 tile.TitleLeft = "RE Buyback";
                                 tile.ContentLeft = "Yesterday";
@@ -384,11 +385,11 @@ namespace BralaVik.PageModels
                                 tile.IsVisible = (lastDate.CompareTo(DateTime.MinValue) != 0 && units > 0);
                                 break;
                             }
-                        case nameof(QuickSummaryModel.QuickSummaryModelTile.DailyUsage):
+                        case nameof(QuickSummaryTileKey.DailyUsage):
                             {
                                 tile.TitleLeft = "Usage";
 
-                                DateTime lastTimeSyncedGeneration = DataSyncScheduleRepository.LastTimeSynced(typeof(UsageDailyDataSyncService).Name, SessionInfo.UserInfo.Name, SessionInfo.PrimaryPropertyInfo.ConsumerNumber);
+                                DateTime lastTimeSyncedGeneration = DataRepositoryService.DataSyncScheduleRepository.LastTimeSynced(typeof(UsageDailyDataSyncService).Name, SessionInfo.UserInfo.Name, SessionInfo.PrimaryPropertyInfo.ConsumerNumber);
                                 if (lastTimeSyncedGeneration.CompareTo(DateTime.MinValue) != 0)
                                 {
                                     DateTime lastDate = DateTime.MinValue;
@@ -420,12 +421,12 @@ namespace BralaVik.PageModels
                                 break;
                             }
 
-                        case nameof(QuickSummaryModel.QuickSummaryModelTile.HourlyUsage):
+                        case nameof(QuickSummaryTileKey.HourlyUsage):
                             {
                                 tile.TitleLeft = "Usage";
                                 tile.ContentLeft = "Hourly";
 
-                                DateTime lastTimeSyncedHourly = DataSyncScheduleRepository.LastTimeSynced(typeof(UsageHourlyDataSyncService).Name, SessionInfo.UserInfo.Name, SessionInfo.PrimaryPropertyInfo.ConsumerNumber);
+                                DateTime lastTimeSyncedHourly = DataRepositoryService.DataSyncScheduleRepository.LastTimeSynced(typeof(UsageHourlyDataSyncService).Name, SessionInfo.UserInfo.Name, SessionInfo.PrimaryPropertyInfo.ConsumerNumber);
                                 if (lastTimeSyncedHourly.CompareTo(DateTime.MinValue) != 0)
                                 {
                                     string dayHourlyTittle = "Today ";
@@ -445,15 +446,15 @@ namespace BralaVik.PageModels
                                 break;
                             }
 
-                        case nameof(QuickSummaryModel.QuickSummaryModelTile.MeterBalance):
+                        case nameof(QuickSummaryTileKey.MeterBalance):
                             {
                                 isTileAlert = false;
 
-                                PrepaidBalance balance = PrepaidBalanceRepository.GetBalance(SessionInfo.PrimaryAccountNumber);
+                                PrepaidBalance balance = DataRepositoryService.PrepaidBalanceRepository.GetBalance(SessionInfo.PrimaryAccountNumber);
 
                                 if (balance != null)
                                 {
-                                    DateTime lastTimeSynced3 = DataSyncScheduleRepository.LastTimeSynced(typeof(PrepaidBalanceDataSyncService).Name, SessionInfo.UserInfo.Name, SessionInfo.PrimaryAccountNumber);
+                                    DateTime lastTimeSynced3 = DataRepositoryService.DataSyncScheduleRepository.LastTimeSynced(typeof(PrepaidBalanceDataSyncService).Name, SessionInfo.UserInfo.Name, SessionInfo.PrimaryAccountNumber);
 
                                     string title = "Meter balance";
                                     // A negative prepaid balance means the meter is running on
@@ -480,7 +481,7 @@ namespace BralaVik.PageModels
                                 break;
                             }
 
-                        case nameof(QuickSummaryModel.QuickSummaryModelTile.Outages):
+                        case nameof(QuickSummaryTileKey.Outages):
                             {
                                 tile.TitleLeft = "Outage";
                                 // An outage tile always shows as an alert; it only shows when at
@@ -488,7 +489,7 @@ namespace BralaVik.PageModels
                                 tile.IsAlert = true;
 
                                 // Show the newer outage of the primary account
-                                List<Outage> outages = OutagesRepository.GetOutageList().OrderByDescending(outage => outage.LastUpdatedDate).ToList();
+                                List<Outage> outages = DataRepositoryService.OutagesRepository.GetOutageList().OrderByDescending(outage => outage.LastUpdatedDate).ToList();
 
                                 if (outages != null && outages.Count > 0)
                                 {
@@ -514,7 +515,7 @@ namespace BralaVik.PageModels
                                 break;
                             }
 
-                        case nameof(QuickSummaryModel.QuickSummaryModelTile.PeriodREBuyback):
+                        case nameof(QuickSummaryTileKey.PeriodREBuyback):
                             {
                                 tile.TitleLeft = "RE Buyback";
                                 tile.ContentLeft = "Current bill period";
@@ -535,12 +536,12 @@ namespace BralaVik.PageModels
                                 break;
                             }
 
-                        case nameof(QuickSummaryModel.QuickSummaryModelTile.PeriodSummary):
+                        case nameof(QuickSummaryTileKey.PeriodSummary):
                             {
                                 tile.TitleLeft = "Usage";
                                 tile.ContentLeft = "Current bill period";
 
-                                DateTime lastTimeSyncedUsageForecast = DataSyncScheduleRepository.LastTimeSynced(typeof(UsageForecastDataSyncService).Name, SessionInfo.UserInfo.Name, SessionInfo.PrimaryAccountNumber);
+                                DateTime lastTimeSyncedUsageForecast = DataRepositoryService.DataSyncScheduleRepository.LastTimeSynced(typeof(UsageForecastDataSyncService).Name, SessionInfo.UserInfo.Name, SessionInfo.PrimaryAccountNumber);
                                 // Uses the forecast sync time as its readiness signal, like
                                 // ProjectedBill.
                                 if (lastTimeSyncedUsageForecast.CompareTo(DateTime.MinValue) != 0)
@@ -556,7 +557,7 @@ namespace BralaVik.PageModels
                                 break;
                             }
 
-                        case nameof(QuickSummaryModel.QuickSummaryModelTile.ProjectedBill):
+                        case nameof(QuickSummaryTileKey.ProjectedBill):
                             {
                                 tile.TitleLeft = "Projected bill";
 
@@ -564,16 +565,16 @@ namespace BralaVik.PageModels
 
                                 // Used only for the note under the estimate, which shows when the
                                 // forecast last synced.
-                                DateTime lastTimeSyncedUsageForecastProjected = DataSyncScheduleRepository.LastTimeSynced(typeof(UsageForecastDataSyncService).Name, SessionInfo.UserInfo.Name, SessionInfo.PrimaryAccountNumber);
+                                DateTime lastTimeSyncedUsageForecastProjected = DataRepositoryService.DataSyncScheduleRepository.LastTimeSynced(typeof(UsageForecastDataSyncService).Name, SessionInfo.UserInfo.Name, SessionInfo.PrimaryAccountNumber);
 
                                 // Only a property with no FinalDate gets a projected bill; a
                                 // closed property hides the tile.
                                 if (SessionInfo.PrimaryPropertyInfo != null && SessionInfo.PrimaryPropertyInfo.FinalDate == null)
                                 {
-                                    UsageForecast forecast = UsageForecastSummaryRepository.GetList(SessionInfo.PrimaryAccountNumber).ToList()?.FirstOrDefault(f => f.ConsumerNumber == SessionInfo.PrimaryPropertyInfo.ConsumerNumber);
+                                    UsageForecast forecast = DataRepositoryService.UsageForecastSummaryRepository.GetList(SessionInfo.PrimaryAccountNumber).ToList()?.FirstOrDefault(f => f.ConsumerNumber == SessionInfo.PrimaryPropertyInfo.ConsumerNumber);
                                     if (forecast != null)
                                     {
-                                        NotificationSetting itemBillPrediction = NotificationRepository.GetSetting(SessionInfo.PrimaryPropertyInfo.ConsumerNumber, NotificationSetting.SettingType.BillPrediction.ToString());
+                                        NotificationSetting itemBillPrediction = DataRepositoryService.NotificationRepository.GetSetting(SessionInfo.PrimaryPropertyInfo.ConsumerNumber, NotificationSetting.SettingType.BillPrediction.ToString());
                                         // The alert is raised only when the bill prediction
                                         // setting is active and its value is greater than the
                                         // estimated spend for the cycle end.

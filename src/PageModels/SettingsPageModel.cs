@@ -1,13 +1,7 @@
-using App71;
-using BralaVik.Data.Cortex;
 using BralaVik.Helpers;
 using BralaVik.Models;
-using BralaVik.Models.Templated;
-using BralaVik.Modules.GenericPageSlider;
 using BralaVik.Pages;
 using BralaVik.RestClient.HostApiData;
-using BralaVik.RestClient.RestApiData;
-using BralaVik.RestClient.RestApiData.ApiPayloads;
 using BralaVik.Services;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.ComponentModel;
 using BralaVik.Data.Models;
-using BralaVik.Data.Helpers;
 using System;
 using System.Windows.Input;
 using BralaVik.Pages;

@@ -9,6 +9,7 @@ using BralaVik.RestClient.HostApiData;
 using BralaVik.Services;
 using Syncfusion.SfChart.XForms;
 using Xamarin.Forms;
+using ApplianceCategory = BralaVik.Helpers.ApplianceCategory;
 
 namespace BralaVik.PageModels
 {
@@ -48,7 +49,23 @@ namespace BralaVik.PageModels
         private ICommand _shareCommand;
         #endregion Fields
 
+        #region Events
+        // The page shows and hides its panels and runs the tutorial finger animation on these.
+        public event Action HideListView;
+        public event Action HideAssumptionsView;
+        public event Action HideApplianceDetails;
+        public event Action ShowListView;
+        public event Action DismissAllShowListView;
+        public event Action CancelAnimation;
+        public event Action<double, double> AnimateFingerHorizontal;
+        #endregion Events
+
         #region Properties
+        /// <summary>
+        /// Set once the page has shown the finger animation, so it runs only once.
+        /// </summary>
+        public bool AnimationRun { get; set; }
+
         public ApplianceGroup ApplianceGroup
         {
             get { return _applianceGroup; }
@@ -619,6 +636,7 @@ namespace BralaVik.PageModels
         private void ResetDisplay()
         {
             ShowApplianceDetails = false;
+            DismissAllShowListView?.Invoke();
             SelectedIndex = -1;
             ApplianceGroup.ApplianceCategories.Reset();
             ApplianceGroup.Reset();
@@ -661,6 +679,7 @@ namespace BralaVik.PageModels
         private void DoneApplianceDetails()
         {
             ShowApplianceDetails = false;
+            HideListView?.Invoke();
             ApplianceGroup.PersistData();
             ApplianceGroup = new ApplianceGroup();
             ApplianceGroup.LoadPersistentData();
@@ -676,6 +695,13 @@ namespace BralaVik.PageModels
             ShowApplianceDetails = true;
             CurrentApplianceList = selectedItem;
             UpdateApplicationTitle();
+            HideAssumptionsView?.Invoke();
+            ShowListView?.Invoke();
+            // The first time a list opens, the finger shows where its items are.
+            if (!AnimationRun)
+            {
+                AnimateFingerHorizontal?.Invoke(200, 0);
+            }
         }
 
         private void UpdateApplicationTitle()
@@ -742,6 +768,12 @@ namespace BralaVik.PageModels
             // The selection highlight and the centre label are rebuilt each time the page appears,
             // using the current selection.
             RefreshDisplay();
+        }
+
+        public override void ViewIsDisappearing(object sender, EventArgs e)
+        {
+            base.ViewIsDisappearing(sender, e);
+            CancelAnimation?.Invoke();
         }
 
         private async Task ShareScreen()

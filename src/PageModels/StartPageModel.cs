@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Newtonsoft.Json.Linq;
-using BralaVik.Data.Repositories;
 using BralaVik.Extensions;
 using BralaVik.Models;
 using BralaVik.Pages;
@@ -23,7 +22,7 @@ namespace BralaVik.PageModels
     /// </summary>
     public class StartPageModel : BasePageModel
     {
-        public StartPageModel() : base(HostApiData.NavPageNames.Start)
+        public StartPageModel() : base(RestClient.HostApiData.NavPageNames.Start)
         {
             Title = "Start";
             IsBusy = false;
@@ -36,7 +35,7 @@ namespace BralaVik.PageModels
                 return new Command(
                     async () =>
                     {
-                        await NavigationService.GoToAsync(HostApiData.NavPageNames.Home);
+                        await NavigationService.GoToAsync(RestClient.HostApiData.NavPageNames.Home);
                     });
             }
         }
@@ -71,7 +70,7 @@ namespace BralaVik.PageModels
                     async () =>
                     {
                         await NavigationService.GoToAsync(
-                            HostApiData.NavPageNames.UserFeedbackForm, 
+                            RestClient.HostApiData.NavPageNames.UserFeedbackForm, 
                             new UserFeedbackPageModel.NavigationTypeInputParameter
                             {
                                 Topic = "RequestAssistance",
@@ -259,7 +258,7 @@ namespace BralaVik.PageModels
                                 }
                                 else
                                 {
-                                    await NavigationService.GoToAsync(HostApiData.NavPageNames.Home);
+                                    await NavigationService.GoToAsync(RestClient.HostApiData.NavPageNames.Home);
                                 }
 
                                 // Sent whichever choice is made, because neither path leaves the
@@ -277,7 +276,7 @@ namespace BralaVik.PageModels
                             // the web portal externally and stays on this page.
                             if (!answer)
                             {
-                                await NavigationService.GoToAsync(HostApiData.NavPageNames.Home);
+                                await NavigationService.GoToAsync(RestClient.HostApiData.NavPageNames.Home);
                                 MessagingCenter.Send<object>("UserLoggedInFailedMessage", "UserLoggedInFailedMessage");
                             }
                             else
@@ -305,7 +304,7 @@ namespace BralaVik.PageModels
                     await
                         PopUpService.Alert(
                             "Sorry, we couldn't connect to the server.\n\nPlease try again later");
-                    await NavigationService.GoToAsync(HostApiData.NavPageNames.Home);
+                    await NavigationService.GoToAsync(RestClient.HostApiData.NavPageNames.Home);
                 }
                 finally
                 {

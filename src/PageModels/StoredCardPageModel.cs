@@ -3,8 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using BralaVik.Data.Repositories;
-using BralaVik.Exceptions;
 using BralaVik.Helpers;
 using BralaVik.Pages;
 using BralaVik.RestClient;
@@ -22,7 +20,7 @@ namespace BralaVik.PageModels
     [AddINotifyPropertyChangedInterface]
     public class StoredCardPageModel : BasePageModel
     {
-        public StoredCardPageModel() : base(HostApiData.NavPageNames.StoredCard)
+        public StoredCardPageModel() : base(RestClient.HostApiData.NavPageNames.StoredCard)
         {
             Title = "Stored card";
             InitialiseCommands();

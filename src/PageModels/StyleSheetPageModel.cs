@@ -7,7 +7,7 @@ namespace BralaVik.PageModels
     /// </summary>
     public class StyleSheetPageModel : BasePageModel
     {
-        public StyleSheetPageModel() : base(HostApiData.NavPageNames.StyleSheet)
+        public StyleSheetPageModel() : base(RestClient.HostApiData.NavPageNames.StyleSheet)
         {
             Title = "Stylesheet";           
         }

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using System.Windows.Input;
-using BralaVik.Data.Repositories;
 using BralaVik.RestClient;
 using Xamarin.Forms;
 
@@ -8,7 +7,7 @@ namespace BralaVik.PageModels
 {
     public class UsageLoggedOutPageModel: BasePageModel
     {
-        public UsageLoggedOutPageModel() : base(HostApiData.NavPageNames.UsageLoggedOut)
+        public UsageLoggedOutPageModel() : base(RestClient.HostApiData.NavPageNames.UsageLoggedOut)
         {
             Title = "Usage logged out";
             InitialiseCommands();

@@ -563,6 +563,20 @@ namespace BralaVik.PageModels
 			UpdateComponentVisibility();
 		}
 
+		/// <summary>
+		/// Buyback series show only for a property on a buyback scheme (RenewableType DEBS or REBS).
+		/// Only the day chart fills the daytime DebsValue series, so it shows on the Daily tab
+		/// alone. The year slot tells whether any buyback was recorded over the last year.
+		/// </summary>
+		void UpdateComponentVisibility()
+		{
+			var renewableType = SessionInfo.PrimaryPropertyInfo.RenewableType;
+			ShowRebs = renewableType == "DEBS" || renewableType == "REBS";
+			ShowDebs = ShowRebs && CurrentSelectedTab() == UsageChartData.ChartPeriod.Day;
+			DebsChartColor = StyleSheetValues.FunctionColors.DebsGraph;
+			HasRenewableValuesOverOneYear = _periodChartCacheDataList[0].TotalRenewables > 0;
+		}
+
 		void UpdateDailyArrowsVisibility()
 		{
 			// Keeps the selected day within CurrentDay-30 and CurrentDay-1, hiding the arrow that

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Newtonsoft.Json;
-using BralaVik.Annotations;
 using BralaVik.Helpers;
 using BralaVik.RestClient.HostApiData;
 using BralaVik.Services;
@@ -409,7 +408,7 @@ namespace BralaVik.PageModels
                     IsBusy = true;
 
                     //Map AppInfo to feedback request data
-                    var appInfo = AppInfo.GetInstance();
+                    var appInfo = Services.AppInfo.GetInstance();
 
                     var userFeedback = new DataSyncUserFeedbackRequest
                     {

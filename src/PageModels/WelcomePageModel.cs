@@ -45,22 +45,22 @@ namespace BralaVik.PageModels
             switch (_pictureCounter)
             {
                 case 0:
-                    BackgroundImage = ImageSource.FromResource("BralaVik.Images.BackgroundEsperance.jpg", null);
+                    BackgroundImage = ImageSource.FromResource("BralaVik.Images.BackgroundEsperance.jpg", typeof(WelcomePageModel));
                     break;
                 case 1:
-                    BackgroundImage = ImageSource.FromResource("BralaVik.Images.BackgroundWestPilbra.jpg", null);
+                    BackgroundImage = ImageSource.FromResource("BralaVik.Images.BackgroundWestPilbra.jpg", typeof(WelcomePageModel));
                     break;
                 case 2:
-                    BackgroundImage = ImageSource.FromResource("BralaVik.Images.BackgroundWestKim.jpg", null);
+                    BackgroundImage = ImageSource.FromResource("BralaVik.Images.BackgroundWestKim.jpg", typeof(WelcomePageModel));
                     break;
                 case 3:
-                    BackgroundImage = ImageSource.FromResource("BralaVik.Images.BackgroundGascoyne.jpg", null);
+                    BackgroundImage = ImageSource.FromResource("BralaVik.Images.BackgroundGascoyne.jpg", typeof(WelcomePageModel));
                     break;
                 case 4:
-                    BackgroundImage = ImageSource.FromResource("BralaVik.Images.BackgroundEastPilbara.jpg", null);
+                    BackgroundImage = ImageSource.FromResource("BralaVik.Images.BackgroundEastPilbara.jpg", typeof(WelcomePageModel));
                     break;
                 case 5:
-                    BackgroundImage = ImageSource.FromResource("BralaVik.Images.BackgroundEastKim.jpg", null);
+                    BackgroundImage = ImageSource.FromResource("BralaVik.Images.BackgroundEastKim.jpg", typeof(WelcomePageModel));
                     break;
             }
 

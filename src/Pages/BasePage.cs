@@ -1,6 +1,6 @@
 using BralaVik.Helpers;
-using BralaVik.ViewModels;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 namespace BralaVik.Pages
@@ -11,7 +11,7 @@ namespace BralaVik.Pages
         {
             BackgroundColor = StyleSheetValues.BaseColors.BrandColorBlue;
 
-            NavigationPage.SetBackButtonTitle(this, string.Empty);
+            Xamarin.Forms.NavigationPage.SetBackButtonTitle(this, string.Empty);
 
             // Relative bindings, so Title and Icon resolve against whatever BindingContext is set
             // later.

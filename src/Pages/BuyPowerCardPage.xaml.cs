@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using BralaVik.PageModels;
 using Syncfusion.XForms.EditControls;
 using Syncfusion.XForms.TextInputLayout;
-using BralaVik.Exceptions;
 
 namespace BralaVik.Pages
 {

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 using BralaVik.PageModels;
 using BralaVik.Models;
 using BralaVik.Services;
-using BralaVik.Messages;
 
 namespace BralaVik.Pages
 {

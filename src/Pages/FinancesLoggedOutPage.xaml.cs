@@ -1,4 +1,3 @@
-using BralaVik.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Serilog;

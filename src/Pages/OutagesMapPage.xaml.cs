@@ -110,7 +110,7 @@ namespace BralaVik.Pages
             var viewModel = BindingContext as OutagesMapPageModel;
             viewModel.MapImage = ImageSource.FromFile(imagePath);
             await Task.Delay(1000);
-            await Share.ShareScreen("ExampleUtilityOutageMap.png", "Outage map");
+            await Services.Share.ShareScreen("ExampleUtilityOutageMap.png", "Outage map");
             viewModel.MapImage = null;
         }
     }

@@ -40,7 +40,6 @@ namespace BralaVik.Pages
 
     }
 
-    [XamlFilePath("Pages/SendPushNotificationPage.xaml")]
     public partial class SendPushNotificationPage : ContentPage
     {
         private ICommand _sendNotificationCommand;

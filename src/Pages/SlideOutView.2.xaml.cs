@@ -12,6 +12,8 @@ namespace BralaVik.Pages
     [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class SlideOutView : global::Xamarin.Forms.ContentView
     {
+        private SlideOutView ThisPage;
+
         /// <summary>
         /// Registers the converters before building any bindings that use them.
         /// </summary>
@@ -201,23 +203,8 @@ namespace BralaVik.Pages
             removeConcessionBehavior.Converter = selectedItemConverter;
             concessionsList.Behaviors.Add(removeConcessionBehavior);
 
-            var groupHeaderTemplate = new DataTemplate();
-            var groupHeaderLoader = new ConcessionGroupHeaderTemplate
-            {
-                parentValues = new object[] { groupHeaderTemplate, concessionsList, concessionsContent, concessionsFrame, pageContent, scrollView, mainStack, rootGrid, this },
-                root = this
-            };
-            ((IDataTemplate)groupHeaderTemplate).LoadTemplate = groupHeaderLoader.LoadDataTemplate;
-            concessionsList.GroupHeaderTemplate = groupHeaderTemplate;
-
-            var itemTemplate = new DataTemplate();
-            var itemLoader = new ConcessionItemTemplate
-            {
-                parentValues = new object[] { itemTemplate, concessionsList, concessionsContent, concessionsFrame, pageContent, scrollView, mainStack, rootGrid, this },
-                root = this
-            };
-            ((IDataTemplate)itemTemplate).LoadTemplate = itemLoader.LoadDataTemplate;
-            concessionsList.ItemTemplate = itemTemplate;
+            concessionsList.GroupHeaderTemplate = CreateConcessionCardTemplate();
+            concessionsList.ItemTemplate = CreateDiscountTemplate();
 
             concessionsContent.Children.Add(concessionsList);
             concessionsFrame.Content = concessionsContent;

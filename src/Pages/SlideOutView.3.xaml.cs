@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace BralaVik.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SlideOutView : ContentView
     {
         private DataTemplate CreateConcessionCardTemplate()

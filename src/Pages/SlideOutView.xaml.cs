@@ -1,5 +1,4 @@
 using BralaVik.PageModels;
-using BralaVik.Utilities;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

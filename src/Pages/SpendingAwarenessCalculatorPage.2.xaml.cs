@@ -13,16 +13,18 @@ namespace BralaVik.Pages
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SpendingAwarenessCalculatorPage : BasePage
     {
         public SpendingAwarenessCalculatorPage()
         {
             this.InitializeComponent();
 
-            // The page model comes from the BindingContext that InitializeComponent sets, so these
-            // subscriptions must stay after that call.
+            // The page model is set as BindingContext after the page is built (ViewModelLocator),
+            // so the subscriptions are made when it arrives.
+            BindingContextChanged += (sender, args) =>
+            {
             SpendingAwarenessCalculatorPageModel vm = BindingContext as SpendingAwarenessCalculatorPageModel;
+            if (vm == null) return;
             vm.HideListView += () => { ApplianceList.IsVisible = false; };
             vm.HideAssumptionsView += () => { AssumptionsView.IsVisible = false; };
             vm.HideApplianceDetails += () => { ApplianceDetails.IsVisible = false; };
@@ -37,7 +39,7 @@ namespace BralaVik.Pages
                 FingerUp.IsVisible = false;
                 FingerDown.IsVisible = false;
             };
-
+            };
         }
 
         private void AnimateNextUpFinger(double toValueX, SpendingAwarenessCalculatorPageModel vm)

@@ -1,43 +1,18 @@
 using System;
 using System.Runtime.CompilerServices;
-using BralaVik.Resx;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BralaVik.PageModels;
-using BralaVik.Model;
 using BralaVik.Services;
 using BralaVik.Helpers;
-using BralaVik.Utilities;
-using BralaVik.Effects;
-using BralaVik.Helpers.StyleSheetValues;
-using BralaVik.Interfaces;
+using static BralaVik.Helpers.StyleSheetValues;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 
 namespace BralaVik.Pages
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class SpendingAwarenessCalculatorPage : BasePage
 	{
-		/// <summary>
-		/// Designer only constructor
-		/// </summary>
-		[Obsolete("For desiner only. Please do not use", true)]
-#pragma warning disable CS0809 // Obsolete member overrides non-obsolete member
-		public SpendingAwarenessCalculatorPage()
-#pragma warning restore CS0809 // Obsolete member overrides non-obsolete member
-		{
-#pragma warning disable CS0436 // Type conflicts with imported type
-			DI = Xamarin.Forms.DependencyService.Get<IDependencyInjectionService>();
-			_bindableProperties = InitializeBindableProperties();
-			ViewModel = new SpendingAwarenessCalculatorPageModel();
-#pragma warning disable CS0618 // Type or member is obsolete
-			ViewModel = ViewModel = new SpendingAwarenessCalculatorPageModel();
-#pragma warning restore CS0618 // Type or member is obsolete
-			SetValue(BindingsProperty, _bindableProperties);
-			InitializeComponent();
-		}
-
 		/// <summary>
 		/// Row template for an appliance in the calculator list
 		/// </summary>
@@ -99,7 +74,7 @@ namespace BralaVik.Pages
 					HeightRequest = 40,
 					WidthRequest = 40
 				};
-				applianceImage.SetBinding(CachedImage.SourceProperty, nameof(ApplianceList.Image));
+				applianceImage.SetBinding(CachedImage.SourceProperty, nameof(Helpers.ApplianceList.Image));
 				// A solid white tint draws every icon white, whatever colors its source image has.
 				applianceImage.Transformations.Add(new TintTransformation
 				{
@@ -113,9 +88,9 @@ namespace BralaVik.Pages
 					VerticalTextAlignment = TextAlignment.End,
 					Style = FindStyle("StatusItemLabelStyle")
 				};
-				dailyKwhLabel.SetBinding(VisualElement.IsVisibleProperty, nameof(ApplianceList.IsSelected));
+				dailyKwhLabel.SetBinding(VisualElement.IsVisibleProperty, nameof(Helpers.ApplianceList.IsSelected));
 				// For example, 1.5 shows as "1.50", "Kwh" and "per day" on three lines.
-				dailyKwhLabel.SetBinding(Label.TextProperty, new Binding(nameof(ApplianceList.TotalDailyKwh), stringFormat: "{0:0.00}\nKwh\nper day"));
+				dailyKwhLabel.SetBinding(Label.TextProperty, new Binding(nameof(Helpers.ApplianceList.TotalDailyKwh), stringFormat: "{0:0.00}\nKwh\nper day"));
 				grid.Children.Add(dailyKwhLabel);
 
 				return new ViewCell { View = grid };

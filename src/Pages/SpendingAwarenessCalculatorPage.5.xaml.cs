@@ -11,6 +11,12 @@ namespace BralaVik.Pages
         private sealed partial class ApplianceItemTemplate
         {
             /// <summary>
+            /// The template's ancestors, nearest first, and the page it belongs to.
+            /// </summary>
+            internal object[] parentValues;
+            internal object root;
+
+            /// <summary>
             /// Builds one appliance cell in code; each call returns a fresh ViewCell whose controls
             /// bind to the row's own item, so it can serve as a list item template factory.
             /// </summary>

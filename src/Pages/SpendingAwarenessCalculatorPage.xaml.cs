@@ -13,11 +13,6 @@ namespace BralaVik.Pages
         private bool _animationRunning = false;
         private bool _animationCancelRequest = false;
 
-        public SpendingAwarenessCalculatorPage()
-        {
-            InitializeComponent();
-        }
-
         private async Task Animation()
         {
             _animationRunning = true;

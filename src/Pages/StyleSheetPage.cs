@@ -1,5 +1,5 @@
 using System.Reflection;
-using BralaVik.Helpers.StyleSheetValues;
+using static BralaVik.Helpers.StyleSheetValues;
 using Xamarin.Forms;
 
 namespace BralaVik.Pages

@@ -1,6 +1,5 @@
 using BralaVik.Helpers;
 using BralaVik.RestClient.HostApiData;
-using BralaVik.ViewModels.Base;
 using System;
 using System.Threading.Tasks;
 using BralaVik.Services.Interfaces;

@@ -9,7 +9,8 @@ using BralaVik.Helpers;
 using BralaVik.Models;
 using BralaVik.RestClient.HostApiData;
 using Xamarin.Essentials;
-using Payment = BralaVik.Data.Models.Payment;
+using PaymentReceipt = BralaVik.Data.Models.PaymentReceipt;
+using TrackerRule = BralaVik.RestClient.HostApiData.TrackerRule;
 namespace BralaVik.Services
 {
     public static class DataRepositoryService

@@ -4,7 +4,6 @@ using BralaVik.RestClient.HostApiData;
 using BralaVik.Services.Interfaces;
 using Xamarin.Forms;
 using BralaVik.Helpers;
-using BralaVik.Services.Implementations;
 
 namespace BralaVik.Services
 {

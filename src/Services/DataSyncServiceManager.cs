@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using BralaVik.Data.Models;
 using BralaVik.Helpers;
-using BralaVik.Model;
 using BralaVik.Services.Interfaces;
 using Xamarin.Forms;
 

@@ -27,7 +27,7 @@ namespace BralaVik.Services
             // Without AsMultiInstance these registrations resolve as singletons; the two below
             // hand out a new instance per Resolve.
             Container.Register<IPopUpService, PopUpView>();
-            Container.Register<IRegistrationService, RegistrationServiceMock>().AsMultiInstance();
+            Container.Register<IRegistrationService, RegistrationService>().AsMultiInstance();
             Container.Register<ILocationService, LocationServiceMock>().AsMultiInstance();            
   
         }

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using BralaVik.Helpers;
 using BralaVik.RestClient.Clients;
 using BralaVik.RestClient.HostApiData;
-using BralaVik.Services.AccountTypes;
 
 namespace BralaVik.Services
 {

@@ -75,9 +75,9 @@ namespace BralaVik.Services
         /// a new primary tab. Null contract or property type lists mean no restriction on that
         /// criterion.
         /// </summary>
-        public void AddTab(string title, string icon, NavigationItem.VisibleTypEnum visibility, List<string> contractTypes, List<string> propertyTypes, params NavPageNames[] routeNames)
+        public void AddTab(string title, string icon, NavigationItem.VisibleTypEnum visibleType, List<string> accountTypes = null, List<string> tariffCodes = null, params NavPageNames[] trids)
         {
-            if (routeNames == null || routeNames.Length==0)
+            if (trids == null || trids.Length==0)
             {
                 Logging.GetInstance().Log(Logging.Level.Fatal, "no routes defined for this navigation item");
                 return;
@@ -85,7 +85,7 @@ namespace BralaVik.Services
 
             if (string.IsNullOrEmpty(title))
             {
-                Logging.GetInstance().Log(Logging.Level.Fatal, "Must have a title for the navigation item " + routeNames[0].ToString());
+                Logging.GetInstance().Log(Logging.Level.Fatal, "Must have a title for the navigation item " + trids[0].ToString());
                 return;
             }
 
@@ -99,15 +99,15 @@ namespace BralaVik.Services
             {
                 // The key is the full route path. Adding the same route names twice throws on the
                 // duplicate key, and that exception is logged here and the item is skipped.
-                Routes.Add(CreateRoutePath(routeNames),
-                    new NavigationItem(routeNames.LastOrDefault(),null)
+                Routes.Add(CreateRoutePath(trids),
+                    new NavigationItem(trids.LastOrDefault(),null)
                     {
                         Description = title,
                         FontIcon = icon,
                         FontIconFamily = StyleSheetValues.FontFamily,
-                        VisibleWhen = visibility,
-                        ContractTypes = contractTypes,
-                        PropertyType = propertyTypes
+                        VisibleWhen = visibleType,
+                        ContractTypes = accountTypes,
+                        PropertyType = tariffCodes
                     });
             }
             catch (Exception e)
@@ -120,9 +120,9 @@ namespace BralaVik.Services
         /// Registers a page under the most recent tab header. The view type decides what is shown,
         /// and viewParameter is handed to the navigation service when the content is built.
         /// </summary>
-        public void AddTarget(string title, string icon, NavigationItem.VisibleTypEnum visibility, object viewParameter, Type viewType, List<string> contractTypes, List<string> propertyTypes, params NavPageNames[] routeNames)
+        public void AddTarget(string title, string icon, NavigationItem.VisibleTypEnum visibleType, object viewParameter = null, Type pageType = null, List<string> accountTypes = null, List<string> tariffCodes = null, params NavPageNames[] trids)
         {
-            if (routeNames == null || routeNames.Length==0)
+            if (trids == null || trids.Length==0)
             {
                 Logging.GetInstance().Log(Logging.Level.Fatal, "no routes defined for this navigation item");
                 return;
@@ -130,7 +130,7 @@ namespace BralaVik.Services
 
             if (string.IsNullOrEmpty(title))
             {
-                Logging.GetInstance().Log(Logging.Level.Fatal, "Must have a title for the navigation item " + routeNames[0].ToString());
+                Logging.GetInstance().Log(Logging.Level.Fatal, "Must have a title for the navigation item " + trids[0].ToString());
                 return;
             }
 
@@ -142,16 +142,16 @@ namespace BralaVik.Services
 
             try
             {
-                Routes.Add(CreateRoutePath(routeNames),
-                    new NavigationItem(routeNames.LastOrDefault(),viewType)
+                Routes.Add(CreateRoutePath(trids),
+                    new NavigationItem(trids.LastOrDefault(),pageType)
                     {
                         Description = title,
                         FontIcon = icon,
                         FontIconFamily = StyleSheetValues.FontFamily,
-                        VisibleWhen = visibility,
+                        VisibleWhen = visibleType,
                         ViewParameter = viewParameter, 
-                        ContractTypes = contractTypes,
-                        PropertyType = propertyTypes
+                        ContractTypes = accountTypes,
+                        PropertyType = tariffCodes
                     });
             }
             catch (Exception e)

@@ -53,7 +53,7 @@ namespace BralaVik.Services
         /// </summary>
         public void NewLocalData() { NotifyForNewData(null); }
 
-        public async Task<ServerRequestErrorCode> SyncData(bool force, bool synchronous = false)
+        public async Task<ServerRequestErrorCode> SyncData(bool force = false, bool synchronous = false)
         {
             if (_isBusy)
             {

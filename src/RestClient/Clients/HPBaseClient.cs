@@ -19,7 +19,6 @@ using BralaVik.Services.Interfaces;
 using Polly;
 using Polly.Timeout;
 using Xamarin.Essentials;
-using BralaVik.SessionManagement;
 using Syncfusion.XForms.Core;
 using Xamarin.Forms;
 
@@ -382,7 +381,7 @@ namespace BralaVik.RestClient.Clients
             {
                 // Checked before any request so offline callers get a distinct exception carrying
                 // status code 410.
-                throw new StandardExceptions.NoNetworkException(message: "No Network Connection", innerException: null, httpStatusCode: 410);
+                throw new StandardExceptions.NoNetworkException(aMessage: "No Network Connection", aInnerException: null, aStatus: 410);
             }
             
             var startTime = DateTime.Now;

@@ -1,0 +1,10 @@
+namespace BralaVik.Data.Models
+{
+    public class Faq
+    {
+        public string Topic { get; set; }
+        public string Question { get; set; }
+        public string Answer { get; set; }
+        public int Order { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using SQLite;
+using System;
+
+namespace BralaVik.Data.Models
+{
+    public class Statement
+    {
+        [PrimaryKey]
+        public long StatementId { get; set; }
+        public string AccountNumber { get; set; }
+        public double OpenBalance { get; set; }
+        public double CloseBalance { get; set; }
+        public DateTime StatementDate { get; set; }
+        public DateTime DueDate { get; set; }
+    }
+}

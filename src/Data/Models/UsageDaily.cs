@@ -1,0 +1,6 @@
+namespace BralaVik.Data.Models
+{
+    public class UsageDaily : UsageData
+    {
+    }
+}

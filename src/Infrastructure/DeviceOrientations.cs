@@ -1,0 +1,9 @@
+namespace BralaVik.Infrastructure
+{
+    public enum DeviceOrientations
+    {
+        Undefined,
+        Landscape,
+        Portrait
+    }
+}

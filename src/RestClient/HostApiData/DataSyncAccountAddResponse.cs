@@ -1,0 +1,9 @@
+namespace BralaVik.RestClient.HostApiData
+{
+    /// <summary>
+    /// Answer of auth/accountadd. The app reads no member of it; a non-null answer is the result.
+    /// </summary>
+    public class DataSyncAccountAddResponse
+    {
+    }
+}

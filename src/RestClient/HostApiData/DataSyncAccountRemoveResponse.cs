@@ -1,0 +1,7 @@
+namespace BralaVik.RestClient.HostApiData
+{
+    public class DataSyncAccountRemoveResponse
+    {
+        public bool Success { get; set; }
+    }
+}

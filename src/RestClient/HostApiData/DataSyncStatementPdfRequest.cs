@@ -1,0 +1,7 @@
+namespace BralaVik.RestClient.HostApiData
+{
+    public class DataSyncStatementPdfRequest
+    {
+        public long StatementId { get; set; }
+    }
+}

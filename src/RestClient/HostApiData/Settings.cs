@@ -1,0 +1,10 @@
+namespace BralaVik.RestClient.HostApiData
+{
+    /// <summary>
+    /// Concession settings.
+    /// </summary>
+    public class Settings
+    {
+        public int MaxCardsPerNMI { get; set; }
+    }
+}

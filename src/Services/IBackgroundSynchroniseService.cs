@@ -1,0 +1,8 @@
+namespace BralaVik.Services
+{
+    public interface IBackgroundSynchroniseService
+    {
+        void StartBackgroundSynchronisation();
+        void StopBackgroundSynchronisation();
+    }
+}

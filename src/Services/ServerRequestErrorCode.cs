@@ -1,0 +1,17 @@
+namespace BralaVik.Services
+{
+    /// <summary>
+    /// Outcome of one data sync request.
+    /// </summary>
+    public enum ServerRequestErrorCode
+    {
+        Ok,
+        Busy,
+        NoInternet,
+        LoggedOutOnly,
+        GeneralError,
+        DataIsAlreadyUpToDate,
+        Timeout,
+        ExceptionError
+    }
+}

@@ -1,0 +1,15 @@
+// Stands in for Syncfusion.DataSource.Portable (Syncfusion.DataSource.Extensions): the ToObservableCollection extension.
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
+namespace Syncfusion.DataSource.Extensions
+{
+    public static class DataSourceExtensions
+    {
+        /// <summary>Copies the sequence, in order, into a new ObservableCollection.</summary>
+        public static ObservableCollection<T> ToObservableCollection<T>(this IEnumerable<T> source)
+        {
+            return new ObservableCollection<T>(source);
+        }
+    }
+}

@@ -1,0 +1,35 @@
+// Stands in for Xamarin.Essentials.Permissions: every permission asked about is granted.
+using System.Threading.Tasks;
+
+namespace Xamarin.Essentials
+{
+    public enum PermissionStatus
+    {
+        Unknown = 0,
+        Denied = 1,
+        Disabled = 2,
+        Granted = 3,
+        Restricted = 4,
+    }
+
+    public static class Permissions
+    {
+        public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new() =>
+            new TPermission().CheckStatusAsync();
+
+        public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new() =>
+            new TPermission().RequestAsync();
+
+        public abstract class BasePermission
+        {
+            // The user has already said yes.
+            public virtual Task<PermissionStatus> CheckStatusAsync() => Task.FromResult(PermissionStatus.Granted);
+
+            public virtual Task<PermissionStatus> RequestAsync() => Task.FromResult(PermissionStatus.Granted);
+        }
+
+        public class LocationWhenInUse : BasePermission
+        {
+        }
+    }
+}
