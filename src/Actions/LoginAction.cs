@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using BralaVik.RestClient.HostApiData;
 using BralaVik.Services;
 using BralaVik.Services.Interfaces;
 using Xamarin.Essentials;

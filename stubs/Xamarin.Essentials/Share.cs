@@ -39,3 +39,12 @@ namespace Xamarin.Essentials
         }
     }
 }
+
+namespace Xamarin.Essentials
+{
+    /// <summary>Thrown where the device lacks a feature; the phone stand-in has them all, so nothing throws it.</summary>
+    public class FeatureNotSupportedException : NotSupportedException
+    {
+        public FeatureNotSupportedException(string message = null) : base(message) { }
+    }
+}
