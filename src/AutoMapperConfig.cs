@@ -18,6 +18,9 @@ namespace BralaVik
 
         public static readonly MapperConfiguration Config = new MapperConfiguration(cfg =>
         {
+            // Static (extension) methods are no mapping sources; on newer runtimes their generic
+            // constraints make the configuration throw.
+            cfg.ShouldMapMethod = m => !m.IsStatic;
             cfg.CreateMap<Account, AccountInfo>().ReverseMap();
             cfg.CreateMap<AccountInfo, PropertyInfo>().ReverseMap();
             cfg.CreateMap<PropertyInfo, AccountProperty>().ReverseMap();

@@ -21,21 +21,21 @@ namespace BralaVik.Data
 
         public void CreateTable()
         {
-            lock (_db.Lock()) _db.CreateTable<AccountDeliveryChannel>();
+            using (_db.Lock()) _db.CreateTable<AccountDeliveryChannel>();
         }
 
         public void DropTable()
         {
-            lock (_db.Lock()) _db.DropTable<AccountDeliveryChannel>();
+            using (_db.Lock()) _db.DropTable<AccountDeliveryChannel>();
         }
 
         public AccountDeliveryChannel GetDeliveryChannel(int deliveryChannelId)
         {
-            lock (_db.Lock())
+            using (_db.Lock())
             {
                 // The id is an int, so interpolating it into the SQL cannot inject text.
                 // SingleOrDefault throws if more than one row matches.
-                var deliveryChannel = _db.Query<AccountDeliveryChannel>($"SELECT * FROM [{typeof(AccountDeliveryChannel).Name}] WHERE [Id] = \"{deliveryChannelId}\"").SingleOrDefault();
+                var deliveryChannel = _db.Query<AccountDeliveryChannel>($"SELECT * FROM [{typeof(AccountDeliveryChannel).Name}] WHERE [Id] = '{deliveryChannelId}'").SingleOrDefault();
                 deliveryChannel?.Decrypt();
                 return deliveryChannel;
             }
@@ -43,7 +43,7 @@ namespace BralaVik.Data
 
         public int Save(AccountDeliveryChannel deliveryChannel) 
         {
-            lock (_db.Lock())
+            using (_db.Lock())
             {
                 // This encrypts the caller's object in place, so the caller's instance holds
                 // encrypted values after the call.
@@ -57,7 +57,7 @@ namespace BralaVik.Data
 
         public void DeleteChannels(string accountNumber)
         {
-            lock (_db.Lock()) 
+            using (_db.Lock()) 
             {
                 _db.Execute($"DELETE FROM [{typeof(AccountDeliveryChannel).Name}] WHERE AccountId = ?", accountNumber);
             }

@@ -23,17 +23,17 @@ namespace BralaVik.Data
 
         public void CreateTable()
         {
-            lock (_db.Lock()) _db.CreateTable<Account>();
+            using (_db.Lock()) _db.CreateTable<Account>();
         }
 
         public void DropTable()
         {
-            lock (_db.Lock()) _db.DropTable<Account>();
+            using (_db.Lock()) _db.DropTable<Account>();
         }
 
         public IEnumerable<Account> GetList()
         {
-            lock (_db.Lock()) 
+            using (_db.Lock()) 
             {
                 // Each row is decrypted before it is returned, so callers receive plain values.
                 var accounts = _db.Query<Account>("SELECT * FROM [" + typeof (Account).Name + "]");
@@ -48,7 +48,7 @@ namespace BralaVik.Data
         public List<AccountProperty> GetAllAccountProperies()
         {
             List<AccountProperty> properties = new List<AccountProperty>();
-            lock (_db.Lock())
+            using (_db.Lock())
             {
                 // Rows here are not decrypted. Only PropertiesJson is read, so it must be stored
                 // unencrypted for this to deserialize.
@@ -72,7 +72,7 @@ namespace BralaVik.Data
 
         public Account GetById(string accountId)
         {
-            lock (_db.Lock()) 
+            using (_db.Lock()) 
             {
                 var account = _db.Query<Account>("SELECT * FROM [" + typeof(Account).Name + "] WHERE [Id] = ?", accountId).SingleOrDefault();
                 if (account != null)
@@ -87,7 +87,7 @@ namespace BralaVik.Data
 
         public Account GetByNumber(string accountNumber)
         {
-            lock (_db.Lock())
+            using (_db.Lock())
             {
                 var account = _db.Query<Account>("SELECT * FROM [" + typeof(Account).Name + "] WHERE [AccountNumber] = ?", accountNumber).SingleOrDefault();
                 if (account != null)
@@ -112,7 +112,7 @@ namespace BralaVik.Data
                 {
                     account.Encrypt();
                 }
-                lock (_db.Lock())
+                using (_db.Lock())
                 {
                     _db.DeleteAll<Account>();
                     // Inserting inside a transaction means a duplicate key rolls back the inserts,

@@ -17,7 +17,7 @@ namespace BralaVik.Data
 
         public void CreateTable()
         {
-            lock (_db.Lock()) 
+            using (_db.Lock()) 
             {
                 _db.CreateTable<Appliance>();
                 _db.CreateTable<ApplianceCategory>();
@@ -26,7 +26,7 @@ namespace BralaVik.Data
 
         public void DropTable()
         {
-            lock (_db.Lock()) 
+            using (_db.Lock()) 
             {
                 _db.DropTable<Appliance>();
                 _db.DropTable<ApplianceCategory>();
@@ -37,17 +37,17 @@ namespace BralaVik.Data
         {
             // Order is stored as text, so it is cast to get numeric sorting. Without the cast,
             // "10" would sort before "2".
-            lock (_db.Lock()) return _db.Query<Appliance>("SELECT * FROM [" + typeof (Appliance).Name + "] Order By CAST([Order] as int)");
+            using (_db.Lock()) return _db.Query<Appliance>("SELECT * FROM [" + typeof (Appliance).Name + "] Order By CAST([Order] as int)");
         }
 
         public IEnumerable<ApplianceCategory> GetAppliancesCategories()
         {
-            lock (_db.Lock()) return _db.Query<ApplianceCategory>("SELECT * FROM [" + typeof(ApplianceCategory).Name + "] Order By CAST([Order] as int)");
+            using (_db.Lock()) return _db.Query<ApplianceCategory>("SELECT * FROM [" + typeof(ApplianceCategory).Name + "] Order By CAST([Order] as int)");
         }
 
         public void SaveAppliances(IEnumerable<Appliance> appliances, IEnumerable<ApplianceCategory> applianceCategories)
         {
-            lock (_db.Lock())
+            using (_db.Lock())
             {
                 // Both tables are cleared and refilled under one lock, so readers never see
                 // appliances from one save next to categories from another.

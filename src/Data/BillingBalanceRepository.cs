@@ -18,7 +18,7 @@ namespace BralaVik.Data
 
         public void CreateTable()
         {
-            lock (_db.Lock())
+            using (_db.Lock())
             {
                 _db.CreateTable<BillingBalance>();
             }
@@ -26,7 +26,7 @@ namespace BralaVik.Data
 
         public void DropTable()
         {
-            lock (_db.Lock())
+            using (_db.Lock())
             {
                 _db.DropTable<BillingBalance>();
             }
@@ -35,7 +35,7 @@ namespace BralaVik.Data
         public BillingBalance GetBalance(string accountNumber)
         {
             BillingBalance balance;
-            lock (_db.Lock())
+            using (_db.Lock())
             {
                 // When an account has several rows, only the first is returned. Returns null when
                 // there are none.
@@ -47,7 +47,7 @@ namespace BralaVik.Data
         public List<BillingBalance> GetBalances()
         {
             List<BillingBalance> balance;
-            lock (_db.Lock())
+            using (_db.Lock())
             {
                 balance = _db.Query<BillingBalance>("SELECT * FROM [BillingBalance]");
             }
@@ -59,7 +59,7 @@ namespace BralaVik.Data
         /// </summary>
         public void SaveList(List<BillingBalance> billingBalances)
         {
-            lock (_db.Lock())
+            using (_db.Lock())
             {
                 _db.DeleteAll<BillingBalance>();
                 _db.InsertAll(billingBalances, true);

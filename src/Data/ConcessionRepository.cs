@@ -18,7 +18,7 @@ namespace BralaVik.Data
 
         public void CreateTable()
         {
-            lock (_db.Lock()) 
+            using (_db.Lock()) 
             {
                 _db.CreateTable<ConcessionSettings>();
                 _db.CreateTable<ConcessionCardType>();
@@ -28,7 +28,7 @@ namespace BralaVik.Data
 
         public void DropTable()
         {
-            lock (_db.Lock()) 
+            using (_db.Lock()) 
             {
                 _db.DropTable<ConcessionSettings>(); 
                 _db.DropTable<ConcessionCardType>(); 
@@ -38,12 +38,12 @@ namespace BralaVik.Data
 
         public ConcessionSettings GetSettings()
         {
-            lock (_db.Lock()) return _db.Query<ConcessionSettings>("SELECT * FROM [" + typeof(ConcessionSettings).Name + "]").FirstOrDefault();
+            using (_db.Lock()) return _db.Query<ConcessionSettings>("SELECT * FROM [" + typeof(ConcessionSettings).Name + "]").FirstOrDefault();
         }
 
         public IEnumerable<ConcessionCardType> GetCardTypes()
         {
-            lock (_db.Lock()) return _db.Query<ConcessionCardType>("SELECT * FROM [" + typeof(ConcessionCardType).Name + "]");
+            using (_db.Lock()) return _db.Query<ConcessionCardType>("SELECT * FROM [" + typeof(ConcessionCardType).Name + "]");
         }
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace BralaVik.Data
         {
             if (!string.IsNullOrEmpty(cardType))
             {
-                lock (_db.Lock()) return _db.Query<ConcessionCardType>("SELECT * FROM [" + typeof(ConcessionCardType).Name + "] WHERE Key = ?", cardType).FirstOrDefault();
+                using (_db.Lock()) return _db.Query<ConcessionCardType>("SELECT * FROM [" + typeof(ConcessionCardType).Name + "] WHERE Key = ?", cardType).FirstOrDefault();
             }
             else
             {
@@ -64,7 +64,7 @@ namespace BralaVik.Data
 
         public void SaveSettings(ConcessionSettings settings)
         {
-            lock (_db.Lock())
+            using (_db.Lock())
             {
                 _db.DeleteAll<ConcessionSettings>();
                 // Only one settings row is kept; the previous one is deleted first.
@@ -74,7 +74,7 @@ namespace BralaVik.Data
 
         public void SaveCardTypes(IEnumerable<ConcessionCardType> cardTypes)
         {
-            lock (_db.Lock())
+            using (_db.Lock())
             {
                 _db.DeleteAll<ConcessionCardType>();
                 _db.InsertAll(cardTypes, true);
@@ -84,7 +84,7 @@ namespace BralaVik.Data
 
         public IEnumerable<ConcessionNMI> GetCards(string ConsumerNumber)
         {
-            lock (_db.Lock()) return _db.Query<ConcessionNMI>("SELECT * FROM [" + typeof(ConcessionNMI).Name + "] WHERE ConsumerNumber = ?", ConsumerNumber);
+            using (_db.Lock()) return _db.Query<ConcessionNMI>("SELECT * FROM [" + typeof(ConcessionNMI).Name + "] WHERE ConsumerNumber = ?", ConsumerNumber);
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace BralaVik.Data
         /// </summary>
         public void AddCard(string cardNumber, string cardName, string cardType, string accountNumber, string ConsumerNumber)
         {
-            lock (_db.Lock())
+            using (_db.Lock())
             {
                 RemoveCard(cardNumber);
                 var concession = new ConcessionNMI() { 
@@ -109,7 +109,7 @@ namespace BralaVik.Data
 
         public void RemoveCard(string cardNumber)
         {
-            lock (_db.Lock()) _db.Execute("DELETE FROM [" + typeof(ConcessionNMI).Name + "] WHERE ConcessionCardNumber = ?", cardNumber);
+            using (_db.Lock()) _db.Execute("DELETE FROM [" + typeof(ConcessionNMI).Name + "] WHERE ConcessionCardNumber = ?", cardNumber);
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace BralaVik.Data
         /// </summary>
         public void RemoveCards(string accountNumber)
         {
-            lock (_db.Lock()) _db.Execute("DELETE FROM [" + typeof(ConcessionNMI).Name + "] WHERE AccountNumber = ?", accountNumber);
+            using (_db.Lock()) _db.Execute("DELETE FROM [" + typeof(ConcessionNMI).Name + "] WHERE AccountNumber = ?", accountNumber);
         }
     }
 }

@@ -18,17 +18,17 @@ namespace BralaVik.Data
 
         public void CreateTable()
         {
-            lock (_db.Lock()) _db.CreateTable<Contact>();
+            using (_db.Lock()) _db.CreateTable<Contact>();
         }
 
         public void DropTable()
         {
-            lock (_db.Lock()) _db.DropTable<Contact>();
+            using (_db.Lock()) _db.DropTable<Contact>();
         }
 
         public IEnumerable<Contact> GetList()
         {
-            lock (_db.Lock())
+            using (_db.Lock())
             {
                 var contacts = _db.Query<Contact>("SELECT * FROM [" + typeof(Contact).Name + "] Order By [Order]");
                 foreach (var contact in contacts)
@@ -43,7 +43,7 @@ namespace BralaVik.Data
 
         public void SaveList(IEnumerable<Contact> contacts) 
         {
-            lock (_db.Lock())
+            using (_db.Lock())
             {
                 _db.DeleteAll<Contact>();
                 // Avoids a second enumeration when the caller already passes an array. The

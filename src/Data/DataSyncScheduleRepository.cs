@@ -16,12 +16,12 @@ namespace BralaVik.Data
 
         public void CreateTable()
         {
-            lock (_db.Lock()) _db.CreateTable<DataSyncSchedule>();
+            using (_db.Lock()) _db.CreateTable<DataSyncSchedule>();
         }
 
         public void DropTable()
         {
-            lock (_db.Lock()) _db.DropTable<DataSyncSchedule>();
+            using (_db.Lock()) _db.DropTable<DataSyncSchedule>();
         }
 
         /// <summary>
@@ -30,7 +30,7 @@ namespace BralaVik.Data
         /// </summary>
         public bool CheckForUpdate (string dataType, TimeSpan retryTime, string userName = "", string referenceNumber = "")
         {
-            lock (_db.Lock())
+            using (_db.Lock())
             {
                 var updateNow = false;
 
@@ -58,7 +58,7 @@ namespace BralaVik.Data
 
         public DateTime LastTimeSynced(string dataType, string userName = "", string referenceNumber = "")
         {
-            lock (_db.Lock())
+            using (_db.Lock())
             {
                 // MinValue signals that the data type has never been synced.
                 var lastTimeSynced = DateTime.MinValue;
@@ -78,7 +78,7 @@ namespace BralaVik.Data
 
         public bool CheckIfAvailable(string dataType, string userName = "", string referenceNumber = "")
         {
-            lock (_db.Lock())
+            using (_db.Lock())
             {
                 var isAvailable = false;
 
@@ -103,7 +103,7 @@ namespace BralaVik.Data
         /// </summary>
         public void UpdateSchedule(string dataType, string userName = "", string referenceNumber = "")
         {
-            lock (_db.Lock()) 
+            using (_db.Lock()) 
             {
                 var schedule = _db.CreateCommand("SELECT * FROM [" + typeof(DataSyncSchedule).Name + "] WHERE DataType = ? AND UserName = ? AND ReferenceNumber = ?",
                     dataType, userName, referenceNumber).ExecuteQuery<DataSyncSchedule>().SingleOrDefault();

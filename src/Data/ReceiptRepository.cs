@@ -50,7 +50,7 @@ namespace BralaVik.Data
         {
             using (_db.Lock())
             {
-				return _db.Query<PaymentReceipt>($"SELECT * FROM [{typeof(PaymentReceipt).Name}] WHERE [Id] = \"{receiptId}\"").SingleOrDefault();
+				return _db.Query<PaymentReceipt>($"SELECT * FROM [{typeof(PaymentReceipt).Name}] WHERE [Id] = '{receiptId}'").SingleOrDefault();
 			}
 		}
 

@@ -64,7 +64,7 @@ namespace BralaVik.Data
                 // The file lives in the app data directory, so it is private to the app and is
                 // lost when the app is uninstalled.
                 _dbPathAndName = Path.Combine(folder, SQLiteDatabaseName);
-                var options = new SQLiteConnectionString(_dbPathAndName);
+                var options = new SQLiteConnectionString(_dbPathAndName, storeDateTimeAsTicks: false);
                 _sqLiteConnectionWithLock = new SQLiteConnectionWithLock(options);
             }
             catch (Exception ex)

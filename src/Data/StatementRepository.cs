@@ -54,7 +54,7 @@ namespace BralaVik.Data
 			{
 
 #pragma warning disable S3876 // Do not change this
-				var result =  _db.Query<Statement>($"SELECT * FROM [{typeof(Statement).Name}] WHERE [StatementId] = \"{statementId}\"").SingleOrDefault();
+				var result =  _db.Query<Statement>($"SELECT * FROM [{typeof(Statement).Name}] WHERE [StatementId] = '{statementId}'").SingleOrDefault();
 				
 #pragma warning restore S3876 // Do not change this
 				return result;
