@@ -238,7 +238,7 @@ namespace BralaVik.PageModels
             SetLast6BillsFromAccount();
             PrimaryAccountName   = SessionInfo.PrimaryAccountName;
             PrimaryAccountNumber = SessionInfo.PrimaryAccountNumber;
-            return null;
+            return Task.CompletedTask;
         }
 
         private void MapData(AccountInfo accountInfo)

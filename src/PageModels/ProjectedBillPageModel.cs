@@ -54,7 +54,7 @@ namespace BralaVik.PageModels
 
         string _notificationTriggerText;
 
-        NotificationSetting LoadedNotificationSetting;
+        NotificationSetting LoadedNotificationSetting = new NotificationSetting();
 
         #endregion
 

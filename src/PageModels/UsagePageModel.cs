@@ -445,8 +445,8 @@ namespace BralaVik.PageModels
 			// The last tab is always Daily, so the page opens on the daily chart. The setter
 			// already runs SelectPeriod at this point, but no slot has Usage yet, so
 			// UpdateChartData draws nothing.
-			SelectedPeriodIndex = AmountOfPeriodTabs - 1;
 			_dailySelectedDate = CurrentDay.AddDays(-1);
+			SelectedPeriodIndex = AmountOfPeriodTabs - 1;
 
 			PeriodSelectorList = new List<string>();
 			foreach (PeriodChartCacheData periodChartData in _periodChartCacheDataList)

@@ -19,6 +19,10 @@ namespace BralaVik.Pages
         {
             this.InitializeComponent();
 
+            // The appliance tiles and the rows of the appliance list are built in code.
+            ApplianceTiles.ItemTemplate = CreateApplianceItemTemplate();
+            ApplianceList.ItemTemplate = new DataTemplate(() => new ApplianceItemTemplate { parentValues = new object[] { this }, root = this }.LoadDataTemplate());
+
             // The page model is set as BindingContext after the page is built (ViewModelLocator),
             // so the subscriptions are made when it arrives.
             BindingContextChanged += (sender, args) =>

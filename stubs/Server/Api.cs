@@ -353,7 +353,7 @@ public partial class Api
         return null;
     }
 
-    /// <summary>Peak status now: during a weekday peak hour the usage of this hour so far; otherwise the figures of the last weekday peak hour.</summary>
+    /// <summary>Peak status now: the usage of this hour so far (the app charts it as the running hour); the figures of the last weekday peak hour.</summary>
     object Dashboard(Account a, PropertyData p)
     {
         var plan = _store.PlanOf(p).MilaTro;
@@ -365,7 +365,7 @@ public partial class Api
         while (lastPeak.DayOfWeek is DayOfWeek.Saturday or DayOfWeek.Sunday || lastPeak.Hour < p.PeakHourStart || lastPeak.Hour >= p.PeakHourEnd)
             lastPeak = lastPeak.AddHours(-1);
         double lastUsed = _store.Reading(p, lastPeak).kwh;
-        double used = onPeak ? _store.Reading(p, hour).kwh * (now - hour).TotalHours : lastUsed;
+        double used = _store.Reading(p, hour).kwh * (now - hour).TotalHours;
         return new
         {
             a.AccountNumber, p.ConsumerNumber, LastUpdated = now, Type = weekend ? "peakfree" : onPeak ? "onpeak" : "offpeak",
@@ -494,6 +494,13 @@ public partial class Api
             case "Hourly":
                 for (var h = _store.Today.AddDays(-31); h < _store.Today; h = h.AddHours(1))
                     yield return Item(h, _store.Sum(p, h, h.AddHours(1)));
+                // Today so far (the hour now running in part), for the charts of today's hours.
+                for (var h = _store.Today; h < DateTime.Now; h = h.AddHours(1))
+                {
+                    var r = _store.Reading(p, h);
+                    double part = Math.Min(1, (DateTime.Now - h).TotalHours);
+                    yield return Item(h, (r.kwh * part, r.buyback * part, r.cost * part));
+                }
                 break;
             case "Daily":
                 for (var d = _store.Start; d < _store.Today; d = d.AddDays(1))

@@ -458,7 +458,7 @@ public class Store
                 var when = PrepaidWindowStart(a).AddDays(i * pp.TopUpEveryDays + 1).AddHours(18.5);
                 list.Add(new Receipt
                 {
-                    AccountNumber = a.AccountNumber, TransactionId = $"TP{a.AccountNumber}-{i}", ReceiptNumber = (pp.FirstReceiptNumber + i).ToString(),
+                    AccountNumber = a.AccountNumber, TransactionId = $"TP{a.AccountNumber}-{i}", ReceiptNumber = $"{when:yyMMdd}{pp.FirstReceiptNumber + i}",
                     CardType = pp.CardType, MaskedCardNumber = pp.MaskedCardNumber, AmountPaid = pp.TopUpAmount, TransactionDateTime = when
                 });
             }

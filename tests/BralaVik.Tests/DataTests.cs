@@ -13,13 +13,14 @@ namespace BralaVik.Tests
     {
         public DataTests()
         {
-            TestPhone.Ensure();
+            using var main = TestPhone.Main();
             TestPhone.Await(DataRepositoryService.CreateAllTables());
         }
 
         [Fact]
         public void UserSession_IsStoredEncryptedAndReadBackPlain()
         {
+            using var main = TestPhone.Main();
             SessionInfo.UserInfo = new UserInfo
             {
                 UserLogin = "olivia@example.com",
@@ -51,6 +52,7 @@ namespace BralaVik.Tests
         [Fact]
         public void Usage_IsKeptPerResolutionAndFoundByDate()
         {
+            using var main = TestPhone.Main();
             var day = new DateTime(2026, 3, 14);
             DataRepositoryService.SaveUsageIntervals(new DataSyncUsageResponse
             {
@@ -86,6 +88,7 @@ namespace BralaVik.Tests
         [Fact]
         public void AutoMapper_MapsStoredPropertiesAndPlansAsSessionInfoReadsThem()
         {
+            using var main = TestPhone.Main();
             var mapper = AutoMapperConfig.Config.CreateMapper();
             var property = mapper.Map<PropertyInfo>(new AccountProperty
             {
@@ -107,6 +110,7 @@ namespace BralaVik.Tests
         [Fact]
         public void SaveAccounts_KeepsActivePropertiesAndCardsOfAllProperties()
         {
+            using var main = TestPhone.Main();
             DataRepositoryService.SaveAccounts(new List<DataSyncAccountResponse>
             {
                 new DataSyncAccountResponse
@@ -146,6 +150,7 @@ namespace BralaVik.Tests
         [Fact]
         public void SaveNotifications_StoresThemUnreadAndKeepsThemOnAnEmptyAnswer()
         {
+            using var main = TestPhone.Main();
             DataRepositoryService.NotificationRepository.MarkAllAsRead();
             var before = DataRepositoryService.NotificationRepository.AmountOfUnreadNotifications();
             DataRepositoryService.SaveNotifications(new DataSyncNotificationHistoryResponse
@@ -167,6 +172,7 @@ namespace BralaVik.Tests
         [Fact]
         public void SaveOutages_ReplacesTheListWithTheAnswersOutages()
         {
+            using var main = TestPhone.Main();
             DataRepositoryService.SaveOutages(new DataSyncOutageResponse
             {
                 Result = new DataSyncOutageResponseResult

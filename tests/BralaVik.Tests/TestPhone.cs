@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using BralaVik.Phone.Platform;
 using Xunit;
@@ -16,18 +17,32 @@ namespace BralaVik.Tests
         static readonly object Gate = new object();
         static bool _ready;
 
-        public static void Ensure()
+        /// <summary>
+        /// Makes the calling thread the phone's main thread until the result is disposed, when
+        /// the thread goes back to the test runner.
+        /// </summary>
+        public static IDisposable Main()
         {
+            var runner = SynchronizationContext.Current;
             lock (Gate)
             {
-                if (_ready)
+                if (!_ready)
                 {
-                    PhonePlatform.Loop.Attach();
-                    return;
+                    PhonePlatform.Init(Path.Combine(Path.GetTempPath(), "bralavik-tests-" + Guid.NewGuid().ToString("N")));
+                    _ready = true;
                 }
-                PhonePlatform.Init(Path.Combine(Path.GetTempPath(), "bralavik-tests-" + Guid.NewGuid().ToString("N")));
-                _ready = true;
+                PhonePlatform.Loop.Attach();
             }
+            return new Scope(runner);
+        }
+
+        sealed class Scope : IDisposable
+        {
+            readonly SynchronizationContext _runner;
+
+            public Scope(SynchronizationContext runner) => _runner = runner;
+
+            public void Dispose() => SynchronizationContext.SetSynchronizationContext(_runner);
         }
 
         /// <summary>

@@ -97,6 +97,8 @@ namespace BralaVik.Phone.Screen
                     header = "< back   " + header;
                 }
                 Line(0, header);
+                // The navigation bar's own view (a title with buttons), when the page sets one.
+                Walk(NavigationPage.GetTitleView(front), 1);
 
                 foreach (var page in chain)
                 {
@@ -1012,6 +1014,10 @@ namespace BralaVik.Phone.Screen
                 if (Get(element, "Source") is ImageSource source)
                 {
                     facts.Add("image " + Source(source));
+                }
+                if (Get(element, "InputFileStream") is System.IO.Stream document && document.CanSeek)
+                {
+                    facts.Add($"document: {document.Length} bytes");
                 }
             }
 

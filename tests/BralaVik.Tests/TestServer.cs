@@ -1,0 +1,71 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace BralaVik.Tests
+{
+    /// <summary>
+    /// The back end stand-in (stubs/Server), started once on a free port of this machine.
+    /// </summary>
+    public static class TestServer
+    {
+        static Process _process;
+
+        public static string Url { get; private set; }
+
+        public static void Ensure()
+        {
+            if (_process != null)
+            {
+                return;
+            }
+
+            var root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "BralaVik.sln")))
+            {
+                root = Path.GetDirectoryName(root);
+            }
+            var server = Directory.GetFiles(Path.Combine(root, "stubs", "Server", "bin"), "BralaVik.Server.dll", SearchOption.AllDirectories)
+                .OrderByDescending(File.GetLastWriteTimeUtc).First();
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Url = $"http://127.0.0.1:{port}";
+
+            _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{server}\" --urls {Url}")
+            {
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            });
+            _process.OutputDataReceived += (sender, e) => { };
+            _process.ErrorDataReceived += (sender, e) => { };
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => _process.Kill(true);
+
+            using (var client = new HttpClient())
+            {
+                for (var i = 0; i < 100; i++)
+                {
+                    try
+                    {
+                        client.GetAsync(Url + "/main/web/Faq").Wait();
+                        return;
+                    }
+                    catch (AggregateException)
+                    {
+                        Thread.Sleep(200);
+                    }
+                }
+            }
+            throw new InvalidOperationException("the server did not start");
+        }
+    }
+}
