@@ -77,7 +77,7 @@ namespace BralaVik.Tests
             Tap("Buy");
             var buy = Screen();
             Assert.Contains("Receipts", buy);
-            Assert.Contains("Account 300278901", buy);
+            Assert.Contains("Account 302789", buy);
             LogOut();
 
             LogIn("olivia.harper@example.com", "Sunshine1!");

@@ -101,8 +101,8 @@ namespace BralaVik.Tests
             Assert.Equal("N1", property.ConcessionCards.Single().CardNumber);
             Assert.Equal("Plan Pre-paid", property.PropertyInfoString);
 
-            var account = mapper.Map<AccountInfo>(new Data.Models.Account { AccountNumber = "200145678", AccountName = "Olivia Harper" });
-            Assert.Equal("200145678", account.AccountNumber);
+            var account = mapper.Map<AccountInfo>(new Data.Models.Account { AccountNumber = "201456", AccountName = "Olivia Harper" });
+            Assert.Equal("201456", account.AccountNumber);
             var plan = mapper.Map<Models.BralaVik>(new Data.Models.Plan { PlanCode = "T31", PlanType = "Standard" });
             Assert.Equal("T31", plan.PlanCode);
         }
@@ -116,7 +116,7 @@ namespace BralaVik.Tests
                 new DataSyncAccountResponse
                 {
                     Id = "A1",
-                    AccountNumber = "200145678",
+                    AccountNumber = "201456",
                     AccountName = "Olivia Harper",
                     Location = "1 Main St, Springfield, WA",
                     PostalAddress = new DataSyncAccountResponse.Address { Street = "Main St", PostCode = "6000" },
@@ -137,7 +137,7 @@ namespace BralaVik.Tests
                 },
             });
 
-            var account = DataRepositoryService.AccountRepository.GetByNumber("200145678");
+            var account = DataRepositoryService.AccountRepository.GetByNumber("201456");
             Assert.Equal("Olivia Harper", account.AccountName);
             Assert.Equal("1 Main St, Springfield", account.Location);
             Assert.Equal("Main St", account.Street);
