@@ -575,6 +575,16 @@ namespace BralaVik.PageModels
 			ShowDebs = ShowRebs && CurrentSelectedTab() == UsageChartData.ChartPeriod.Day;
 			DebsChartColor = StyleSheetValues.FunctionColors.DebsGraph;
 			HasRenewableValuesOverOneYear = _periodChartCacheDataList[0].TotalRenewables > 0;
+			// The day arrows step through the last 30 days, on the Daily tab only.
+			if (CurrentSelectedTab() == UsageChartData.ChartPeriod.Day)
+			{
+				UpdateDailyArrowsVisibility();
+			}
+			else
+			{
+				IsLeftDailyNavigationVisible = false;
+				IsRightDailyNavigationVisible = false;
+			}
 		}
 
 		void UpdateDailyArrowsVisibility()
