@@ -5,6 +5,7 @@ using BralaVik.Pages;
 using BralaVik.Phone.Platform;
 using BralaVik.Phone.Screen;
 using BralaVik.Services;
+using BralaVik.Services.Interfaces;
 using Xamarin.Forms;
 using Xunit;
 
@@ -23,6 +24,7 @@ namespace BralaVik.Tests
             using var main = TestPhone.Main();
             TestServer.Ensure();
             _phone = new PhoneConsole(System.IO.TextWriter.Null) { Quiet = TimeSpan.FromMilliseconds(600) };
+            _phone.Printer.Overlays.Add((Element)DependencyInjectionManager.Resolve<IPopUpService>());
             if (_app == null)
             {
                 LocalSettings.ServerUrl = TestServer.Url + "/main/";
@@ -92,6 +94,18 @@ namespace BralaVik.Tests
             Assert.Contains("Plans", pay);
             Assert.DoesNotContain("Receipts", pay);
             LogOut();
+            Assert.True(SessionInfo.UserInfo.IsLoggedOut);
+        }
+
+        [Fact]
+        public void PinLogin_WithCredentialsTheServerRefuses_ReportsAMismatch()
+        {
+            using var main = TestPhone.Main();
+            var login = LoginAction.SetIdentityAndLoadEssentialData("ava.thompson@example.com", "wrong", false);
+            Assert.Contains("The email or password you entered is incorrect", Screen());
+            _phone.Execute("Ok");
+            var error = Assert.ThrowsAny<Exception>(() => TestPhone.Await(login));
+            Assert.Equal("Credentials mismatch", error.Message);
             Assert.True(SessionInfo.UserInfo.IsLoggedOut);
         }
 
