@@ -1,23 +1,9 @@
-using System;
-using System.Globalization;
-using BralaVik.Helpers;
-using Xamarin.Forms;
-
 namespace BralaVik.Converters
 {
     /// <summary>
-    /// True becomes false and false becomes true; a value that is not a bool gives true.
+    /// The same negation as NegateBooleanConverter, under the name some pages use.
     /// </summary>
-    public class InverseBooleanConverter : IValueConverter
+    public class InverseBooleanConverter : NegateBooleanConverter
     {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return !(value is bool b && b);
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return !(value is bool b && b);
-        }
     }
 }
