@@ -88,13 +88,25 @@ namespace BralaVik.Tests
                 Tap("Ok, got it");
             }
             Tap("Usage");
-            Assert.Contains("Email usage", Screen());
+            var creditUsage = Screen();
+            Assert.Contains("Email usage", creditUsage);
+            Assert.Matches(@"Total Usage [1-9]", creditUsage);
             Tap("Pay");
             var pay = Screen();
             Assert.Contains("Plans", pay);
             Assert.DoesNotContain("Receipts", pay);
             LogOut();
             Assert.True(SessionInfo.UserInfo.IsLoggedOut);
+        }
+
+        [Fact]
+        public void Outages_ListsTheServersOutages()
+        {
+            using var main = TestPhone.Main();
+            Tap("Outages");
+            var outages = Screen();
+            Assert.Contains("Greenfield", outages);
+            Assert.Contains("Planned", outages);
         }
 
         [Fact]
