@@ -1,5 +1,6 @@
 // Stands in for Syncfusion.Core.XForms (Syncfusion.XForms.Core): the plumbing the other stand-in controls share.
 using System.Collections;
+using System.Collections.Specialized;
 using Xamarin.Forms;
 
 namespace Syncfusion.XForms.Core
@@ -28,6 +29,21 @@ namespace Syncfusion.XForms.Core
                 view.BindingContext = item;
             }
             return view;
+        }
+
+        /// <summary>
+        /// Moves a collection-changed handler from the old items source to the new one.
+        /// </summary>
+        public static void Watch(object oldItems, object newItems, NotifyCollectionChangedEventHandler handler)
+        {
+            if (oldItems is INotifyCollectionChanged oldCollection)
+            {
+                oldCollection.CollectionChanged -= handler;
+            }
+            if (newItems is INotifyCollectionChanged newCollection)
+            {
+                newCollection.CollectionChanged += handler;
+            }
         }
 
         /// <summary>

@@ -36,14 +36,7 @@ namespace Syncfusion.ListView.XForms
 
         void OnItemsSourceChanged(object oldValue, object newValue)
         {
-            if (oldValue is INotifyCollectionChanged oldItems)
-            {
-                oldItems.CollectionChanged -= OnItemsChanged;
-            }
-            if (newValue is INotifyCollectionChanged newItems)
-            {
-                newItems.CollectionChanged += OnItemsChanged;
-            }
+            ControlSupport.Watch(oldValue, newValue, OnItemsChanged);
             BuildItems();
         }
 
