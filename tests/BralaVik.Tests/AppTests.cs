@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using BralaVik.Actions;
 using BralaVik.Pages;
+using BralaVik.PageModels;
 using BralaVik.Phone.Platform;
 using BralaVik.Phone.Screen;
 using BralaVik.Services;
@@ -12,14 +14,22 @@ using Xunit;
 namespace BralaVik.Tests
 {
     /// <summary>
-    /// The real App, started on the phone's platform part against the back end stand-in.
+    /// The real App, started once on the phone's platform part against the back end stand-in.
+    /// Each test begins logged out on the Home tab, with no PIN, no dialog and no page pushed.
     /// </summary>
-    public class AppTests
+    public abstract class AppTests
     {
-        static App _app;
-        readonly PhoneConsole _phone;
+        protected const string Olivia = "olivia.harper@example.com";
+        protected const string OliviaPassword = "Sunshine1!";
+        protected const string Liam = "liam.nguyen@example.com";
+        protected const string LiamPassword = "Prepay#2024";
+        protected const string Ava = "ava.thompson@example.com";
+        protected const string AvaPassword = "PeakSaver9";
 
-        public AppTests()
+        protected static App _app;
+        protected readonly PhoneConsole _phone;
+
+        protected AppTests()
         {
             using var main = TestPhone.Main();
             TestServer.Ensure();
@@ -31,110 +41,108 @@ namespace BralaVik.Tests
                 _app = new App();
                 PhonePlatform.Start(_app);
                 PhonePlatform.Loop.RunUntil(() => (_app.MainPage as NavigationPage)?.RootPage is MainNavigationPage, TimeSpan.FromSeconds(60));
+                // The start's background sync is over when the server has had no call for a while.
+                for (int i = 0, calls = -1, quiet = 0; i < 60 && quiet < 3; i++)
+                {
+                    PhonePlatform.Loop.RunFor(TimeSpan.FromMilliseconds(500));
+                    quiet = TestServer.Log.Count == calls ? quiet + 1 : 0;
+                    calls = TestServer.Log.Count;
+                }
             }
+            Reset();
         }
 
-        string Screen() => _phone.Settle(TimeSpan.FromSeconds(10)).Text;
+        /// <summary>
+        /// Closes what an earlier test left open, logs out and forgets the PIN, and shows Home.
+        /// </summary>
+        void Reset()
+        {
+            for (var i = 0; i < 10 && (PhonePlatform.Dialogs.Top != null || _app.MainPage.Navigation.ModalStack.Count > 0); i++)
+            {
+                var dialog = PhonePlatform.Dialogs.Top;
+                if (dialog != null)
+                {
+                    PhonePlatform.Dialogs.Answer(dialog, dialog.CancelIndex >= 0 ? dialog.CancelIndex : 0);
+                }
+                else
+                {
+                    TestPhone.Await(_app.MainPage.Navigation.PopModalAsync(false));
+                }
+                _phone.Settle(TimeSpan.FromSeconds(5));
+            }
+            TestPhone.Await(_app.MainPage.Navigation.PopToRootAsync(false));
+            if (!(SessionInfo.UserInfo?.IsLoggedOut ?? true))
+            {
+                TestPhone.Await(DataSyncService.GetInstance().Logout(true));
+            }
+            LocalSettings.Credentials = null;
+            Navigation.Navigate(0, 0);
+        }
 
-        void Tap(string label)
+        /// <summary>
+        /// The main navigation page's model: tabs, slide-out and top bar.
+        /// </summary>
+        protected MainNavigationPageModel Navigation =>
+            (MainNavigationPageModel)((NavigationPage)_app.MainPage).RootPage.BindingContext;
+
+        protected string Screen() => _phone.Settle(TimeSpan.FromSeconds(10)).Text;
+
+        /// <summary>
+        /// Taps the first view on the screen whose description ends with <paramref name="label"/>.
+        /// </summary>
+        protected void Tap(string label)
         {
             var shot = _phone.Settle(TimeSpan.FromSeconds(10));
-            var item = shot.Items.First(i => i.Description != null && i.Description.EndsWith(label));
+            var item = shot.Items.FirstOrDefault(i => i.Description != null && i.Description.EndsWith(label));
+            Assert.True(item != null, $"no \"{label}\" on the screen:\n{shot.Text}");
             item.Tap();
         }
 
-        void LogIn(string user, string password)
+        /// <summary>
+        /// Taps the primary tab <paramref name="name"/> in the bar at the bottom.
+        /// </summary>
+        protected void Tab(string name)
+        {
+            var shot = _phone.Settle(TimeSpan.FromSeconds(10));
+            var item = shot.Items.LastOrDefault(i => i.Description != null && Regex.IsMatch(i.Description, "^tap <icon [0-9a-f]+> / " + name + "$"));
+            Assert.True(item != null, $"no tab \"{name}\" on the screen:\n{shot.Text}");
+            item.Tap();
+        }
+
+        /// <summary>
+        /// Types into the first view on the screen whose description contains <paramref name="label"/>.
+        /// </summary>
+        protected void Enter(string label, string text)
+        {
+            var shot = _phone.Settle(TimeSpan.FromSeconds(10));
+            var item = shot.Items.FirstOrDefault(i => i.Type != null && i.Description != null && i.Description.Contains(label));
+            Assert.True(item != null, $"no entry \"{label}\" on the screen:\n{shot.Text}");
+            item.Type(text);
+        }
+
+        /// <summary>
+        /// Answers the open alert, action sheet or pop-up with the button <paramref name="button"/>.
+        /// </summary>
+        protected void Answer(string button)
+        {
+            var shot = _phone.Settle(TimeSpan.FromSeconds(10));
+            Assert.True(shot.Dialog != null || PhonePlatform.Dialogs.Top != null, $"no dialog on the screen:\n{shot.Text}");
+            _phone.Execute(button);
+        }
+
+        protected void LogIn(string user, string password)
         {
             var login = LoginAction.SetIdentityAndLoadEssentialData(user, password, false);
-            TestPhone.Await(login);
+            PhonePlatform.Loop.RunUntil(() => login.IsCompleted || PhonePlatform.Dialogs.Top != null, TimeSpan.FromSeconds(60));
+            Assert.True(login.IsCompleted, "the sign-in waits on:\n" + Screen());
             Assert.True(login.Result);
-        }
-
-        void LogOut() => TestPhone.Await(DataSyncService.GetInstance().Logout());
-
-        [Fact]
-        public void Start_ShowsTheHomeTab()
-        {
-            using var main = TestPhone.Main();
-            Assert.IsType<MainNavigationPage>(((NavigationPage)_app.MainPage).RootPage);
-            var screen = Screen();
-            Assert.Contains("Home", screen);
-            Assert.Contains("Outages", screen);
-        }
-
-        [Fact]
-        public void Tabs_FollowTheLoginStateAndTheContractType()
-        {
-            using var main = TestPhone.Main();
-            Tap("Usage");
-            var loggedOut = Screen();
-            Assert.Contains("[ Register ]", loggedOut);
-            Assert.Contains("Bills", loggedOut);
-
-            LogIn("liam.nguyen@example.com", "Prepay#2024");
-            Tap("Usage");
-            var usage = Screen();
-            Assert.Contains("Appliances", usage);
-            Assert.DoesNotContain("Email usage", usage);
-            Tap("Buy");
-            var buy = Screen();
-            Assert.Contains("Receipts", buy);
-            Assert.Contains("Account 302789", buy);
-            LogOut();
-
-            LogIn("olivia.harper@example.com", "Sunshine1!");
-            if (Screen().Contains("Ok, got it"))
+            // Notifications that need acknowledging pop up after a sign-in.
+            for (var i = 0; i < 5 && Screen().Contains("Ok, got it"); i++)
             {
                 Tap("Ok, got it");
             }
-            Tap("Usage");
-            var creditUsage = Screen();
-            Assert.Contains("Email usage", creditUsage);
-            Assert.Matches(@"Total Usage [1-9]", creditUsage);
-            Tap("Pay");
-            var pay = Screen();
-            Assert.Contains("Plans", pay);
-            Assert.DoesNotContain("Receipts", pay);
-            LogOut();
-            Assert.True(SessionInfo.UserInfo.IsLoggedOut);
         }
 
-        [Fact]
-        public void Outages_ListsTheServersOutages()
-        {
-            using var main = TestPhone.Main();
-            Tap("Outages");
-            var outages = Screen();
-            Assert.Contains("Greenfield", outages);
-            Assert.Contains("Planned", outages);
-        }
-
-        [Fact]
-        public void PinLogin_WithCredentialsTheServerRefuses_ReportsAMismatch()
-        {
-            using var main = TestPhone.Main();
-            var login = LoginAction.SetIdentityAndLoadEssentialData("ava.thompson@example.com", "wrong", false);
-            Assert.Contains("The email or password you entered is incorrect", Screen());
-            _phone.Execute("Ok");
-            var error = Assert.ThrowsAny<Exception>(() => TestPhone.Await(login));
-            Assert.Equal("Credentials mismatch", error.Message);
-            Assert.True(SessionInfo.UserInfo.IsLoggedOut);
-        }
-
-        [Fact]
-        public void EveryPageAndComponent_LoadsItsXaml()
-        {
-            using var main = TestPhone.Main();
-            var types = typeof(App).Assembly.GetTypes()
-                .Where(t => !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
-                .Where(t => (t.Namespace == "BralaVik.Pages" && typeof(Page).IsAssignableFrom(t))
-                    || (t.Namespace == "BralaVik.Components" && typeof(View).IsAssignableFrom(t)))
-                .ToList();
-            Assert.True(types.Count > 80);
-            foreach (var type in types)
-            {
-                Assert.NotNull(Activator.CreateInstance(type));
-            }
-        }
+        protected void LogOut() => TestPhone.Await(DataSyncService.GetInstance().Logout());
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -17,6 +18,11 @@ namespace BralaVik.Tests
         static Process _process;
 
         public static string Url { get; private set; }
+
+        /// <summary>
+        /// What the server printed: a line per call, and what it was sent to keep or pass on.
+        /// </summary>
+        public static readonly ConcurrentQueue<string> Log = new ConcurrentQueue<string>();
 
         public static void Ensure()
         {
@@ -44,7 +50,7 @@ namespace BralaVik.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             });
-            _process.OutputDataReceived += (sender, e) => { };
+            _process.OutputDataReceived += (sender, e) => { if (e.Data != null) Log.Enqueue(e.Data); };
             _process.ErrorDataReceived += (sender, e) => { };
             _process.BeginOutputReadLine();
             _process.BeginErrorReadLine();
