@@ -72,7 +72,7 @@ namespace BralaVik.PageModels
             HamburgerFontIcon = StyleSheetValues.FontIcons.Person;
 
             MessagingCenter.Subscribe<NotificationRepository>(this, NotificationRepository.NotificationsChangedMessage, (sender) => UpdateNotifications());
-            MessagingCenter.Subscribe<object, string>(this, "PropertyAddressChangedMessage", (sender, accountNumber) => UpdateStatusBox());
+            MessagingCenter.Subscribe<object, string>(this, "PropertyAddressChangedMessage", async (sender, accountNumber) => await ResetNavigation());
 
             NavigationService.SetNavigationView(this);
             FilterRoutes();
@@ -250,6 +250,7 @@ namespace BralaVik.PageModels
                 return;
             }
 
+            SlideOut(false);
             _primaryTabs = routes.Routes.Values
                 .Where(item => item.IsEnabled && item.ViewType == null)
                 .OrderBy(item => item.PrimaryTabIndex)
@@ -321,8 +322,8 @@ namespace BralaVik.PageModels
         }
 
         /// <summary>
-        /// After a login or logout the routes are filtered again, the cached pages (built for the
-        /// other login state) are dropped and the first tab is shown.
+        /// After a login, a logout or a switch of account the routes are filtered again, the cached
+        /// pages (built for the other login state or contract type) are dropped and the first tab is shown.
         /// </summary>
         private Task ResetNavigation()
         {
