@@ -13,6 +13,8 @@ public partial class Api
 
     readonly Store _store;
     DataFile Data => _store.Data;
+    // The outages' times count from the server's start, so a fixed outage drops off the list.
+    readonly DateTime _started = DateTime.Now;
 
     public Api(Store store) { _store = store; }
 
@@ -549,12 +551,12 @@ public partial class Api
         {
             var now = DateTime.Now;
             var list = Data.Outages
-                .Select(o => (o, start: now.AddHours(-o.HoursAgo), fix: o.FixInHours.HasValue ? now.AddHours(-o.HoursAgo + o.FixInHours.Value) : (DateTime?)null))
+                .Select(o => (o, start: _started.AddHours(-o.HoursAgo), fix: o.FixInHours.HasValue ? _started.AddHours(-o.HoursAgo + o.FixInHours.Value) : (DateTime?)null))
                 .Where(x => x.fix == null || x.fix > now)
                 .Select(x => new
                 {
-                    x.o.OutageSK, x.o.OutageType, CreatedDate = (x.start <= now ? x.start : now.AddDays(-3)).AddMinutes(-10), StartDateTime = x.start,
-                    EstimatedFixDateTime = x.fix, UpdatedDateTime = now.AddMinutes(-(x.o.OutageSK % 20)), x.o.CustomersAffected,
+                    x.o.OutageSK, x.o.OutageType, CreatedDate = (x.start <= _started ? x.start : _started.AddDays(-3)).AddMinutes(-10), StartDateTime = x.start,
+                    EstimatedFixDateTime = x.fix, UpdatedDateTime = _started.AddMinutes(-(x.o.OutageSK % 20)), x.o.CustomersAffected,
                     x.o.CenterLatitude, x.o.CenterLongitude, x.o.Radius, x.o.Status, x.o.Region, x.o.DepotName, x.o.DepotContactNumber, x.o.ServiceArea
                 });
             return new { Result = new { Outages = list } };

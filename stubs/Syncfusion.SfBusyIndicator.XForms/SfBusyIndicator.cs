@@ -4,12 +4,13 @@ using Xamarin.Forms;
 namespace Syncfusion.SfBusyIndicator.XForms
 {
     /// <summary>
-    /// Overlay that shows its Title while IsBusy is set and nothing otherwise.
+    /// Overlay that shows its Title while IsBusy is set (as the control is until told otherwise)
+    /// and nothing otherwise.
     /// </summary>
     public class SfBusyIndicator : ContentView
     {
         public static readonly BindableProperty IsBusyProperty = BindableProperty.Create(
-            nameof(IsBusy), typeof(bool), typeof(SfBusyIndicator), false,
+            nameof(IsBusy), typeof(bool), typeof(SfBusyIndicator), true,
             propertyChanged: (b, o, n) => ((SfBusyIndicator)b).Update());
 
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(
@@ -20,8 +21,8 @@ namespace Syncfusion.SfBusyIndicator.XForms
 
         public SfBusyIndicator()
         {
-            InputTransparent = true;
             Content = _titleLabel;
+            Update();
         }
 
         public bool IsBusy

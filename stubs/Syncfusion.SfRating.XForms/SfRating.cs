@@ -20,9 +20,14 @@ namespace Syncfusion.SfRating.XForms
         public double UnRatedStrokeWidth { get => (double)GetValue(UnRatedStrokeWidthProperty); set => SetValue(UnRatedStrokeWidthProperty, value); }
     }
 
-    /// <summary>A row of stars drawn with its RatingSettings.</summary>
+    /// <summary>A row of stars drawn with its RatingSettings; Value is the number of stars chosen.</summary>
     public class SfRating : View
     {
+        public static readonly BindableProperty ValueProperty = BindableProperty.Create(
+            nameof(Value), typeof(double), typeof(SfRating), 0d, BindingMode.TwoWay);
+
+        public double Value { get => (double)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
+
         public static readonly BindableProperty RatingSettingsProperty = BindableProperty.Create(
             nameof(RatingSettings), typeof(SfRatingSettings), typeof(SfRating), null,
             defaultValueCreator: b => new SfRatingSettings());

@@ -1155,7 +1155,7 @@ namespace BralaVik.Phone.Screen
                     if (selectable)
                     {
                         var pointIndex = i;
-                        var number = Add("point " + text, point, () => series.GetType().GetProperty("SelectedDataPointIndex").SetValue(series, pointIndex));
+                        var number = Add("point " + text, point, () => series.GetType().GetMethod("TapDataPoint", new[] { typeof(int) }).Invoke(series, new object[] { pointIndex }));
                         text = $"[{number}] {text}{(pointIndex == selectedIndex ? " *" : "")}";
                     }
                     points.Add(text);
@@ -1163,6 +1163,11 @@ namespace BralaVik.Phone.Screen
                 }
             }
             Line(depth, $"series {label}: {(points.Count == 0 ? "(no points)" : string.Join(", ", points))}");
+            // What a doughnut shows in its middle.
+            if (Get(series, "CenterView") is View center)
+            {
+                Walk(center, depth + 1);
+            }
         }
 
         private static string Format(object value)
