@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Text.RegularExpressions;
 using BralaVik.Actions;
@@ -26,6 +27,11 @@ namespace BralaVik.Tests
         protected const string Ava = "ava.thompson@example.com";
         protected const string AvaPassword = "PeakSaver9";
 
+        /// <summary>
+        /// What the phone opened for the app: the dialer, browser, launcher and share sheet.
+        /// </summary>
+        protected static readonly ConcurrentQueue<string> DeviceActions = new ConcurrentQueue<string>();
+
         protected static App _app;
         protected readonly PhoneConsole _phone;
 
@@ -38,16 +44,11 @@ namespace BralaVik.Tests
             if (_app == null)
             {
                 LocalSettings.ServerUrl = TestServer.Url + "/main/";
+                Xamarin.Essentials.DeviceStandIn.Output = DeviceActions.Enqueue;
                 _app = new App();
                 PhonePlatform.Start(_app);
                 PhonePlatform.Loop.RunUntil(() => (_app.MainPage as NavigationPage)?.RootPage is MainNavigationPage, TimeSpan.FromSeconds(60));
-                // The start's background sync is over when the server has had no call for a while.
-                for (int i = 0, calls = -1, quiet = 0; i < 60 && quiet < 3; i++)
-                {
-                    PhonePlatform.Loop.RunFor(TimeSpan.FromMilliseconds(500));
-                    quiet = TestServer.Log.Count == calls ? quiet + 1 : 0;
-                    calls = TestServer.Log.Count;
-                }
+                WaitForSync();
             }
             Reset();
         }
@@ -77,6 +78,19 @@ namespace BralaVik.Tests
             }
             LocalSettings.Credentials = null;
             Navigation.Navigate(0, 0);
+        }
+
+        /// <summary>
+        /// Lets the app run until its background sync is over: the server has had no call for a while.
+        /// </summary>
+        protected static void WaitForSync()
+        {
+            for (int i = 0, calls = -1, quiet = 0; i < 60 && quiet < 3; i++)
+            {
+                PhonePlatform.Loop.RunFor(TimeSpan.FromMilliseconds(500));
+                quiet = TestServer.Log.Count == calls ? quiet + 1 : 0;
+                calls = TestServer.Log.Count;
+            }
         }
 
         /// <summary>
@@ -133,7 +147,7 @@ namespace BralaVik.Tests
         protected void LogIn(string user, string password)
         {
             var login = LoginAction.SetIdentityAndLoadEssentialData(user, password, false);
-            PhonePlatform.Loop.RunUntil(() => login.IsCompleted || PhonePlatform.Dialogs.Top != null, TimeSpan.FromSeconds(60));
+            PhonePlatform.Loop.RunUntil(() => login.IsCompleted || _phone.Look().Dialog != null, TimeSpan.FromSeconds(60));
             Assert.True(login.IsCompleted, "the sign-in waits on:\n" + Screen());
             Assert.True(login.Result);
             // Notifications that need acknowledging pop up after a sign-in.
