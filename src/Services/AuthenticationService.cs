@@ -61,7 +61,7 @@ namespace BralaVik.Services
                 // this login then fails.
                 if (_currentUserLogin != SessionInfo.UserInfo.UserLogin)
                 {
-                    DataRepositoryService.WipeLoginTables();
+                    await DataRepositoryService.WipeLoginTables();
                 }
                 
                 if (loginResponse != null)
