@@ -148,7 +148,8 @@ namespace BralaVik.Tests
         {
             var login = LoginAction.SetIdentityAndLoadEssentialData(user, password, false);
             PhonePlatform.Loop.RunUntil(() => login.IsCompleted || _phone.Look().Dialog != null, TimeSpan.FromSeconds(60));
-            Assert.True(login.IsCompleted, "the sign-in waits on:\n" + Screen());
+            Assert.True(login.IsCompleted, "the sign-in waits on:\n" + Screen() + "\nthe app's errors:\n"
+                + string.Join("\n", Microsoft.AppCenter.Crashes.Crashes.TrackedErrors.Select(e => e.Key.Message)));
             Assert.True(login.Result);
             // Notifications that need acknowledging pop up after a sign-in.
             for (var i = 0; i < 5 && Screen().Contains("Ok, got it"); i++)

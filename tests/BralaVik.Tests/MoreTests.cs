@@ -136,7 +136,8 @@ namespace BralaVik.Tests
             Assert.False(LocalSettings.HasPIN);
             // A fresh install fetches its configuration again.
             Assert.Contains(TestServer.Log.Skip(calls), line => line.Contains("/main/config/get"));
-            Assert.Contains("Register to access extra features", Screen());
+            var home = Screen();
+            Assert.True(home.Contains("Register to access extra features"), home);
         }
     }
 }
