@@ -77,7 +77,8 @@ namespace BralaVik.Tests
                 TestPhone.Await(DataSyncService.GetInstance().Logout(true));
             }
             LocalSettings.Credentials = null;
-            Navigation.Navigate(0, 0);
+            // The pages are built anew for a logged-out phone with no PIN.
+            TestPhone.Await(Navigation.OnLogout());
         }
 
         /// <summary>

@@ -137,7 +137,7 @@ namespace BralaVik.Tests
             // A fresh install fetches its configuration again.
             Assert.Contains(TestServer.Log.Skip(calls), line => line.Contains("/main/config/get"));
             var home = Screen();
-            Assert.True(home.Contains("Register to access extra features"), home);
+            Assert.True(home.Contains("Register to access extra features"), home + string.Join("\n", Microsoft.AppCenter.Crashes.Crashes.TrackedErrors.Select(e => e.Key.Message + " " + e.Key.InnerException?.Message + " " + string.Join(";", e.Value.Select(v => v.Key + "=" + v.Value)))));
         }
     }
 }
