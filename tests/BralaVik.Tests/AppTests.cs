@@ -77,8 +77,10 @@ namespace BralaVik.Tests
                 TestPhone.Await(DataSyncService.GetInstance().Logout(true));
             }
             LocalSettings.Credentials = null;
-            // The pages are built anew for a logged-out phone with no PIN.
+            // The pages are built anew for a logged-out phone with no PIN, and the slide-out hears
+            // of it as the PIN page tells it, so that it offers Register again.
             TestPhone.Await(Navigation.OnLogout());
+            MessagingCenter.Send<object>("UserLoggedOutMessage", "UserLoggedOutMessage");
         }
 
         /// <summary>
@@ -143,6 +145,8 @@ namespace BralaVik.Tests
             var shot = _phone.Settle(TimeSpan.FromSeconds(10));
             Assert.True(shot.Dialog != null || PhonePlatform.Dialogs.Top != null, $"no dialog on the screen:\n{shot.Text}");
             _phone.Execute(button);
+            // The app's pop-up hands the answer on only after its closing animation.
+            PhonePlatform.Loop.RunFor(TimeSpan.FromMilliseconds(800));
         }
 
         protected void LogIn(string user, string password)

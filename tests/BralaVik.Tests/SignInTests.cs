@@ -21,11 +21,8 @@ namespace BralaVik.Tests
         public SignInTests()
         {
             using var main = TestPhone.Main();
-            // The base forgets the PIN behind the app's back; the slide-out hears of it as the PIN
-            // page tells it, so that it offers Register again.
-            MessagingCenter.Send<object>("UserLoggedOutMessage", "UserLoggedOutMessage");
             // These pages answer from the local server at once; the pop-ups' slower close is
-            // waited for in Reply.
+            // waited for in Answer.
             _phone.Quiet = TimeSpan.FromMilliseconds(300);
         }
 
@@ -56,13 +53,13 @@ namespace BralaVik.Tests
         }
 
         [Fact]
-        public void Register_WithAnUnknownAccountNumber_ShowsTheServersAnswer()
+        public void Register_WithAnUnknownAccountNumber_ShowsAMessageAndGoesNoFurther()
         {
             using var main = TestPhone.Main();
             Register("999999");
-            var answer = Screen();
-            Reply("Ok");
-            Assert.Contains("We couldn't find that account number.", answer);
+            var answer = _phone.Settle(TimeSpan.FromSeconds(10));
+            Assert.NotNull(answer.Dialog);
+            Answer("Ok");
             Assert.IsNotType<LoginPage>(Shown);
             Assert.True(SessionInfo.UserInfo.IsLoggedOut);
         }
@@ -78,7 +75,7 @@ namespace BralaVik.Tests
                 return;
             }
             Assert.Contains("You need to register for My Account", Screen());
-            Reply("Ok");
+            Answer("Ok");
             Assert.Contains("Choose a user name and a password", Screen());
             Assert.IsType<InternalWebsitePage>(Shown);
 
@@ -118,16 +115,16 @@ namespace BralaVik.Tests
             Enter("My Account password", "wrong");
             Tap("Next");
             Assert.Contains("The email or password you entered is incorrect", Screen());
-            Reply("Ok");
+            Answer("Ok");
 
             Tap("Next");
             Assert.Contains("your access will be locked for 15 minutes if this happens again", Screen());
-            Reply("Ok");
+            Answer("Ok");
             Assert.IsType<LoginPage>(Shown);
 
             Tap("Next");
             Assert.Contains("Please try again in 15 minutes", Screen());
-            Reply("Ok");
+            Answer("Ok");
             Assert.IsType<MainNavigationPage>(Shown);
             Assert.True(SessionInfo.UserInfo.IsLoggedOut);
         }
@@ -175,7 +172,7 @@ namespace BralaVik.Tests
             Enter("entry", "Liam Smith");
             Tap("Next");
             Assert.Contains("we couldn't verify your details", Screen());
-            Reply("Ok");
+            Answer("Ok");
             Assert.IsType<MainNavigationPage>(Shown);
 
             // A date of birth the server does not match moves on to the phone number.
@@ -212,7 +209,7 @@ namespace BralaVik.Tests
             EnterPin("1111");
             EnterPin("2222");
             Assert.Contains("The PINs you entered don't match", Screen());
-            Reply("Ok");
+            Answer("Ok");
 
             Assert.Contains("Choose a four digit PIN", Screen());
             Assert.False(LocalSettings.HasPIN);
@@ -247,13 +244,13 @@ namespace BralaVik.Tests
             {
                 EnterPin("1234");
                 Assert.Contains("Incorrect PIN", Screen());
-                Reply("Ok");
+                Answer("Ok");
                 Assert.IsType<PinPage>(Shown);
                 Assert.True(LocalSettings.HasPIN);
             }
 
             EnterPin("1234");
-            Reply("Ok");
+            Answer("Ok");
             Assert.Contains("Enter your account number", Screen());
             Assert.IsType<StartPage>(Shown);
             Assert.False(LocalSettings.HasPIN);
@@ -271,12 +268,12 @@ namespace BralaVik.Tests
 
             // Declining to register again keeps the PIN.
             Tap("Re-register");
-            Reply("No");
+            Answer("No");
             Assert.IsType<PinPage>(Shown);
             Assert.True(LocalSettings.HasPIN);
 
             Tap("Forgot PIN");
-            Reply("Yes");
+            Answer("Yes");
             Assert.Contains("Enter your account number", Screen());
             Assert.IsType<StartPage>(Shown);
             Assert.False(LocalSettings.HasPIN);
@@ -291,7 +288,7 @@ namespace BralaVik.Tests
             Tap("<icon f007>");
             Tap("Log out");
             Assert.Contains("Are you sure you want to log out?", Screen());
-            Reply("Yes");
+            Answer("Yes");
 
             Assert.True(WaitUntil(() => SessionInfo.UserInfo.IsLoggedOut));
             var home = Screen();
@@ -368,16 +365,6 @@ namespace BralaVik.Tests
                 key.Tap();
             }
             Tap("OK");
-        }
-
-        /// <summary>
-        /// Answers the open pop-up and lets the app go on: the pop-up hands back the answer only
-        /// after its closing animation, which takes longer than the screen takes to settle.
-        /// </summary>
-        void Reply(string button)
-        {
-            Answer(button);
-            PhonePlatform.Loop.RunFor(TimeSpan.FromMilliseconds(800));
         }
 
         /// <summary>

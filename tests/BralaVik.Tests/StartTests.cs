@@ -61,6 +61,8 @@ namespace BralaVik.Tests
             using var main = TestPhone.Main();
             var types = typeof(App).Assembly.GetTypes()
                 .Where(t => !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
+                // A second main page would take the app's navigation over from the one on show.
+                .Where(t => t != typeof(MainNavigationPage))
                 .Where(t => (t.Namespace == "BralaVik.Pages" && typeof(Page).IsAssignableFrom(t))
                     || (t.Namespace == "BralaVik.Components" && typeof(View).IsAssignableFrom(t)))
                 .ToList();
