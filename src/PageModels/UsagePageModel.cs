@@ -839,9 +839,9 @@ namespace BralaVik.PageModels
 					break;
 
 				case UsageChartData.ChartPeriod.Week:
-					// Steps back to Monday, since DayOfWeek counts Monday as 1. For example,
-					// Wednesday (3) moves back 2 days, and the label spans Monday to Sunday.
-					var start = dateTime.AddDays(((int)dateTime.DayOfWeek - 1) * -1);
+					// Steps back to Monday, since DayOfWeek counts Monday as 1 and Sunday as 0. For
+					// example, Wednesday (3) moves back 2 days, Sunday 6, and the label spans Monday to Sunday.
+					var start = dateTime.AddDays(-(((int)dateTime.DayOfWeek + 6) % 7));
 
 					var firstDayOfWeekText = DateUtil.ToShortString(start, string.Empty);
 					var lastDayOfWeekText = DateUtil.ToShortString(start.AddDays(6), string.Empty);
