@@ -1,0 +1,122 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using BralaVik.Actions;
+using BralaVik.Phone.Platform;
+using BralaVik.Services;
+using Xunit;
+
+namespace BralaVik.Tests
+{
+    /// <summary>
+    /// Notifications: the pop-ups of those needing acknowledgement, the history behind the bell and
+    /// a notification's detail.
+    /// </summary>
+    public class NotificationTests : AppTests
+    {
+        [Fact]
+        public void PopUp_ShowsANotificationNeedingAcknowledgement_Once()
+        {
+            using var main = TestPhone.Main();
+            // The server keeps an acknowledgement for good, so only the first sign-in of Olivia
+            // against this server (in whichever test) can show her pop-up.
+            var pending = !Acknowledged(Olivia, OliviaPassword, "N-1004");
+            var login = LoginAction.SetIdentityAndLoadEssentialData(Olivia, OliviaPassword, false);
+            TestPhone.Await(login);
+            Assert.True(login.Result);
+            WaitForSync();
+            if (pending)
+            {
+                var popUp = Screen();
+                Assert.Single(_app.MainPage.Navigation.ModalStack);
+                Assert.Contains("Your bill is overdue", popUp);
+                Assert.Contains("12 Banksia Street,", popUp);
+                Tap("Ok, got it");
+                Assert.DoesNotContain("Your bill is overdue", Screen());
+            }
+            Assert.Empty(_app.MainPage.Navigation.ModalStack);
+            Assert.True(Acknowledged(Olivia, OliviaPassword, "N-1004"));
+
+            // Two more notification refreshes (as on push notifications) fetch both pages of her
+            // notifications again.
+            PushNotificationArrives();
+            PushNotificationArrives();
+            Assert.Empty(_app.MainPage.Navigation.ModalStack);
+            Assert.DoesNotContain("Ok, got it", Screen());
+        }
+
+        [Fact]
+        public void Bell_ListsFiltersAndShowsTheNotifications_AndMarksThemRead()
+        {
+            using var main = TestPhone.Main();
+            LogIn(Ava, AvaPassword);
+            PushNotificationArrives();
+            Assert.True(Navigation.HasUnreadNotifications);
+            Tap("<icon f0f3>");
+            var all = Screen();
+            Assert.Contains("Showing 3 out of 3 (3 unread)", all);
+            Assert.Contains("Hot afternoon ahead", all);
+            Assert.Contains("Peak allowance exceeded", all);
+            Assert.Contains("Your new bill is ready", all);
+
+            TapWhere("Show all notifications");
+            Answer("Usage notifications");
+            var usage = Screen();
+            Assert.Contains("Showing 2 out of 3 (3 unread)", usage);
+            Assert.DoesNotContain("Your new bill is ready", usage);
+
+            TapWhere("item");
+            var detail = Screen();
+            Assert.Contains("Notification details", detail);
+            Assert.Contains("Pre-cool your home before 4pm to stay within your peak allowance.", detail);
+            _phone.Execute("back");
+            Assert.Contains("Showing 2 out of 3 (2 unread)", Screen());
+
+            Tap("as read");
+            Assert.Matches(@"Showing 2 out of 3\s", Screen());
+            Assert.False(Navigation.HasUnreadNotifications);
+        }
+
+        /// <summary>
+        /// The app handles a push notification: it refreshes its notifications (and outages).
+        /// </summary>
+        void PushNotificationArrives()
+        {
+            ((NotificationService)NotificationService.GetInstance()).HandleReceivedPushNotification();
+            WaitForSync();
+        }
+
+        /// <summary>
+        /// Taps the first view on the screen whose description contains <paramref name="text"/>.
+        /// </summary>
+        void TapWhere(string text)
+        {
+            var shot = _phone.Settle(TimeSpan.FromSeconds(10));
+            var item = shot.Items.FirstOrDefault(i => i.Description != null && i.Description.Contains(text));
+            Assert.True(item != null, $"no \"{text}\" on the screen:\n{shot.Text}");
+            item.Tap();
+        }
+
+        /// <summary>
+        /// Whether the server has the customer's notification as acknowledged (its own answer).
+        /// </summary>
+        static bool Acknowledged(string user, string password, string notification)
+        {
+            using var server = new HttpClient { BaseAddress = new Uri(TestServer.Url) };
+            var login = Ask(server, "/main/auth/login", new { UserName = user, Password = password });
+            server.DefaultRequestHeaders.Add("Auth-Token", (string)login["Token"]);
+            var history = Ask(server, "/notification/history", new { DeviceId = "tests" });
+            return history["Notifications"].AsArray().Single(n => (string)n["Id"] == notification)["AcknowledgementDateTime"] != null;
+        }
+
+        static JsonNode Ask(HttpClient server, string path, object body) => Task.Run(async () =>
+        {
+            var answer = await server.PostAsync(path, JsonContent.Create(body));
+            answer.EnsureSuccessStatusCode();
+            return JsonNode.Parse(await answer.Content.ReadAsStringAsync());
+        }).Result;
+    }
+}
