@@ -285,27 +285,10 @@ namespace BralaVik.Tests
             (double)Post("/billing/balance", new { }).AsArray().Single(b => (string)b["AccountNumber"] == OliviaAccount)["Balance"];
 
         /// <summary>
-        /// The server's answer to a call, made as the credit customer (signed in apart from the app)
-        /// unless <paramref name="signedIn"/> is false.
+        /// The server's answer to a call, made as the credit customer unless <paramref name="signedIn"/> is false.
         /// </summary>
-        static JsonNode Post(string path, object body, bool signedIn = true)
-        {
-            using var client = new HttpClient();
-            if (signedIn)
-            {
-                var login = Send(client, "/main/auth/login", new { UserName = Olivia, Password = OliviaPassword });
-                client.DefaultRequestHeaders.Add("Auth-Token", (string)login["Token"]);
-            }
-            return Send(client, path, body);
-        }
-
-        static JsonNode Send(HttpClient client, string path, object body)
-        {
-            var content = new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json");
-            var response = client.PostAsync(TestServer.Url + path, content).GetAwaiter().GetResult();
-            response.EnsureSuccessStatusCode();
-            return JsonNode.Parse(response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
-        }
+        static JsonNode Post(string path, object body, bool signedIn = true) =>
+            TestServer.Ask(signedIn ? Olivia : null, OliviaPassword, path, body);
 
         static JsonNode Get(string path)
         {

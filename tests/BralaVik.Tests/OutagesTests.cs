@@ -35,7 +35,7 @@ namespace BralaVik.Tests
             Enter("Search by location or region", "");
 
             LogIn(Liam, LiamPassword);
-            var areas = Data["customers"].AsArray().Single(c => (string)c["UserName"] == Liam)["Accounts"].AsArray()
+            var areas = TestServer.Data["customers"].AsArray().Single(c => (string)c["UserName"] == Liam)["Accounts"].AsArray()
                 .SelectMany(a => a["Properties"].AsArray()).Select(p => (string)p["Area"]).ToList();
             Tab("Outages");
             Tap("Outages");
@@ -65,7 +65,7 @@ namespace BralaVik.Tests
             Tap("Make a claim");
             var claim = Screen();
             Assert.Contains($"web page: {TestServer.Url}/main/web/MakeAClaim", claim);
-            Assert.Contains((string)Data["pages"]["MakeAClaim"]["Body"], claim);
+            Assert.Contains((string)TestServer.Data["pages"]["MakeAClaim"]["Body"], claim);
 
             _phone.Execute("back");
             _phone.Execute("back");
@@ -83,7 +83,7 @@ namespace BralaVik.Tests
         public void ReportFault_DialsTheContactsNumbers_AndSendsTheOnlineReport()
         {
             using var main = TestPhone.Main();
-            var contacts = Data["contacts"].AsArray();
+            var contacts = TestServer.Data["contacts"].AsArray();
             string Number(string name) => (string)contacts.First(c => ((string)c["Name"]).ToLower().Contains(name))["Value"];
             Tab("Outages");
             Tap("Report fault");
@@ -105,7 +105,7 @@ namespace BralaVik.Tests
         public void OutageTips_ShowTheServersCategoriesAndTheirTips()
         {
             using var main = TestPhone.Main();
-            var tips = Data["outageTips"];
+            var tips = TestServer.Data["outageTips"];
             Tab("Outages");
             Tap("Tips");
             foreach (var category in tips["OutageTipCategories"].AsArray().OrderBy(c => (int)c["Order"]))
@@ -130,23 +130,10 @@ namespace BralaVik.Tests
             Assert.Equal(new[] { $"[browser] (in app) {TestServer.Url}/main/web/EmergencyWA" }, Opened(() => Tap("Official website")));
         }
 
-        static readonly JsonNode Data = JsonNode.Parse(File.ReadAllText(Path.Combine(Root(), "stubs", "Server", "data.json")),
-            documentOptions: new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip });
-
         /// <summary>
         /// The server's outages (their fix times lie ahead while the tests run).
         /// </summary>
-        static readonly List<JsonNode> Outages = Data["outages"].AsArray().ToList();
-
-        static string Root()
-        {
-            var root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "BralaVik.sln")))
-            {
-                root = Path.GetDirectoryName(root);
-            }
-            return root;
-        }
+        static readonly List<JsonNode> Outages = TestServer.Data["outages"].AsArray().ToList();
 
         static string Heading(JsonNode outage) => $"{outage["OutageType"]} outage - {outage["ServiceArea"]}";
 

@@ -61,7 +61,7 @@ namespace BralaVik.Tests
         public void BuyPower_AmountOutsideTheLimits_ShowsTheLimitAndStartsNoPayment()
         {
             using var main = TestPhone.Main();
-            var limits = Data["paymentConfig"];
+            var limits = TestServer.Data["paymentConfig"];
             var min = (decimal)limits["MinimalPaymentAmountPrepaid"];
             var max = (decimal)limits["MaximumPaymentAmountPrepaid"];
             LogIn(Liam, LiamPassword);
@@ -100,7 +100,7 @@ namespace BralaVik.Tests
             var days = Math.Round((double)server["DaysRemaining"]);
             Assert.Contains($"(Estimated days remaining / <icon f05a> / {days})", screen);
             Tap($"Estimated days remaining / <icon f05a> / {days}");
-            Assert.Contains((string)Data["strings"]["PrePaid_EstimatedDaysTooltip"], Screen());
+            Assert.Contains((string)TestServer.Data["strings"]["PrePaid_EstimatedDaysTooltip"], Screen());
             Answer("Ok");
         }
 
@@ -135,26 +135,11 @@ namespace BralaVik.Tests
             Assert.Matches(@"Amount paid: +\$ *" + Regex.Escape(Amount((decimal)amount)), pdf);
         }
 
-        static readonly JsonNode Data = JsonNode.Parse(File.ReadAllText(Path.Combine(Root(), "stubs", "Server", "data.json")),
-            documentOptions: new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip });
-
         /// <summary>
         /// Liam's prepaid account in the server's data.
         /// </summary>
-        static readonly JsonNode Account = Data["customers"].AsArray().SelectMany(c => c["Accounts"].AsArray())
+        static readonly JsonNode Account = TestServer.Data["customers"].AsArray().SelectMany(c => c["Accounts"].AsArray())
             .Single(a => (string)a["AccountNumber"] == LiamAccount);
-
-        static string _token;
-
-        static string Root()
-        {
-            var root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "BralaVik.sln")))
-            {
-                root = Path.GetDirectoryName(root);
-            }
-            return root;
-        }
 
         static string Amount(decimal amount) => amount.ToString("0.00", CultureInfo.InvariantCulture);
 
@@ -215,21 +200,6 @@ namespace BralaVik.Tests
         /// <summary>
         /// The server's own answer to prepaid/balance for Liam's account, asked for outside the app.
         /// </summary>
-        static JsonNode ServerBalance()
-        {
-            using var client = new HttpClient { BaseAddress = new Uri(TestServer.Url) };
-            JsonNode Post(string path, object body)
-            {
-                var request = new HttpRequestMessage(HttpMethod.Post, path)
-                {
-                    Content = new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json")
-                };
-                request.Headers.Add("Auth-Token", _token ?? "");
-                using var response = client.Send(request);
-                return JsonNode.Parse(response.Content.ReadAsStream());
-            }
-            _token ??= (string)Post("/main/auth/login", new { UserName = Liam, Password = LiamPassword })["Token"];
-            return Post("/prepaid/balance", new { AccountNumber = LiamAccount });
-        }
+        static JsonNode ServerBalance() => TestServer.Ask(Liam, LiamPassword, "/prepaid/balance", new { AccountNumber = LiamAccount });
     }
 }

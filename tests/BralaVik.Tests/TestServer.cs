@@ -5,7 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Json;
 using System.Net.Sockets;
+using System.Text.Json.Nodes;
 using System.Threading;
 
 namespace BralaVik.Tests
@@ -24,6 +26,49 @@ namespace BralaVik.Tests
         /// </summary>
         public static readonly ConcurrentQueue<string> Log = new ConcurrentQueue<string>();
 
+        /// <summary>
+        /// The checkout's folder, which holds BralaVik.sln.
+        /// </summary>
+        public static string Root
+        {
+            get
+            {
+                var root = AppContext.BaseDirectory;
+                while (!File.Exists(Path.Combine(root, "BralaVik.sln")))
+                {
+                    root = Path.GetDirectoryName(root);
+                }
+                return root;
+            }
+        }
+
+        /// <summary>
+        /// The server's data file, as it starts from.
+        /// </summary>
+        public static readonly JsonNode Data = JsonNode.Parse(File.ReadAllText(Path.Combine(Root, "stubs", "Server", "data.json")));
+
+        /// <summary>
+        /// The server's answer to a call, made apart from the app: signed in as <paramref name="user"/>
+        /// unless it is null.
+        /// </summary>
+        public static JsonNode Ask(string user, string password, string path, object body = null)
+        {
+            using var client = new HttpClient { BaseAddress = new Uri(Url) };
+            if (user != null)
+            {
+                var login = Post(client, "/main/auth/login", new { UserName = user, Password = password });
+                client.DefaultRequestHeaders.Add("Auth-Token", (string)login["Token"]);
+            }
+            return Post(client, path, body ?? new { });
+        }
+
+        static JsonNode Post(HttpClient client, string path, object body)
+        {
+            var response = client.PostAsync(path, JsonContent.Create(body)).GetAwaiter().GetResult();
+            response.EnsureSuccessStatusCode();
+            return JsonNode.Parse(response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
+        }
+
         public static void Ensure()
         {
             if (_process != null)
@@ -31,12 +76,7 @@ namespace BralaVik.Tests
                 return;
             }
 
-            var root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "BralaVik.sln")))
-            {
-                root = Path.GetDirectoryName(root);
-            }
-            var server = Directory.GetFiles(Path.Combine(root, "stubs", "Server", "bin"), "BralaVik.Server.dll", SearchOption.AllDirectories)
+            var server = Directory.GetFiles(Path.Combine(Root, "stubs", "Server", "bin"), "BralaVik.Server.dll", SearchOption.AllDirectories)
                 .OrderByDescending(File.GetLastWriteTimeUtc).First();
 
             var listener = new TcpListener(IPAddress.Loopback, 0);

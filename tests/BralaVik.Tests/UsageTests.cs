@@ -32,7 +32,7 @@ namespace BralaVik.Tests
             var hourly = Readings(Olivia, OliviaPassword, consumer, "Hourly");
             var daily = Readings(Olivia, OliviaPassword, consumer, "Daily");
             var monthly = Readings(Olivia, OliviaPassword, consumer, "Monthly");
-            var cycle = Ask(Olivia, OliviaPassword, "/usage/stats/forecast", new { AccountNumber = OliviaAccount })[0];
+            var cycle = TestServer.Ask(Olivia, OliviaPassword, "/usage/stats/forecast", new { AccountNumber = OliviaAccount })[0];
             LogIn(Olivia, OliviaPassword);
             Tab("Usage");
             Tap("Usage");
@@ -110,7 +110,7 @@ namespace BralaVik.Tests
             Tab("Usage");
             Tap("MilaTro");
             var screen = Screen();
-            var state = (string)Ask(Ava, AvaPassword, "/billing/milatro/dashboard")[0]["Type"];
+            var state = (string)TestServer.Ask(Ava, AvaPassword, "/billing/milatro/dashboard")[0]["Type"];
 
             AssertShows(screen, $"Allowance: {allowance} unit");
             AssertShows(screen, state switch
@@ -162,7 +162,7 @@ namespace BralaVik.Tests
         public void MilaTroAllowance_ListsTheLedgerNewestFirstAndTheDiscountLevel()
         {
             using var main = TestPhone.Main();
-            var ledger = Ask(Ava, AvaPassword, "/billing/milatro/ledger")[0];
+            var ledger = TestServer.Ask(Ava, AvaPassword, "/billing/milatro/ledger")[0];
             LogIn(Ava, AvaPassword);
             Tab("Usage");
             Tap("Allowance");
@@ -222,7 +222,7 @@ namespace BralaVik.Tests
         public void ApplianceCalculator_SharesFollowWattsQuantityAndHours()
         {
             using var main = TestPhone.Main();
-            var help = Ask(null, null, "/main/help/appliances");
+            var help = TestServer.Ask(null, null, "/main/help/appliances");
             JsonNode Appliance(string id) => help["Appliances"].AsArray().First(a => (string)a["Id"] == id);
             LogIn(Olivia, OliviaPassword);
             Tab("Usage");
@@ -257,8 +257,8 @@ namespace BralaVik.Tests
         public void Tips_ShowEachCategorysApplianceTipsForTheContract()
         {
             using var main = TestPhone.Main();
-            var help = Ask(null, null, "/main/help/appliances");
-            var tips = Ask(null, null, "/main/help/energytips").AsArray();
+            var help = TestServer.Ask(null, null, "/main/help/appliances");
+            var tips = TestServer.Ask(null, null, "/main/help/energytips").AsArray();
             var contract = (string)Property(Olivia, OliviaPassword)["ContractType"];
             LogIn(Olivia, OliviaPassword);
             Tab("Usage");
@@ -292,37 +292,15 @@ namespace BralaVik.Tests
         readonly record struct Reading(double Usage, double Buyback);
 
         /// <summary>
-        /// The server's answer to a call, asked with the customer's own sign-in (none for a
-        /// customer of null).
-        /// </summary>
-        static JsonNode Ask(string user, string password, string path, object body = null)
-        {
-            using var client = new HttpClient { BaseAddress = new Uri(TestServer.Url) };
-            if (user != null)
-            {
-                var login = Post(client, "/main/auth/login", new { UserName = user, Password = password });
-                client.DefaultRequestHeaders.Add("Auth-Token", (string)login["Token"]);
-            }
-            return Post(client, path, body ?? new { });
-        }
-
-        static JsonNode Post(HttpClient client, string path, object body)
-        {
-            var response = client.PostAsync(path, JsonContent.Create(body)).GetAwaiter().GetResult();
-            response.EnsureSuccessStatusCode();
-            return JsonNode.Parse(response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
-        }
-
-        /// <summary>
         /// The property of the customer's account that the app opens on after a sign-in (the first).
         /// </summary>
-        static JsonNode Property(string user, string password) => Ask(user, password, "/billing/account/get")[0]["Properties"][0];
+        static JsonNode Property(string user, string password) => TestServer.Ask(user, password, "/billing/account/get")[0]["Properties"][0];
 
         static JsonNode Plan(string user, string password, string code) =>
-            Ask(user, password, "/billing/plan/get").AsArray().First(p => (string)p["PlanCode"] == code);
+            TestServer.Ask(user, password, "/billing/plan/get").AsArray().First(p => (string)p["PlanCode"] == code);
 
         static Dictionary<DateTime, Reading> Readings(string user, string password, string consumer, string resolution) =>
-            Ask(user, password, "/usage/get", new { ConsumerNumber = consumer, Resolution = resolution })["UsageList"].AsArray()
+            TestServer.Ask(user, password, "/usage/get", new { ConsumerNumber = consumer, Resolution = resolution })["UsageList"].AsArray()
                 .ToDictionary(r => (DateTime)r["AggregateDate"], r => new Reading((double)r["Usage"], (double?)r["Buyback"] ?? 0));
 
         // ----- what the screen shows -----
