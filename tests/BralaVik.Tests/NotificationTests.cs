@@ -17,31 +17,27 @@ namespace BralaVik.Tests
     /// </summary>
     public class NotificationTests : AppTests
     {
+        const string Chloe = "chloe.bennett@example.com";
+
         [Fact]
         public void PopUp_ShowsANotificationNeedingAcknowledgement_Once()
         {
             using var main = TestPhone.Main();
-            // The server keeps an acknowledgement for good, so only the first sign-in of Olivia
-            // against this server (in whichever test) can show her pop-up.
-            var pending = !Acknowledged(Olivia, OliviaPassword, "N-1004");
-            var login = LoginAction.SetIdentityAndLoadEssentialData(Olivia, OliviaPassword, false);
+            // Chloe signs in only here: the server keeps an acknowledgement for good.
+            var login = LoginAction.SetIdentityAndLoadEssentialData(Chloe, "Notice#42", false);
             TestPhone.Await(login);
             Assert.True(login.Result);
             WaitForSync();
-            if (pending)
-            {
-                var popUp = Screen();
-                Assert.Single(_app.MainPage.Navigation.ModalStack);
-                Assert.Contains("Your bill is overdue", popUp);
-                Assert.Contains("12 Banksia Street,", popUp);
-                Tap("Ok, got it");
-                Assert.DoesNotContain("Your bill is overdue", Screen());
-            }
+            var popUp = Screen();
+            Assert.Single(_app.MainPage.Navigation.ModalStack);
+            Assert.Contains("Meter replacement", popUp);
+            Assert.Contains("31 Tuart Road,", popUp);
+            Tap("Ok, got it");
+            Assert.DoesNotContain("Meter replacement", Screen());
             Assert.Empty(_app.MainPage.Navigation.ModalStack);
-            Assert.True(Acknowledged(Olivia, OliviaPassword, "N-1004"));
+            Assert.True(Acknowledged(Chloe, "Notice#42", "N-1201"));
 
-            // Two more notification refreshes (as on push notifications) fetch both pages of her
-            // notifications again.
+            // Two more notification refreshes (as on push notifications) fetch her notifications again.
             PushNotificationArrives();
             PushNotificationArrives();
             Assert.Empty(_app.MainPage.Navigation.ModalStack);
@@ -103,20 +99,8 @@ namespace BralaVik.Tests
         /// <summary>
         /// Whether the server has the customer's notification as acknowledged (its own answer).
         /// </summary>
-        static bool Acknowledged(string user, string password, string notification)
-        {
-            using var server = new HttpClient { BaseAddress = new Uri(TestServer.Url) };
-            var login = Ask(server, "/main/auth/login", new { UserName = user, Password = password });
-            server.DefaultRequestHeaders.Add("Auth-Token", (string)login["Token"]);
-            var history = Ask(server, "/notification/history", new { DeviceId = "tests" });
-            return history["Notifications"].AsArray().Single(n => (string)n["Id"] == notification)["AcknowledgementDateTime"] != null;
-        }
-
-        static JsonNode Ask(HttpClient server, string path, object body) => Task.Run(async () =>
-        {
-            var answer = await server.PostAsync(path, JsonContent.Create(body));
-            answer.EnsureSuccessStatusCode();
-            return JsonNode.Parse(await answer.Content.ReadAsStringAsync());
-        }).Result;
+        static bool Acknowledged(string user, string password, string notification) =>
+            TestServer.Ask(user, password, "/notification/history", new { DeviceId = "tests" })["Notifications"].AsArray()
+                .Single(n => (string)n["Id"] == notification)["AcknowledgementDateTime"] != null;
     }
 }
