@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using BralaVik.Actions;
 using BralaVik.Pages;
@@ -9,6 +12,7 @@ using BralaVik.Phone.Platform;
 using BralaVik.Phone.Screen;
 using BralaVik.Services;
 using BralaVik.Services.Interfaces;
+using Syncfusion.SfPdfViewer.XForms;
 using Xamarin.Forms;
 using Xunit;
 
@@ -107,10 +111,17 @@ namespace BralaVik.Tests
         /// <summary>
         /// Taps the first view on the screen whose description ends with <paramref name="label"/>.
         /// </summary>
-        protected void Tap(string label)
+        protected void Tap(string label) => TapFirst(description => description.EndsWith(label), label);
+
+        /// <summary>
+        /// Taps the first view on the screen whose description contains <paramref name="text"/>.
+        /// </summary>
+        protected void TapWhere(string text) => TapFirst(description => description.Contains(text), text);
+
+        void TapFirst(Func<string, bool> matches, string label)
         {
             var shot = _phone.Settle(TimeSpan.FromSeconds(10));
-            var item = shot.Items.FirstOrDefault(i => i.Description != null && i.Description.EndsWith(label));
+            var item = shot.Items.FirstOrDefault(i => i.Description != null && matches(i.Description));
             Assert.True(item != null, $"no \"{label}\" on the screen:\n{shot.Text}");
             item.Tap();
         }
@@ -148,6 +159,35 @@ namespace BralaVik.Tests
             // The app's pop-up hands the answer on only after its closing animation.
             PhonePlatform.Loop.RunFor(TimeSpan.FromMilliseconds(800));
         }
+
+        /// <summary>
+        /// Lets the app run until the screen shows <paramref name="text"/>.
+        /// </summary>
+        protected string WaitFor(string text)
+        {
+            PhonePlatform.Loop.RunUntil(() => _phone.Look().Text.Contains(text), TimeSpan.FromSeconds(45));
+            var screen = Screen();
+            Assert.True(screen.Contains(text), screen);
+            return screen;
+        }
+
+        /// <summary>
+        /// The text of the PDF document on show in the app's PDF viewer.
+        /// </summary>
+        protected string PdfOnShow()
+        {
+            WaitFor("SfPdfViewer: document");
+            var viewer = Descendants(_phone.Settle().Page).OfType<SfPdfViewer>().Single();
+            var stream = viewer.InputFileStream;
+            stream.Position = 0;
+            using var copy = new MemoryStream();
+            stream.CopyTo(copy);
+            stream.Position = 0;
+            return Encoding.ASCII.GetString(copy.ToArray());
+        }
+
+        static IEnumerable<Element> Descendants(Element element) =>
+            new[] { element }.Concat(element.LogicalChildren.OfType<Element>().SelectMany(Descendants));
 
         protected void LogIn(string user, string password)
         {

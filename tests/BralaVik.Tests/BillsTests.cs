@@ -1,15 +1,11 @@
 using System;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Text;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using BralaVik.Components;
 using BralaVik.Pages;
-using Syncfusion.SfPdfViewer.XForms;
 using Xamarin.Forms;
 using Xunit;
 
@@ -143,7 +139,7 @@ namespace BralaVik.Tests
             Assert.Equal(list, string.Join("", Regex.Matches(screen, @"Bill issued  \S+").Select(m => m.Value)));
 
             _phone.Settle().Items.First(i => i.Description == "item").Tap();
-            var pdf = Pdf();
+            var pdf = PdfOnShow();
             Assert.Contains($"(Statement {(long)statements[0]["StatementId"]}   Account {OliviaAccount})", pdf);
         }
 
@@ -260,23 +256,6 @@ namespace BralaVik.Tests
             Assert.True(line != null, "no notification setting reached the server");
             return line.Substring(line.IndexOf('{'));
         }
-
-        /// <summary>
-        /// The text of the PDF document on the screen.
-        /// </summary>
-        string Pdf()
-        {
-            var viewer = Descendants(_phone.Settle().Page).OfType<SfPdfViewer>().Single();
-            var stream = viewer.InputFileStream;
-            stream.Position = 0;
-            using var copy = new MemoryStream();
-            stream.CopyTo(copy);
-            stream.Position = 0;
-            return Encoding.ASCII.GetString(copy.ToArray());
-        }
-
-        static System.Collections.Generic.IEnumerable<Element> Descendants(Element element) =>
-            new[] { element }.Concat(element.LogicalChildren.OfType<Element>().SelectMany(Descendants));
 
         static string Money(double amount) =>
             "$" + Math.Abs(amount).ToString("#,0.00", CultureInfo.InvariantCulture) + (amount < 0 ? " CR" : "");

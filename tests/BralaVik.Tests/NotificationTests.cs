@@ -1,9 +1,5 @@
 using System;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Json;
-using System.Text.Json.Nodes;
-using System.Threading.Tasks;
 using BralaVik.Actions;
 using BralaVik.Phone.Platform;
 using BralaVik.Services;
@@ -83,17 +79,6 @@ namespace BralaVik.Tests
         {
             ((NotificationService)NotificationService.GetInstance()).HandleReceivedPushNotification();
             WaitForSync();
-        }
-
-        /// <summary>
-        /// Taps the first view on the screen whose description contains <paramref name="text"/>.
-        /// </summary>
-        void TapWhere(string text)
-        {
-            var shot = _phone.Settle(TimeSpan.FromSeconds(10));
-            var item = shot.Items.FirstOrDefault(i => i.Description != null && i.Description.Contains(text));
-            Assert.True(item != null, $"no \"{text}\" on the screen:\n{shot.Text}");
-            item.Tap();
         }
 
         /// <summary>

@@ -1,13 +1,8 @@
 using System;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
-using BralaVik.PageModels;
 using BralaVik.Phone.Platform;
 using BralaVik.Services;
 using Xamarin.Forms;
@@ -175,27 +170,6 @@ namespace BralaVik.Tests
         }
 
         int PaymentsStarted() => TestServer.Log.Count(line => line.Contains("POST /payment/prepaid "));
-
-        /// <summary>
-        /// Lets the app run until the screen shows <paramref name="text"/>.
-        /// </summary>
-        string WaitFor(string text)
-        {
-            PhonePlatform.Loop.RunUntil(() => _phone.Look().Text.Contains(text), TimeSpan.FromSeconds(45));
-            var screen = Screen();
-            Assert.True(screen.Contains(text), screen);
-            return screen;
-        }
-
-        /// <summary>
-        /// The text of the PDF document on show in the app's PDF viewer.
-        /// </summary>
-        string PdfOnShow()
-        {
-            WaitFor("SfPdfViewer: document");
-            var viewer = Assert.IsType<PdfSfViewerPageModel>(((NavigationPage)_app.MainPage).CurrentPage.BindingContext);
-            return File.ReadAllText(Assert.IsType<FileStream>(viewer.PdfStream).Name, Encoding.ASCII);
-        }
 
         /// <summary>
         /// The server's own answer to prepaid/balance for Liam's account, asked for outside the app.

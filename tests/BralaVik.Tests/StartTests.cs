@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
 using System.Net.Http;
-using System.Net.Http.Json;
 using System.Reflection;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
-using System.Threading.Tasks;
 using BralaVik.Data;
 using BralaVik.Helpers;
 using BralaVik.Pages;
@@ -99,7 +97,7 @@ namespace BralaVik.Tests
             using (var server = new HttpClient { BaseAddress = new Uri(TestServer.Url) })
             {
                 server.DefaultRequestHeaders.Add("Auth-Token", SessionInfo.UserInfo.AuthToken);
-                Ask(server, "/main/auth/logout", new { });
+                TestServer.Ask(server, "/main/auth/logout", new { });
             }
             Expire<BillingBalanceDataSyncService>();
 
@@ -151,14 +149,14 @@ namespace BralaVik.Tests
             LogIn(Olivia, OliviaPassword);
             WaitForSync();
             var credit = Screen();
-            using (var server = SignedIn(Olivia, OliviaPassword))
+            using (var server = TestServer.SignedIn(Olivia, OliviaPassword))
             {
-                var forecast = Ask(server, "/usage/stats/forecast", new { AccountNumber = "201456" })[0];
-                var days = Ask(server, "/usage/get", new { ConsumerNumber = "80020011223", Resolution = "Daily" })["UsageList"].AsArray();
+                var forecast = TestServer.Ask(server, "/usage/stats/forecast", new { AccountNumber = "201456" })[0];
+                var days = TestServer.Ask(server, "/usage/get", new { ConsumerNumber = "80020011223", Resolution = "Daily" })["UsageList"].AsArray();
                 var period = days.Where(d => Day(d["AggregateDate"]) >= Day(forecast["CycleStartDate"]) && Day(d["AggregateDate"]) <= Day(forecast["CycleEndDate"])).ToList();
                 var yesterday = days.Last();
-                var balance = Ask(server, "/billing/balance", new { })[0];
-                var outage = Ask(server, "/outages/api/Outages", new { })["Result"]["Outages"].AsArray().First(o => (string)o["ServiceArea"] == "Greenfield");
+                var balance = TestServer.Ask(server, "/billing/balance", new { })[0];
+                var outage = TestServer.Ask(server, "/outages/api/Outages", new { })["Result"]["Outages"].AsArray().First(o => (string)o["ServiceArea"] == "Greenfield");
 
                 AssertTile(credit, "Outage", (string)outage["OutageType"], "Greenfield");
                 AssertTile(credit, "Usage", Units(period.Sum(d => (double)d["Usage"])), "Current bill period");
@@ -175,9 +173,9 @@ namespace BralaVik.Tests
             LogIn(Liam, LiamPassword);
             WaitForSync();
             var prepaid = Screen();
-            using (var server = SignedIn(Liam, LiamPassword))
+            using (var server = TestServer.SignedIn(Liam, LiamPassword))
             {
-                var meter = Ask(server, "/prepaid/balance", new { AccountNumber = "302789" });
+                var meter = TestServer.Ask(server, "/prepaid/balance", new { AccountNumber = "302789" });
                 AssertTile(prepaid, "Meter balance", $"${(double)meter["AccountBalance"]:F2}");
                 AssertTile(prepaid, "Cost", $"{(double)meter["PreviousDayCost"]:F2}", "Yesterday");
             }
@@ -316,40 +314,11 @@ namespace BralaVik.Tests
             Assert.DoesNotContain(step, Screen());
         }
 
-        /// <summary>
-        /// Taps the first view on the screen whose description contains <paramref name="text"/>.
-        /// </summary>
-        void TapWhere(string text)
-        {
-            var shot = _phone.Settle(TimeSpan.FromSeconds(10));
-            var item = shot.Items.FirstOrDefault(i => i.Description != null && i.Description.Contains(text));
-            Assert.True(item != null, $"no \"{text}\" on the screen:\n{shot.Text}");
-            item.Tap();
-        }
-
         static void AssertTile(string screen, params string[] lines) =>
             Assert.Matches(string.Join(@"\s+", lines.Select(Regex.Escape)), screen);
 
         static string Units(double units) => Math.Abs(Math.Round(units)) == 1 ? $"{Math.Round(units)} unit" : $"{Math.Round(units)} units";
 
         static DateTime Day(JsonNode date) => date.GetValue<DateTimeOffset>().Date;
-
-        /// <summary>
-        /// A session of the customer on the server, to read the server's own answers.
-        /// </summary>
-        static HttpClient SignedIn(string user, string password)
-        {
-            var server = new HttpClient { BaseAddress = new Uri(TestServer.Url) };
-            var login = Ask(server, "/main/auth/login", new { UserName = user, Password = password });
-            server.DefaultRequestHeaders.Add("Auth-Token", (string)login["Token"]);
-            return server;
-        }
-
-        static JsonNode Ask(HttpClient server, string path, object body) => Task.Run(async () =>
-        {
-            var answer = await server.PostAsync(path, JsonContent.Create(body));
-            answer.EnsureSuccessStatusCode();
-            return JsonNode.Parse(await answer.Content.ReadAsStringAsync());
-        }).Result;
     }
 }

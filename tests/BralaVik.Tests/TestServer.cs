@@ -53,18 +53,24 @@ namespace BralaVik.Tests
         /// </summary>
         public static JsonNode Ask(string user, string password, string path, object body = null)
         {
-            using var client = new HttpClient { BaseAddress = new Uri(Url) };
-            if (user != null)
-            {
-                var login = Post(client, "/main/auth/login", new { UserName = user, Password = password });
-                client.DefaultRequestHeaders.Add("Auth-Token", (string)login["Token"]);
-            }
-            return Post(client, path, body ?? new { });
+            using var server = user != null ? SignedIn(user, password) : new HttpClient { BaseAddress = new Uri(Url) };
+            return Ask(server, path, body ?? new { });
         }
 
-        static JsonNode Post(HttpClient client, string path, object body)
+        /// <summary>
+        /// A session of the customer on the server, to read the server's own answers.
+        /// </summary>
+        public static HttpClient SignedIn(string user, string password)
         {
-            var response = client.PostAsync(path, JsonContent.Create(body)).GetAwaiter().GetResult();
+            var server = new HttpClient { BaseAddress = new Uri(Url) };
+            var login = Ask(server, "/main/auth/login", new { UserName = user, Password = password });
+            server.DefaultRequestHeaders.Add("Auth-Token", (string)login["Token"]);
+            return server;
+        }
+
+        public static JsonNode Ask(HttpClient server, string path, object body)
+        {
+            var response = server.PostAsync(path, JsonContent.Create(body)).GetAwaiter().GetResult();
             response.EnsureSuccessStatusCode();
             return JsonNode.Parse(response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
         }
