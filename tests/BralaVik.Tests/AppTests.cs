@@ -196,6 +196,8 @@ namespace BralaVik.Tests
             Assert.True(login.IsCompleted, "the sign-in waits on:\n" + Screen() + "\nthe app's errors:\n"
                 + string.Join("\n", Microsoft.AppCenter.Crashes.Crashes.TrackedErrors.Select(e => e.Key.Message)));
             Assert.True(login.Result);
+            // The sign-in returns once its essential data is in; the rest syncs after it.
+            WaitForSync();
             // Notifications that need acknowledging pop up after a sign-in.
             for (var i = 0; i < 5 && Screen().Contains("Ok, got it"); i++)
             {

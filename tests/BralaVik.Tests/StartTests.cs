@@ -77,7 +77,6 @@ namespace BralaVik.Tests
         {
             using var main = TestPhone.Main();
             LogIn(Olivia, OliviaPassword);
-            WaitForSync();
             Expire<BillingBalanceDataSyncService>();
 
             var calls = TestServer.Log.Count;
@@ -92,7 +91,6 @@ namespace BralaVik.Tests
         {
             using var main = TestPhone.Main();
             LogIn(Olivia, OliviaPassword);
-            WaitForSync();
             // The server ends the session, as when its token runs out.
             using (var server = new HttpClient { BaseAddress = new Uri(TestServer.Url) })
             {
@@ -147,7 +145,6 @@ namespace BralaVik.Tests
         {
             using var main = TestPhone.Main();
             LogIn(Olivia, OliviaPassword);
-            WaitForSync();
             var credit = Screen();
             using (var server = TestServer.SignedIn(Olivia, OliviaPassword))
             {
@@ -171,7 +168,6 @@ namespace BralaVik.Tests
             LogOut();
 
             LogIn(Liam, LiamPassword);
-            WaitForSync();
             var prepaid = Screen();
             using (var server = TestServer.SignedIn(Liam, LiamPassword))
             {
