@@ -173,21 +173,30 @@ namespace BralaVik.Tests
         public void SaveOutages_ReplacesTheListWithTheAnswersOutages()
         {
             using var main = TestPhone.Main();
-            DataRepositoryService.SaveOutages(new DataSyncOutageResponse
+            // The app's store is shared with the app tests: the served outages are put back after.
+            var served = DataRepositoryService.OutagesRepository.GetOutageList().ToList();
+            try
             {
-                Result = new DataSyncOutageResponseResult
+                DataRepositoryService.SaveOutages(new DataSyncOutageResponse
                 {
-                    Outages = new List<DataSyncOutageResponse.Outage>
+                    Result = new DataSyncOutageResponseResult
                     {
-                        new DataSyncOutageResponse.Outage { OutageSK = 7, OutageType = "Planned", CustomersAffected = 120, CenterLatitude = -31.95, CenterLongitude = 115.86, Status = "Active" },
+                        Outages = new List<DataSyncOutageResponse.Outage>
+                        {
+                            new DataSyncOutageResponse.Outage { OutageSK = 7, OutageType = "Planned", CustomersAffected = 120, CenterLatitude = -31.95, CenterLongitude = 115.86, Status = "Active" },
+                        },
                     },
-                },
-            });
-            var outage = DataRepositoryService.OutagesRepository.GetOutageList().Single();
-            Assert.Equal(7, outage.OutageId);
-            Assert.Equal("Planned", outage.Type);
-            Assert.Equal(120, outage.CustomerAffected);
-            Assert.Equal(-31.95, outage.CenterLatitude);
+                });
+                var outage = DataRepositoryService.OutagesRepository.GetOutageList().Single();
+                Assert.Equal(7, outage.OutageId);
+                Assert.Equal("Planned", outage.Type);
+                Assert.Equal(120, outage.CustomerAffected);
+                Assert.Equal(-31.95, outage.CenterLatitude);
+            }
+            finally
+            {
+                DataRepositoryService.OutagesRepository.SaveOutageList(served);
+            }
         }
     }
 }
