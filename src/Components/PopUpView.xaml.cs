@@ -129,6 +129,11 @@ namespace BralaVik.Components
         {
             await Device.InvokeOnMainThreadAsync(async () =>
             {
+                if (ShowPopUpAlert)
+                {
+                    return;
+                }
+
                 // Only one of the plain and formatted contents is set. The other is cleared so the
                 // label shows the current message.
                 TextType = TextType.Text;
@@ -143,6 +148,11 @@ namespace BralaVik.Components
         {
             await Device.InvokeOnMainThreadAsync(async () =>
             {
+                if (ShowPopUpAlert)
+                {
+                    return;
+                }
+
                 TextType = TextType.Html;
                 PopUpContent = content;
                 FormattedPopUpContent = null;
@@ -158,6 +168,11 @@ namespace BralaVik.Components
         {
             await Device.InvokeOnMainThreadAsync(async () =>
             {
+                if (ShowPopUpAlert)
+                {
+                    return;
+                }
+
                 TextType = TextType.Text;
                 FormattedPopUpContent = content;
                 PopUpContent = null;
