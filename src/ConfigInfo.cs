@@ -87,11 +87,12 @@ namespace BralaVik
 
                 var config = repo.GetConfig();
 
-                // Stored values overwrite the fields only when a PaymentConfig already exists. On
-                // the first load, or when nothing is stored, the hard-coded defaults below are
-                // used instead.
-                if (config != null && PaymentConfig != null)
+                // Stored values overwrite the fields whenever a stored config exists. When nothing
+                // is stored, the hard-coded defaults below are used instead.
+                if (config != null)
                 {
+                    if (PaymentConfig == null)
+                        PaymentConfig = new PaymentConfig();
                     PaymentConfig.MerchantFeePrePaid = Convert.ToDouble(config.MerchantFeePrePaid);
                     PaymentConfig.MerchantFeePostPaid = Convert.ToDouble(config.MerchantFeePostPaid);
                     PaymentConfig.MaxBuyPowerValuePostPaid = Convert.ToDouble(config.MaximumPaymentAmountPostPaid);
