@@ -103,11 +103,12 @@ namespace BralaVik.Data
                     };
                     usageHoursList.Add(newChartPoint);
 
-                    // If there are fewer stored hours than 24, the missing hours keep the value 0
+                    // Hours with no stored reading keep the value 0
                     // and so never exceed the allowance.
-                    if (data.Count > unitIndex)
+                    var reading = data.Cast<UsageData>().FirstOrDefault(d => d.AggregateDate.Hour == unitIndex);
+                    if (reading != null)
                     {
-                        value = data[unitIndex].Usage.GetValueOrDefault();
+                        value = reading.Usage.GetValueOrDefault();
                     }
 
                     //Check if part of On Peak Dashboard data
@@ -229,7 +230,7 @@ namespace BralaVik.Data
                                 //Check if part of On Peak Dashboard data
                                 if (dashboard != null &&
                                     currentDate.Date.Equals(DateTime.Today) &&
-                                    DateTime.Now.Hour == unitIndex &&
+                                    DateTime.Now.Hour == chartPoint.XAxisDateTime.Hour &&
                                     !string.IsNullOrEmpty(dashboard.OnPeakJson) &&
                                     dashboard.OnPeakJson.ToLower() != "null")
                                 {
@@ -429,8 +430,9 @@ namespace BralaVik.Data
                         DateTime endDate;
                         if (lastYear)
                         {
-                            // In the lastYear branch, the range runs from 1 January up to the next
-                            // 1 January.
+                            // In the lastYear branch, the chart starts on 1 January of the year
+                            // before.
+                            startDate = startDate.AddYears(-1);
                             endDate = new DateTime(currentDate.AddYears(1).Year, 1, 1);
                         }
                         else
