@@ -104,7 +104,7 @@ namespace BralaVik.Data
                                     // The current hour's row is skipped only when a dashboard
                                     // exists, so the on-peak figure added below replaces it rather
                                     // than being counted twice.
-                                    if (DateTime.Now.Hour == usageHourly.AggregateDate.Hour && !exportToGrid)
+                                    if (DateTime.Now.Hour == usageHourly.AggregateDate.Hour && !exportToGrid && !getCost)
                                         continue;
                                 }
                             }
@@ -119,11 +119,10 @@ namespace BralaVik.Data
                             usage += subUsage;
                         }
 
-                        // The on-peak units are added even when getCost is set, so the cost result
-                        // also includes these units.
+                        // The on-peak units are added only for today's usage, not for cost.
                         if (milaTroDashboard != null)
                         {
-                            if (!exportToGrid)
+                            if (!exportToGrid && !getCost && selectedDate.Date == DateTime.Now.Date)
                             {
                                 if (!string.IsNullOrEmpty(milaTroDashboard.OnPeakJson))
                                 {
