@@ -332,10 +332,8 @@ namespace BralaVik.Data
                         }
                         else
                         {
-                            // The dates are compared as text, so a day's readings lie after the
-                            // day itself: the end is the day after, or the last day is left out.
                             startDate = new DateTime(currentDate.Year , currentDate.Month, 1);
-                            endDate = currentDate.AddDays(1);
+                            endDate = currentDate;
                         }
 
 

@@ -41,8 +41,6 @@ namespace BralaVik.Data
                         // range is a single instant, so the total is usually zero.
                         var startDate = forecast.CycleStartDate ?? DateTime.Now;
                         var endDate = forecast.CycleEndDate ?? DateTime.Now;
-                        // The range is passed as bare dates, so rows stamped later than midnight
-                        // on the end date may fall outside BETWEEN.
                         var usageDailies = DataRepositoryService.UsageRepository.GetUsageDailyForDateRangeByConsumer(startDate, endDate, SessionInfo.PrimaryPropertyInfo.ConsumerNumber);
                         // If the query failed this is null, and the loop throws into the catch
                         // below, which returns zero.

@@ -96,8 +96,8 @@ namespace BralaVik.Data
         }
 
         /// <summary>
-        /// The bounds are bare dates, so the end date includes only rows stamped at midnight or
-        /// rows compared as shorter text, not the whole day.
+        /// The start bound is a bare date and the end bound covers the whole end day when stored
+        /// dates use the T-separated format.
         /// </summary>
         public List<UsageHourly> GetUsageHourlyForDateRange(DateTime startDate, DateTime endDate, string consumerNumber)
         {
@@ -105,7 +105,7 @@ namespace BralaVik.Data
             {
                 using (_db.Lock())
                 {
-                    return _db.Query<UsageHourly>("SELECT * FROM [" + typeof(UsageHourly).Name + "] WHERE ConsumerNumber = ? AND AggregateDate BETWEEN ? AND ?", consumerNumber, DateUtil.ToSqlDate(startDate), DateUtil.ToSqlDate(endDate));
+                    return _db.Query<UsageHourly>("SELECT * FROM [" + typeof(UsageHourly).Name + "] WHERE ConsumerNumber = ? AND AggregateDate BETWEEN ? AND ?", consumerNumber, DateUtil.ToSqlDate(startDate), DateUtil.ToSqlDate(endDate) + "T23:59:59");
                 }
             }
             catch (Exception e)
@@ -121,7 +121,7 @@ namespace BralaVik.Data
             {
                 using (_db.Lock())
                 {
-                    return _db.Query<UsageMonthly>("SELECT * FROM [" + typeof(UsageMonthly).Name + "] WHERE ConsumerNumber = ? AND AggregateDate BETWEEN ? AND ?", consumerNumber, DateUtil.ToSqlDate(startDate), DateUtil.ToSqlDate(endDate));
+                    return _db.Query<UsageMonthly>("SELECT * FROM [" + typeof(UsageMonthly).Name + "] WHERE ConsumerNumber = ? AND AggregateDate BETWEEN ? AND ?", consumerNumber, DateUtil.ToSqlDate(startDate), DateUtil.ToSqlDate(endDate) + "T23:59:59");
                 }
             }
             catch (Exception e)
@@ -140,7 +140,7 @@ namespace BralaVik.Data
             {
                 using (_db.Lock())
                 {
-                    return _db.Query<UsageHourly>("SELECT * FROM [" + typeof(UsageHourly).Name + "] WHERE ConsumerNumber = ? AND AggregateDate BETWEEN ? AND ?", consumerNumber, DateUtil.ToSqlDate(startDate), DateUtil.ToSqlDate(endDate));
+                    return _db.Query<UsageHourly>("SELECT * FROM [" + typeof(UsageHourly).Name + "] WHERE ConsumerNumber = ? AND AggregateDate BETWEEN ? AND ?", consumerNumber, DateUtil.ToSqlDate(startDate), DateUtil.ToSqlDate(endDate) + "T23:59:59");
                 }
             }
             catch (Exception e)
@@ -156,7 +156,7 @@ namespace BralaVik.Data
             {
                 using (_db.Lock())
                 {
-                    return _db.Query<UsageDaily>("SELECT * FROM [" + typeof(UsageDaily).Name + "] WHERE ConsumerNumber = ? AND AggregateDate BETWEEN ? AND ?", consumerNumber, DateUtil.ToSqlDate(startDate), DateUtil.ToSqlDate(endDate));
+                    return _db.Query<UsageDaily>("SELECT * FROM [" + typeof(UsageDaily).Name + "] WHERE ConsumerNumber = ? AND AggregateDate BETWEEN ? AND ?", consumerNumber, DateUtil.ToSqlDate(startDate), DateUtil.ToSqlDate(endDate) + "T23:59:59");
                 }
             }
             catch (Exception e)
@@ -172,7 +172,7 @@ namespace BralaVik.Data
             {
                 using (_db.Lock())
                 {
-                    return _db.Query<UsageMonthly>("SELECT * FROM [" + typeof(UsageMonthly).Name + "] WHERE ConsumerNumber = ? AND AggregateDate BETWEEN ? AND ?", consumerNumber, DateUtil.ToSqlDate(startDate), DateUtil.ToSqlDate(endDate));
+                    return _db.Query<UsageMonthly>("SELECT * FROM [" + typeof(UsageMonthly).Name + "] WHERE ConsumerNumber = ? AND AggregateDate BETWEEN ? AND ?", consumerNumber, DateUtil.ToSqlDate(startDate), DateUtil.ToSqlDate(endDate) + "T23:59:59");
                 }
             }
             catch (Exception e)
