@@ -144,7 +144,7 @@ namespace BralaVik.Helpers
 							{
 								Amount = list[i][j].Amount,
 								MinutesUsedPerDay = list[i][j].TotalMinutesUsedPerDay % 60,
-								HoursUsedPerDay = Convert.ToInt32 (list[i][j].TotalMinutesUsedPerDay / 60),
+								HoursUsedPerDay = (int) (list[i][j].TotalMinutesUsedPerDay / 60),
 								Wattage = list[i][j].Wattage,
 								Title = list[i][j].Name,
 							};
