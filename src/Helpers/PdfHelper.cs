@@ -79,6 +79,10 @@ namespace BralaVik.Helpers
                         if (Connectivity.NetworkAccess == NetworkAccess.Internet)
                         {
                             string? pdfLocalPath = await GetAndSavePdf(url, statementId);
+                            if (pdfLocalPath == null)
+                            {
+                                return;
+                            }
                             options ??= new Dictionary<string, object>();
                             // The viewer takes the local file path from the "Url" key. This
                             // overwrites any "Url" the caller passed and changes the caller's
@@ -172,9 +176,12 @@ namespace BralaVik.Helpers
                         }
                     }
 
-                    // Reached only when there is no usable URL. The bool result is ignored, so the
-                    // path is returned even if nothing was written.
-                    await GetGetStatementPdfAsync(statementId, pdfLocalPath);
+                    // Reached only when there is no usable URL. If nothing was written, null is
+                    // returned instead of the path.
+                    if (!await GetGetStatementPdfAsync(statementId, pdfLocalPath))
+                    {
+                        return null;
+                    }
                 }
                 return pdfLocalPath;
             });
