@@ -21,7 +21,7 @@ namespace BralaVik.Helpers
 
             if (formattedPhoneNumber.Length > 2)
             {
-                if (formattedPhoneNumber.StartsWith("61"))
+                if (formattedPhoneNumber.StartsWith("61") && formattedPhoneNumber.Length > 8)
                 {
                     // A leading "61" is removed so that international numbers take the same
                     // branches as local ones.
