@@ -277,24 +277,30 @@ namespace BralaVik.PageModels
                 return;
             }
             PDFInProgress = true;
-            // Only opens the PDF when the shown account number still belongs to the signed-in
-            // user.
-            AccountInfo account = SessionInfo.UserInfo.AccountInfos.FirstOrDefault(a => a.AccountNumber == PrimaryAccountNumber);
-            if (account != null && Last6Bills[selectedBillIndex].TransactionData != null)
+            try
             {
-                SelectedStatementId = Last6Bills[selectedBillIndex].TransactionData.StatementID;
-
-                var pDFHelper = DependencyInjectionManager.Resolve<PdfHelper>();
-                Logging.GetInstance().Log(Logging.Level.Info, string.Format("Statement ID {0} to be opened", SelectedStatementId));
-                await pDFHelper.OpenPdf(null, new Dictionary<string, object>()
+                // Only opens the PDF when the shown account number still belongs to the signed-in
+                // user.
+                AccountInfo account = SessionInfo.UserInfo.AccountInfos.FirstOrDefault(a => a.AccountNumber == PrimaryAccountNumber);
+                if (account != null && Last6Bills[selectedBillIndex].TransactionData != null)
                 {
-                    { "Title", "Bill"},
-                    { "Email_Subject", ConfigInfo.LookupHelpMessage("Billing_Statement_Email_Subject") },
-                    { "Email_Body", ConfigInfo.LookupHelpMessage("Billing_Statement_Email_Body") },
-                    { "Email_Filename", $"Contoso_Energy_Statement_{SelectedStatementId}.pdf" }
-                }, SelectedStatementId);
+                    SelectedStatementId = Last6Bills[selectedBillIndex].TransactionData.StatementID;
+
+                    var pDFHelper = DependencyInjectionManager.Resolve<PdfHelper>();
+                    Logging.GetInstance().Log(Logging.Level.Info, string.Format("Statement ID {0} to be opened", SelectedStatementId));
+                    await pDFHelper.OpenPdf(null, new Dictionary<string, object>()
+                    {
+                        { "Title", "Bill"},
+                        { "Email_Subject", ConfigInfo.LookupHelpMessage("Billing_Statement_Email_Subject") },
+                        { "Email_Body", ConfigInfo.LookupHelpMessage("Billing_Statement_Email_Body") },
+                        { "Email_Filename", $"Contoso_Energy_Statement_{SelectedStatementId}.pdf" }
+                    }, SelectedStatementId);
+                }
             }
-            PDFInProgress = false;
+            finally
+            {
+                PDFInProgress = false;
+            }
         }
 
         /// <summary>
