@@ -611,17 +611,21 @@ namespace BralaVik.PageModels
                 // The text is singular only when the allowance rounds to 1. For example, 1.2 gives
                 // "unit", and both 0.4 and 2 give "units".
                 var unitText = Math.Round(_currentPlan.PeakAllowance, 0) == 1 ? "unit" : "units";
-                MaxUnitsText = $"{_currentPlan.PeakAllowance} {unitText}";
-                MinUnitsText = "0 units";
+                var maxUnitsText = $"{_currentPlan.PeakAllowance} {unitText}";
+                Device.InvokeOnMainThreadAsync(() =>
+                {
+                    MaxUnitsText = maxUnitsText;
+                    MinUnitsText = "0 units";
+                });
             }
 
-            // A lower plan is shown only when a record exists for LowerPlanCode.
+            // A lower plan is shown only when a record with plan JSON exists for LowerPlanCode.
             var lowerPlanData = DataRepositoryService.PlanRepository.GetByPlanCode(SessionInfo.PrimaryPropertyInfo.LowerPlanCode);
-            if (lowerPlanData == null)
-                HasLowerPlan = false;
+            if (string.IsNullOrEmpty(lowerPlanData?.MilaTroJson) || lowerPlanData.MilaTroJson.ToLower() == "null")
+                Device.InvokeOnMainThreadAsync(() => { HasLowerPlan = false; });
             else
             {
-                HasLowerPlan = true;
+                Device.InvokeOnMainThreadAsync(() => { HasLowerPlan = true; });
                 _lowerPlan = JsonConvert.DeserializeObject<MilaTro>(lowerPlanData.MilaTroJson);
             }
         }
@@ -645,8 +649,9 @@ namespace BralaVik.PageModels
                 {
                     // The dashboard sync time for the current user is shown as the last update
                     // time.
-                    LastUpdatedDate = DataRepositoryService.DataSyncScheduleRepository.LastTimeSynced(
+                    var lastUpdated = DataRepositoryService.DataSyncScheduleRepository.LastTimeSynced(
                         typeof(MilaTroDashboardDataSyncService).Name, SessionInfo.UserInfo.Name);  // need last updated for usage data , but dashboard is checked mostly when someone is in milatro page,! so we did it here.
+                    await Device.InvokeOnMainThreadAsync(() => { LastUpdatedDate = lastUpdated; });
 
                     // Plans are reloaded only when the primary property's location changes. The
                     // location is recorded after LoadPlanData, so a failure while loading leaves
