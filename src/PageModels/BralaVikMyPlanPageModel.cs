@@ -357,10 +357,9 @@ namespace BralaVik.PageModels
                     if (SessionInfo.PrimaryPropertyInfo.IsMilaTro)
                     {
                         var contactList = DataRepositoryService.ContactsRepository.GetList();
-                        // FirstOrDefault(...).Value throws if no contact name contains
-                        // "Residential enquiries". The outer catch then reports it as a plan data
-                        // problem.
-                        this.CallUsPhoneNumber = contactList.Where(contact => contact.Name.Contains("Residential enquiries")).FirstOrDefault().Value;
+                        // If no contact name contains "Residential enquiries", the number is left
+                        // null and CallUs shows an alert instead of dialing.
+                        this.CallUsPhoneNumber = contactList.Where(contact => contact.Name.Contains("Residential enquiries")).FirstOrDefault()?.Value;
 
                         Data.Models.Plan plan = DataRepositoryService.PlanRepository.GetByPlanCode(SessionInfo.PrimaryPropertyInfo.PlanCode);
 
