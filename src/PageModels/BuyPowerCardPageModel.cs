@@ -492,7 +492,7 @@ namespace BralaVik.PageModels
         public static async Task CheckTransactionStatus(string transactionId)
         {
             // This static flag stops overlapping status checks from storing the same receipt
-            // twice. It is cleared only when the method reaches its end.
+            // twice. It is cleared when the method finishes, whether or not it throws.
             if (checkTransactionStatusInProgress)
             {
                 return;
@@ -503,68 +503,73 @@ namespace BralaVik.PageModels
 
             checkTransactionStatusInProgress = true;
 
-            var httpClient = new RpcHttpClient();
-
-            JObject apiResponse = null;            
-
-            apiResponse = await httpClient.PostAsyncJObject("prepaid/payment/details", JObject.FromObject(new { TransactionId = transactionId }), true);
-            if (apiResponse == null)
+            try
             {
-                throw new ServerResponseInvalidException("The server response was invalid");
-            }
+                var httpClient = new RpcHttpClient();
 
-            // A receipt number in the details response is the only sign of a completed payment
-            // here. When there is no receipt and no error code, nothing is stored or shown and the
-            // pending id is kept for a later check.
-            bool success = ((string)apiResponse["ReceiptNumber"] != null);
+                JObject apiResponse = null;            
 
-            // Any non-zero error code wins over a receipt number and only shows a generic alert.
-            // The pending id is not cleared, so a later check asks again.
-            if (((int?) apiResponse["ErrorCode"]).GetValueOrDefault() != 0)
-            {
-                await popUp.Alert("Sorry, something went wrong.\n\nPlease try again", "Ok");
-            }
-            else if (success)
-            {
-                BuyPowerModel.Instance.ReceiptNumber        = (string) apiResponse["ReceiptNumber"];
-                BuyPowerModel.Instance.CardType             = (string) apiResponse["CardType"];
-                BuyPowerModel.Instance.CardNumber           = (string) apiResponse["MaskedCardNumber"];
-                BuyPowerModel.Instance.Fee                  = (double?) apiResponse["Fee"] ?? double.NaN;
-                BuyPowerModel.Instance.FeePercentage        = (double?) apiResponse["FeePercentage"] ?? double.NaN;
-                BuyPowerModel.Instance.GST                  = (double?) apiResponse["GST"] ?? double.NaN;
-                BuyPowerModel.Instance.ReceiptURL           = (string) apiResponse["ReceiptURL"];
-                BuyPowerModel.Instance.TransactionDateTime  = (DateTime) apiResponse["TransactionDateTime"];
-
-                var receipt = new PaymentReceipt
+                apiResponse = await httpClient.PostAsyncJObject("prepaid/payment/details", JObject.FromObject(new { TransactionId = transactionId }), true);
+                if (apiResponse == null)
                 {
-                    AccountNumber = BuyPowerModel.Instance.AccountNumber,
-                    TransactionDateTime = BuyPowerModel.Instance.TransactionDateTime,
-                    Amount = BuyPowerModel.Instance.Amount,
-                    ReceiptNumber = BuyPowerModel.Instance.ReceiptNumber,
-                    CardType = BuyPowerModel.Instance.CardType,
-                    MaskedCardNumber = BuyPowerModel.Instance.CardNumber,
-                    Fee = BuyPowerModel.Instance.Fee,
-                    FeePercentage = BuyPowerModel.Instance.FeePercentage,
-                    GST = BuyPowerModel.Instance.GST,
-                    ReceiptURL = BuyPowerModel.Instance.ReceiptURL
-                };
-
-                // The receipt is stored and the pending id cleared before the alert is awaited, so
-                // dismissing the alert late cannot lead to a second receipt.
-                ReceiptRepository.AddReceipt(receipt);
-                LocalSettings.PendingPaymentTransactionId = null;
-                // Account infos are reloaded only for a logged-in session, because this check can
-                // run while no user is logged in.
-                if (!SessionInfo.UserInfo.IsLoggedOut)
-                {
-                    SessionInfo.LoadAccountInfos();
+                    throw new ServerResponseInvalidException("The server response was invalid");
                 }
-                await popUp.Alert(
-                    "Your payment has now been processed and was successful.\n\nSorry for the delay",
-                    "Ok");
-            }
 
-            checkTransactionStatusInProgress = false;
+                // A receipt number in the details response is the only sign of a completed payment
+                // here. When there is no receipt and no error code, nothing is stored or shown and the
+                // pending id is kept for a later check.
+                bool success = ((string)apiResponse["ReceiptNumber"] != null);
+
+                // Any non-zero error code wins over a receipt number and only shows a generic alert.
+                // The pending id is not cleared, so a later check asks again.
+                if (((int?) apiResponse["ErrorCode"]).GetValueOrDefault() != 0)
+                {
+                    await popUp.Alert("Sorry, something went wrong.\n\nPlease try again", "Ok");
+                }
+                else if (success)
+                {
+                    BuyPowerModel.Instance.ReceiptNumber        = (string) apiResponse["ReceiptNumber"];
+                    BuyPowerModel.Instance.CardType             = (string) apiResponse["CardType"];
+                    BuyPowerModel.Instance.CardNumber           = (string) apiResponse["MaskedCardNumber"];
+                    BuyPowerModel.Instance.Fee                  = (double?) apiResponse["Fee"] ?? double.NaN;
+                    BuyPowerModel.Instance.FeePercentage        = (double?) apiResponse["FeePercentage"] ?? double.NaN;
+                    BuyPowerModel.Instance.GST                  = (double?) apiResponse["GST"] ?? double.NaN;
+                    BuyPowerModel.Instance.ReceiptURL           = (string) apiResponse["ReceiptURL"];
+                    BuyPowerModel.Instance.TransactionDateTime  = (DateTime) apiResponse["TransactionDateTime"];
+
+                    var receipt = new PaymentReceipt
+                    {
+                        AccountNumber = BuyPowerModel.Instance.AccountNumber,
+                        TransactionDateTime = BuyPowerModel.Instance.TransactionDateTime,
+                        Amount = BuyPowerModel.Instance.Amount,
+                        ReceiptNumber = BuyPowerModel.Instance.ReceiptNumber,
+                        CardType = BuyPowerModel.Instance.CardType,
+                        MaskedCardNumber = BuyPowerModel.Instance.CardNumber,
+                        Fee = BuyPowerModel.Instance.Fee,
+                        FeePercentage = BuyPowerModel.Instance.FeePercentage,
+                        GST = BuyPowerModel.Instance.GST,
+                        ReceiptURL = BuyPowerModel.Instance.ReceiptURL
+                    };
+
+                    // The receipt is stored and the pending id cleared before the alert is awaited, so
+                    // dismissing the alert late cannot lead to a second receipt.
+                    ReceiptRepository.AddReceipt(receipt);
+                    LocalSettings.PendingPaymentTransactionId = null;
+                    // Account infos are reloaded only for a logged-in session, because this check can
+                    // run while no user is logged in.
+                    if (!SessionInfo.UserInfo.IsLoggedOut)
+                    {
+                        SessionInfo.LoadAccountInfos();
+                    }
+                    await popUp.Alert(
+                        "Your payment has now been processed and was successful.\n\nSorry for the delay",
+                        "Ok");
+                }
+            }
+            finally
+            {
+                checkTransactionStatusInProgress = false;
+            }
         }
 
         public async Task PayNow()
