@@ -220,9 +220,9 @@ namespace BralaVik.PageModels
                 PrimaryLocation = SessionInfo.PrimaryAccountLocation;
             }
 
-            PropertyInfoString = SessionInfo.PrimaryPropertyInfo.PropertyInfoString;
+            PropertyInfoString = SessionInfo.PrimaryPropertyInfo?.PropertyInfoString;
 
-            DateTime entryDate = SessionInfo.PrimaryPropertyInfo.EntryDate ?? DateTime.MinValue;    //If it's null, set a really low date so it instantly defaults to Today() - 180 days
+            DateTime entryDate = SessionInfo.PrimaryPropertyInfo?.EntryDate ?? DateTime.MinValue;    //If it's null, set a really low date so it instantly defaults to Today() - 180 days
 
             // Start is limited to the last 180 days, or to the entry date if it is later. For
             // example, an entry 30 days ago gives that date; an entry two years ago, or none,
