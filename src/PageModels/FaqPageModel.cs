@@ -181,7 +181,7 @@ namespace BralaVik.PageModels
                             source.Html += "<hr>";
                         }
                     }
-                    else if (faq.Topic.ToLower().Contains(SessionInfo.PrimaryPropertyInfo?.ContractType.ToLower()) || faq.Topic.ToLower() == "all")
+                    else if ((SessionInfo.PrimaryPropertyInfo != null && faq.Topic.ToLower().Contains(SessionInfo.PrimaryPropertyInfo.ContractType.ToLower())) || faq.Topic.ToLower() == "all")
                     {
                         source.Html += "<h3>" + faq.Question + "</h3>";
                         source.Html += "<p>" + faq.Answer + "</p>";
