@@ -30,7 +30,6 @@ namespace BralaVik.PageModels
         public InternalWebsitePageModel()
             : base(NavPageNames.InternalWebsite)
         {
-            Connectivity.ConnectivityChanged += ConnectivityChanged;
         }
 
         ~InternalWebsitePageModel()
@@ -331,13 +330,20 @@ namespace BralaVik.PageModels
         /// <summary>
         /// Update after returning from no internet
         /// </summary>
-        private void ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
+        private async void ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
         {
             NetworkAccess access = e.NetworkAccess;
 
             IEnumerable<ConnectionProfile> profiles = e.ConnectionProfiles;
 
-            this.OpenExternalUrl(_requestedUrlID, _requestedTitle);
+            try
+            {
+                await this.OpenExternalUrl(_requestedUrlID, _requestedTitle);
+            }
+            catch (Exception ex)
+            {
+                Logging.GetInstance().Log(Logging.Level.Error, "Reopening web page failed", ex.Message);
+            }
         }
 
         private string _requestedUrlID;
@@ -346,6 +352,8 @@ namespace BralaVik.PageModels
         public override void ViewIsAppearing(object sender, EventArgs e)
         {
             base.ViewIsAppearing(sender, e);
+
+            Connectivity.ConnectivityChanged += ConnectivityChanged;
 
             MessagingCenter.Subscribe<object, string>(this, OpenPdfFromWebViewMessage, async (Object webview, string url) =>
             {
@@ -356,6 +364,8 @@ namespace BralaVik.PageModels
         public override void ViewIsDisappearing(object sender, EventArgs e)
         {
             base.ViewIsDisappearing(sender, e);
+
+            Connectivity.ConnectivityChanged -= ConnectivityChanged;
 
             MessagingCenter.Unsubscribe<Object, string>(this, OpenPdfFromWebViewMessage);
         }
