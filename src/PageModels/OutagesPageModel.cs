@@ -470,7 +470,7 @@ namespace BralaVik.PageModels
 					{						
 						if (string.IsNullOrEmpty(_searchText))
 						{
-							FilteredOutageList = FullOutageList;
+							FilteredOutageList = FullOutageList.ToList();
 						}
 						else
 						{
