@@ -122,9 +122,10 @@ namespace BralaVik.PageModels
             }
             catch (Exception e)
             {
-                // On failure the error is only logged. The user gets no alert and stays on this
-                // page with the request unsent.
+                // On failure the error is logged and the user is alerted, staying on this page
+                // so the request can be tried again.
                 Logging.GetInstance().Log(Logging.Level.Error, e.Message, e.StackTrace);
+                await PopUpService.Alert("Sorry, something went wrong while submitting your direct debit request. Please try again", "Ok");
             }
             finally
             {
