@@ -502,11 +502,19 @@ namespace BralaVik.PageModels
 
                     DataSyncPaymentDetailsResponse dataSyncInitialPaymentDetailsResponse = JsonConvert.DeserializeObject<DataSyncPaymentDetailsResponse>(postResult);
 
-                    // The pending ID is cleared as soon as any response is parsed, whether the
-                    // payment succeeded or not, so the same transaction is never checked twice.
-                    LocalSettings.PendingPaymentTransactionId = null;
+                    // The pending ID is cleared once the transaction reports finished, whether the
+                    // payment succeeded or not, so a finished transaction is never checked twice.
+                    if (dataSyncInitialPaymentDetailsResponse.TransactionFinished)
+                    {
+                        LocalSettings.PendingPaymentTransactionId = null;
+                    }
 
-                    if (dataSyncInitialPaymentDetailsResponse.TransactionFinished && dataSyncInitialPaymentDetailsResponse.ErrorCode == 0)
+                    if (!dataSyncInitialPaymentDetailsResponse.TransactionFinished)
+                    {
+                        await popUp.Alert(ConfigInfo.LookupHelpMessage("Payments_TimedOut")
+                            ?? "The payment process has not completed in time.\n\nYou will be notified when it has completed", "Ok");
+                    }
+                    else if (dataSyncInitialPaymentDetailsResponse.ErrorCode == 0)
                     {
                         // Account data is refreshed only while a user is signed in.
                         if (!SessionInfo.UserInfo.IsLoggedOut)
@@ -537,6 +545,10 @@ namespace BralaVik.PageModels
         {
             await GlobalExceptionReporter.Instance.ApiSafetyWrapper(async () =>
             {
+                if (_IsPaying)
+                {
+                    return;
+                }
                 try
                 {
                     if (!_IsPaying)
