@@ -102,6 +102,7 @@ namespace BralaVik.PageModels
             if(DocumentPath == null)
             {
                 Logging.GetInstance().Log(Logging.Level.Error, "Wrong parameter", "parameter is not of type string");
+                return;
             }
 
             PdfStream = System.IO.File.OpenRead(DocumentPath);
