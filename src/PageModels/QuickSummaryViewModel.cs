@@ -211,6 +211,7 @@ namespace BralaVik.PageModels
             }
             catch (Exception ex)
             {
+                _isLoadingData = false;
                 Logging.GetInstance().Log(Logging.Level.Error, ex.Message, ex.StackTrace);
             }
         }
