@@ -301,14 +301,23 @@ namespace BralaVik.PageModels
                 // navigation could leave pages reading data that is being replaced.
                 IsBusy = true;
                 BusyMessage = "Unregistering";
-                // No try/finally surrounds these awaits, so if any step throws, IsBusy stays true.
-                await DataSyncService.GetInstance().Logout(true);
-                await NavigationService.GoToAsync(NavPageNames.Home);
-                await Task.Delay(500);
-                await DataRepositoryService.BuildNewTables();
-                await DataSyncServiceManager.GetInstance().Init();
-
-                IsBusy = false;
+                // If any step throws, it is logged, the remaining steps are skipped and IsBusy is cleared.
+                try
+                {
+                    await DataSyncService.GetInstance().Logout(true);
+                    await NavigationService.GoToAsync(NavPageNames.Home);
+                    await Task.Delay(500);
+                    await DataRepositoryService.BuildNewTables();
+                    await DataSyncServiceManager.GetInstance().Init();
+                }
+                catch (Exception ex)
+                {
+                    Logging.GetInstance().Log(Logging.Level.Error, ex.Message, ex.StackTrace);
+                }
+                finally
+                {
+                    IsBusy = false;
+                }
             }
         }
 
