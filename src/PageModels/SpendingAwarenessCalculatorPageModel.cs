@@ -623,6 +623,10 @@ namespace BralaVik.PageModels
             // selection index are both based on this cropped list.
             ApplianceCategoriesDisplay = ApplianceGroup.ApplianceCategories.RemoveUnused();
             LoadColorCollectionForChart();
+            if (_selectedIndex >= ApplianceCategoriesDisplay.CategoryList.Count)
+            {
+                SelectedIndex = -1;
+            }
             RefreshDisplay();
         }
 
