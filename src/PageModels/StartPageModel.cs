@@ -298,6 +298,11 @@ namespace BralaVik.PageModels
                             break;
                     }
                 }
+                catch (UnsuccessfulException ex)
+                {
+                    MessagingCenter.Send<object>("UserLoggedInFailedMessage", "UserLoggedInFailedMessage");
+                    await PopUpService.Alert(ex.Message);
+                }
                 catch
                 {
                     MessagingCenter.Send<object>("UserLoggedInFailedMessage", "UserLoggedInFailedMessage");
