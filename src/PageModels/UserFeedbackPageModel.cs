@@ -287,7 +287,7 @@ namespace BralaVik.PageModels
         /// </summary>
         private void FinishInitAfterAppearing()
         {
-            var topic = _feedbackTopics.Topic.Where(t => t.Id == _initParameter.Topic).FirstOrDefault();
+            var topic = _feedbackTopics?.Topic?.Where(t => t.Id == _initParameter.Topic).FirstOrDefault();
 
             if (topic != null)
             {
