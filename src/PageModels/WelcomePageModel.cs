@@ -16,14 +16,20 @@ namespace BralaVik.PageModels
             Title = "Welcome";
             QuickSummaryViewModel = new QuickSummaryViewModel();
 
-            // Refreshes the greeting every minute. The callback returns true, so the timer never
-            // stops, even after the page is left.
-            Device.StartTimer(new TimeSpan(0, 1, 0), SetWelcomeMessage);
+            // Refreshes the greeting every minute. The timers stop when the page disappears and
+            // start again when it reappears.
 
             // The first photo is shown at once, since the timer's first tick comes only after 6
             // seconds.
             ChangeHomePicture();
-            Device.StartTimer(new TimeSpan(0, 0, 6), OnChangeHomePicture);
+            StartTimers();
+        }
+
+        private void StartTimers()
+        {
+            var generation = _timerGeneration;
+            Device.StartTimer(new TimeSpan(0, 1, 0), () => generation == _timerGeneration && SetWelcomeMessage());
+            Device.StartTimer(new TimeSpan(0, 0, 6), () => generation == _timerGeneration && OnChangeHomePicture());
         }
 
         /// <summary>
@@ -135,12 +141,20 @@ namespace BralaVik.PageModels
         {
             base.ViewIsAppearing(sender, e);
             QuickSummaryViewModel.ViewIsAppearing(sender, e);
+            if (_timersStopped)
+            {
+                _timersStopped = false;
+                SetWelcomeMessage();
+                StartTimers();
+            }
         }
 
         public override void ViewIsDisappearing(object sender, EventArgs e)
         {
             base.ViewIsDisappearing(sender, e);
             QuickSummaryViewModel.ViewIsDisappearing(sender, e);
+            _timerGeneration++;
+            _timersStopped = true;
         }
 
         public bool IsLoggedOut
@@ -203,6 +217,8 @@ namespace BralaVik.PageModels
         }
 
         private bool _isLoggedOut;
+        private int _timerGeneration;
+        private bool _timersStopped;
         private string _welcomeMessage;
         private string _loginStatusMessage;
         private QuickSummaryViewModel _quickSummaryViewModel;
