@@ -90,7 +90,7 @@ namespace BralaVik.Pages
                 iOSPayload.TargetPage = "NotificationHistory";
                 // A new client per tap, disposed in the finally block, so a failed or timed-out
                 // send still releases it; the timeout is 10 s.
-                _httpClient = new HttpClient(new System.Net.Http.HttpClientHandler())
+                var httpClient = _httpClient = new HttpClient(new System.Net.Http.HttpClientHandler())
                 {
                     Timeout = TimeSpan.FromMilliseconds(10000),
                     BaseAddress = new Uri("https://api.push.apple.com:443")
@@ -111,7 +111,7 @@ namespace BralaVik.Pages
                 }
                 finally
                 {
-                    _httpClient.Dispose();
+                    httpClient.Dispose();
                 }
             }
         }
