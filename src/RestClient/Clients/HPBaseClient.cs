@@ -209,9 +209,11 @@ namespace BralaVik.RestClient.Clients
                                 return await HttpClient.PostAsync(apiName, hm);
                             }
                             );
-                // The response is decoded whatever its status code; error bodies are returned as
-                // if they were data.
-                stringResponse = await Decompress(httpResponseMessage);
+                // Only a successful reply is decoded; an error status leaves the result null.
+                if (httpResponseMessage.IsSuccessStatusCode)
+                    stringResponse = await Decompress(httpResponseMessage);
+                else
+                    Logging.GetInstance().Log(Logging.Level.Error, string.Format("API responded with an error {0}:{1}", apiName, httpResponseMessage.StatusCode));
             }
             catch (Exception requestException)
             {
@@ -272,9 +274,11 @@ namespace BralaVik.RestClient.Clients
                     return httpResponse;
                 }
                 );
-            
-               stringResponse = await Decompress(httpResponseMessage);
-             
+
+                if (httpResponseMessage.IsSuccessStatusCode)
+                    stringResponse = await Decompress(httpResponseMessage);
+                else
+                    Logging.GetInstance().Log(Logging.Level.Error, string.Format("API responded with an error {0}:{1}", apiName, httpResponseMessage.StatusCode));
             }
             catch (Exception requestException)
             {
@@ -436,7 +440,7 @@ namespace BralaVik.RestClient.Clients
                 result = await Decompress(httpResponseMessage);
             }
             // Force a Log Out as user's auth token set for 45 minutes only
-            else if (httpResponseMessage.StatusCode == HttpStatusCode.Unauthorized && completeEndpointPath != "history" && !SessionInfo.UserInfo.IsLoggedOut)
+            else if (httpResponseMessage.StatusCode == HttpStatusCode.Unauthorized && completeEndpointPath != HttpClient.BaseAddress.AbsoluteUri + RequestUrl("history") && !SessionInfo.UserInfo.IsLoggedOut)
             {
                 // Setting the flag before awaiting Logout stops concurrent 401 replies from
                 // starting further logouts and alerts.
