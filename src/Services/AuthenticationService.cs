@@ -29,7 +29,14 @@ namespace BralaVik.Services
                     // Set before awaiting so a second LogoutAsync arriving during the call skips
                     // the server request instead of sending it twice.
                     _isAlreadyLoggingOut = true;
-                    await NordeVelInitialisingClient.LogoutAsync();
+                    try
+                    {
+                        await NordeVelInitialisingClient.LogoutAsync();
+                    }
+                    catch (Exception ex)
+                    {
+                        Logging.GetInstance().Log(Logging.Level.Fatal, $"Server logout failed: {ex.Message}");
+                    }
                 }
 
                 SessionInfo.UserInfo.IsLoggedOut = true;
