@@ -260,9 +260,9 @@ namespace BralaVik.Services
                     {
                         // No need to track the customer ID as we have the account number and that's enough to identify
                         { "Account number", string.IsNullOrEmpty(SessionInfo.PrimaryAccountNumber) ? "Anonymous" : SessionInfo.PrimaryAccountNumber },
-                        { "Contract type", SessionInfo.UserInfo == null || SessionInfo.UserInfo.IsLoggedOut ? "Logged out" : SessionInfo.PrimaryPropertyInfo.ContractType },
-                        { "Plan code", SessionInfo.UserInfo == null || SessionInfo.UserInfo.IsLoggedOut ? "Logged out" : SessionInfo.PrimaryPropertyInfo.PlanCode },
-                        { "Property type", SessionInfo.UserInfo == null || SessionInfo.UserInfo.IsLoggedOut ? "Logged out" : SessionInfo.PrimaryPropertyInfo.PropertyType }
+                        { "Contract type", SessionInfo.UserInfo == null || SessionInfo.UserInfo.IsLoggedOut || SessionInfo.PrimaryPropertyInfo == null ? "Logged out" : SessionInfo.PrimaryPropertyInfo.ContractType },
+                        { "Plan code", SessionInfo.UserInfo == null || SessionInfo.UserInfo.IsLoggedOut || SessionInfo.PrimaryPropertyInfo == null ? "Logged out" : SessionInfo.PrimaryPropertyInfo.PlanCode },
+                        { "Property type", SessionInfo.UserInfo == null || SessionInfo.UserInfo.IsLoggedOut || SessionInfo.PrimaryPropertyInfo == null ? "Logged out" : SessionInfo.PrimaryPropertyInfo.PropertyType }
                     };
 
                     // Append other properties passed in
@@ -304,7 +304,7 @@ namespace BralaVik.Services
                 { "NavigatedFrom", navFrom }
             };
 
-            if (SessionInfo.UserInfo.IsLoggedOut || SessionInfo.PrimaryPropertyInfo?.ContractType == null)
+            if (SessionInfo.UserInfo == null || SessionInfo.UserInfo.IsLoggedOut || SessionInfo.PrimaryPropertyInfo?.ContractType == null)
             {
                 // No contract or property info if we're logged out
                 parameters.Add("ContractType", "Logged out");
