@@ -44,8 +44,8 @@ namespace BralaVik.Services.Mocks
         {
             ShowPopUpAlert = true;
             await WaitForConfirmation();
-            // True when CancelPopUp ended the wait, false after ConfirmPopUp.
-            return IsDeclined;
+            // False when CancelPopUp ended the wait, true after ConfirmPopUp.
+            return !IsDeclined;
         }
 
         public Task CancelPopUp()
