@@ -248,10 +248,9 @@ namespace BralaVik.Services
                             if(item.Value.PropertyType!=null)
                             {
                                 // An empty property type on the primary property passes any
-                                // property type list. PrimaryPropertyInfo is not null here only
-                                // because ContractTypes was non-null and matched. With a null
-                                // ContractTypes and a null PrimaryPropertyInfo this line throws.
-                                if (string.IsNullOrEmpty(SessionInfo.PrimaryPropertyInfo.PropertyType) || item.Value.PropertyType.Contains(SessionInfo.PrimaryPropertyInfo.PropertyType))
+                                // property type list. Without a primary property the item
+                                // stays disabled.
+                                if (SessionInfo.PrimaryPropertyInfo != null && (string.IsNullOrEmpty(SessionInfo.PrimaryPropertyInfo.PropertyType) || item.Value.PropertyType.Contains(SessionInfo.PrimaryPropertyInfo.PropertyType)))
                                 {
                                     item.Value.IsEnabled = true;
                                 }
