@@ -32,8 +32,7 @@ namespace BralaVik.Services
         protected override async Task<ServerRequestErrorCode> GetDataAsync(bool force, bool synchronous)
         {
             // Starts at Ok and is overwritten by any failing account. A later success never resets
-            // it, and once it holds a failure, later accounts in the same pass are no longer
-            // notified.
+            // it, but each account is notified when its own fetch succeeds.
             ServerRequestErrorCode returnStatus = ServerRequestErrorCode.Ok;
             try
             {
@@ -59,8 +58,9 @@ namespace BralaVik.Services
                             if (synchronous)
                             {
                                 var status = await GetDataFromAccount(account.AccountNumber, force);
-                                if (status != ServerRequestErrorCode.Ok) returnStatus = status;
-                                if (returnStatus == ServerRequestErrorCode.Ok) NotifyForNewData(account.AccountNumber);
+                                if (status != ServerRequestErrorCode.Ok &&
+                                    status != ServerRequestErrorCode.DataIsAlreadyUpToDate) returnStatus = status;
+                                if (status == ServerRequestErrorCode.Ok) NotifyForNewData(account.AccountNumber);
                             }
                             else
                             {
