@@ -64,10 +64,10 @@ namespace BralaVik.Services
                         {
                             var status = await GetUsageDataFromAccount(properties, account.AccountNumber,
                                 force);
-                            // Once an account fails, returnStatus keeps the failure and later
-                            // accounts in this pass are not notified.
+                            // Once an account fails, returnStatus keeps the failure, but each
+                            // account is notified when its own fetch succeeds.
                             if (status != ServerRequestErrorCode.Ok) returnStatus = status;
-                            if (returnStatus == ServerRequestErrorCode.Ok)
+                            if (status == ServerRequestErrorCode.Ok)
                                 NotifyForNewData(account.AccountNumber);
                         }
                         else
@@ -89,6 +89,7 @@ namespace BralaVik.Services
             catch (Exception ex)
             {
                 Logging.GetInstance().Log(Logging.Level.Error, ex.Message, ex.StackTrace);
+                returnStatus = ServerRequestErrorCode.GeneralError;
             }
 
             return returnStatus;
