@@ -45,10 +45,10 @@ namespace BralaVik.Services
                         if (synchronous)
                         {
                             var status = await GetForecastFromAccount(account.AccountNumber, force);
-                            // A failure sticks for the rest of the pass, so later accounts are not
-                            // notified even when their own fetch succeeds.
+                            // A failure sticks for the rest of the pass, but each account is
+                            // notified when its own fetch succeeds.
                             if (status != ServerRequestErrorCode.Ok) returnStatus = status;
-                            if (returnStatus == ServerRequestErrorCode.Ok) NotifyForNewData(account.AccountNumber);
+                            if (status == ServerRequestErrorCode.Ok) NotifyForNewData(account.AccountNumber);
                         }
                         else
                         {
