@@ -79,8 +79,8 @@ namespace BralaVik.Services
             }
             catch (Exception ex)
             {
-                // Exceptions are logged and the status gathered so far is returned.
                 Logging.GetInstance().Log(Logging.Level.Error, ex.Message, ex.StackTrace);
+                returnStatus = ServerRequestErrorCode.GeneralError;
             }
 
             return returnStatus;

@@ -42,12 +42,12 @@ namespace BralaVik.Services
                                 var tmp = await GetDataFromAccount(account.AccountNumber, force);
                                 if (tmp != ServerRequestErrorCode.Ok)
                                 {
-                                    // This keeps the latest failure code. Once any account fails,
-                                    // later successful accounts are no longer notified.
+                                    // This keeps the latest failure code. Each account is still
+                                    // notified when its own fetch succeeds.
                                     result = tmp;
                                 }
 
-                                if (result == ServerRequestErrorCode.Ok)
+                                if (tmp == ServerRequestErrorCode.Ok)
                                 {
                                     NotifyForNewData(account.AccountNumber);
                                 }
@@ -71,6 +71,7 @@ namespace BralaVik.Services
             catch (Exception e)
             {
                 Logging.GetInstance().Log(Logging.Level.Error,e.Message,e.StackTrace);
+                result = ServerRequestErrorCode.GeneralError;
             }
             return result;
         }

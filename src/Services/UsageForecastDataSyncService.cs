@@ -68,6 +68,7 @@ namespace BralaVik.Services
             catch (Exception ex)
             {
                 Logging.GetInstance().Log(Logging.Level.Error, ex.Message, ex.StackTrace);
+                returnStatus = ServerRequestErrorCode.GeneralError;
             }
 
             return returnStatus;
