@@ -202,6 +202,9 @@ namespace BralaVik.Tests
             using var main = TestPhone.Main();
             LogIn(Olivia, OliviaPassword);
             var config = Get("/payment/config");
+            // As on a restart: the stored limits are read before any payment config was loaded.
+            ConfigInfo.PaymentConfig = null;
+            ConfigInfo.ReadFromDb();
             var calls = TestServer.Log.Count;
 
             Tab("Pay");

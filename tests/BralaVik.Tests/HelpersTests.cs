@@ -10,6 +10,7 @@ namespace BralaVik.Tests
         [InlineData("0412345678", "0412 345 678")]
         [InlineData("0298765432", "02 9876 5432")]
         [InlineData("98765432", "9876 5432")]
+        [InlineData("61234567", "6123 4567")]
         [InlineData(null, "")]
         public void FormatPhoneNumber_FormatsMobileLandlineAndLocalNumbers(string input, string expected)
         {

@@ -59,8 +59,10 @@ namespace BralaVik.Tests
             Register("999999");
             var answer = _phone.Settle(TimeSpan.FromSeconds(10));
             Assert.NotNull(answer.Dialog);
+            // The server's own reason, and the account number can be typed again.
+            Assert.Contains("We couldn't find that account number.", answer.Text);
             Answer("Ok");
-            Assert.IsNotType<LoginPage>(Shown);
+            Assert.IsType<StartPage>(Shown);
             Assert.True(SessionInfo.UserInfo.IsLoggedOut);
         }
 
