@@ -41,8 +41,6 @@ namespace BralaVik.Data
                         // range is a single instant, so the total is usually zero.
                         var startDate = forecast.CycleStartDate ?? DateTime.Now;
                         var endDate = forecast.CycleEndDate ?? DateTime.Now;
-                        // The range is passed as bare dates, so rows stamped later than midnight
-                        // on the end date may fall outside BETWEEN.
                         var usageDailies = DataRepositoryService.UsageRepository.GetUsageDailyForDateRangeByConsumer(startDate, endDate, SessionInfo.PrimaryPropertyInfo.ConsumerNumber);
                         // If the query failed this is null, and the loop throws into the catch
                         // below, which returns zero.
@@ -104,7 +102,7 @@ namespace BralaVik.Data
                                     // The current hour's row is skipped only when a dashboard
                                     // exists, so the on-peak figure added below replaces it rather
                                     // than being counted twice.
-                                    if (DateTime.Now.Hour == usageHourly.AggregateDate.Hour && !exportToGrid)
+                                    if (DateTime.Now.Hour == usageHourly.AggregateDate.Hour && !exportToGrid && !getCost)
                                         continue;
                                 }
                             }
@@ -119,11 +117,10 @@ namespace BralaVik.Data
                             usage += subUsage;
                         }
 
-                        // The on-peak units are added even when getCost is set, so the cost result
-                        // also includes these units.
+                        // The on-peak units are added only for today's usage, not for cost.
                         if (milaTroDashboard != null)
                         {
-                            if (!exportToGrid)
+                            if (!exportToGrid && !getCost && selectedDate.Date == DateTime.Now.Date)
                             {
                                 if (!string.IsNullOrEmpty(milaTroDashboard.OnPeakJson))
                                 {
