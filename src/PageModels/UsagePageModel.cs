@@ -596,7 +596,7 @@ namespace BralaVik.PageModels
 			if (CurrentDay.Subtract(_dailySelectedDate).Days >= MaxDailyScrollingPeriodDays)
 			{
 				// if there were too many days -> set the _dailySelectedDate to CurrentDay -30
-				_dailySelectedDate = CurrentDay.AddDays(-30);
+				_dailySelectedDate = CurrentDay.AddDays(-MaxDailyScrollingPeriodDays);
 				IsLeftDailyNavigationVisible = false;
 			}
 			else

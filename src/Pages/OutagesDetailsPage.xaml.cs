@@ -21,13 +21,13 @@ namespace BralaVik.Pages
         public void RedrawMap()
         {
             Position coordinates = new Position(_viewModel.CurrentOutage.CenterLatitude, _viewModel.CurrentOutage.CenterLongitude);
-            var f = 1.2;
+            var radiusMultiplier = OutageMap.MapPaddingMultiplier;
             // On a view wider than tall, the radius grows by the width-to-height ratio. For
-            // example, 400x200 gives f = 2.4, so a 500 m radius becomes 1200 m.
+            // example, 400x200 gives 2.4, so a 500 m radius becomes 1200 m.
             if (map.Height < map.Width)
-                f = f * map.Width / map.Height;
+                radiusMultiplier = radiusMultiplier * map.Width / map.Height;
             // The 100 m floor keeps a zero or tiny radius from zooming in too far.
-            var radiusInMeters = System.Math.Max(MinimumMapSpanInMeters, _viewModel.CurrentOutage.Radius * f);
+            var radiusInMeters = System.Math.Max(MinimumMapSpanInMeters, _viewModel.CurrentOutage.Radius * radiusMultiplier);
             map.MoveToRegion(MapSpan.FromCenterAndRadius(coordinates, Distance.FromMeters(radiusInMeters)));
         }
 

@@ -50,7 +50,7 @@ namespace BralaVik.Pages
             await ((OutagesMapPageModel)BindingContext).LoadData();
             var pin = sender as Pin;
             OutagePin selectedOutage = map.GetOutagePin(pin.Position);
-            double radiusMultiplier = 1.2;
+            double radiusMultiplier = OutageMap.MapPaddingMultiplier;
             // In landscape the span is widened by the aspect ratio, e.g. 1.2 × 800 / 400 gives 2.4
             // times the outage radius.
             if (map.Height < map.Width)
