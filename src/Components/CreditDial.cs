@@ -105,7 +105,7 @@ namespace BralaVik.Components
         {
             // Centre X follows the drawing width while Y and radius are fixed, so a 220 wide
             // drawing puts the 100 radius dial 10 units in from each side.
-            get { return (float)(DrawWidth / 2.0f); }
+            get { return DrawWidth / 2.0f; }
         }
 
 
@@ -113,7 +113,7 @@ namespace BralaVik.Components
         {
             // Fixed at 110 so the arc top sits 10 units down and the hub sits near the bottom of
             // the 120 unit height.
-            get { return (float)110; }
+            get { return 110f; }
         }
 
 
@@ -125,7 +125,7 @@ namespace BralaVik.Components
 
         public float DialRadius
         {
-            get { return (float)100; }
+            get { return 100f; }
         }
 
 
@@ -242,10 +242,10 @@ namespace BralaVik.Components
                 // branch is skipped.
                 if ( Balance < 0 &&  MinBalance < 0 ) {
                     // the MinBalance should be < 0
-                    double lMinBalance = Math.Min( MinBalance, (double)0);
+                    double lMinBalance = Math.Min( MinBalance, 0);
                     // The subtraction of 0 measures the zero angle from the left horizontal,
                     // giving the fraction of the sweep the red zone covers.
-                    float lAngle = (float)((DialZeroAngle - 0) / DialFullSweep);
+                    float lAngle = (DialZeroAngle - 0) / DialFullSweep;
                     // With Balance -50 and MinBalance -100 this gives 0.5, so the needle sits at
                     // -0.125, halfway into the red zone.
                     double lMulFactor = -Balance / lMinBalance;
@@ -345,7 +345,7 @@ namespace BralaVik.Components
                 SKRect lDestRect = CalcCentreRect( CanvasSize, lDrawingSize );
 
                 // Scale the drawing independent of the display resolution.
-                float lScale = (float)(lDestRect.Width / DrawWidth);
+                float lScale = lDestRect.Width / DrawWidth;
 
                 // Scaling first means the translation is in drawing units, hence the offset is
                 // divided by the scale.
@@ -396,8 +396,8 @@ namespace BralaVik.Components
 
                     // Draw the fg most marker which has a different orientation
                     canvas.DrawLine(
-                        new SKPoint( (float)DialCentreX - DialRadius - MajorMarkWeight / 2, (float)DialCentreY ),
-                        new SKPoint( (float)DialCentreX - DialRadius + HalfMarkLength, (float)DialCentreY ),
+                        new SKPoint( DialCentreX - DialRadius - MajorMarkWeight / 2, DialCentreY ),
+                        new SKPoint( DialCentreX - DialRadius + HalfMarkLength, DialCentreY ),
                         PEN );
                 }
 
@@ -408,8 +408,8 @@ namespace BralaVik.Components
                     PEN );
 
                 canvas.DrawLine(
-                    DialPoint( (float)0.5f, DialRadius + MajorMarkWeight / 2 ),
-                    DialPoint( (float)0.5f, DialRadius - HalfMarkLength ),
+                    DialPoint( 0.5f, DialRadius + MajorMarkWeight / 2 ),
+                    DialPoint( 0.5f, DialRadius - HalfMarkLength ),
                     PEN );
 
                 canvas.DrawLine(
@@ -428,18 +428,18 @@ namespace BralaVik.Components
                     MinorPen );
 
                 canvas.DrawLine(
-                    DialPoint( (float)0.375f, DialRadius ),
-                    DialPoint( (float)0.375f, DialRadius - EighthMarkLength ),
+                    DialPoint( 0.375f, DialRadius ),
+                    DialPoint( 0.375f, DialRadius - EighthMarkLength ),
                     MinorPen );
 
                 canvas.DrawLine(
-                    DialPoint( (float)0.625f, DialRadius ),
-                    DialPoint( (float)0.625f, DialRadius - EighthMarkLength ),
+                    DialPoint( 0.625f, DialRadius ),
+                    DialPoint( 0.625f, DialRadius - EighthMarkLength ),
                     MinorPen );
 
                 canvas.DrawLine(
-                    DialPoint( (float)0.875f, DialRadius ),
-                    DialPoint( (float)0.875f, DialRadius - EighthMarkLength ),
+                    DialPoint( 0.875f, DialRadius ),
+                    DialPoint( 0.875f, DialRadius - EighthMarkLength ),
                     MinorPen );
 
                 // Draw the /4 markers at quarters
@@ -449,8 +449,8 @@ namespace BralaVik.Components
                     MinorPen );
 
                 canvas.DrawLine(
-                    DialPoint( (float)0.75f, DialRadius ),
-                    DialPoint( (float)0.75f, DialRadius - QuarterMarkLength ),
+                    DialPoint( 0.75f, DialRadius ),
+                    DialPoint( 0.75f, DialRadius - QuarterMarkLength ),
                     MinorPen );
 
 
@@ -472,8 +472,8 @@ namespace BralaVik.Components
                 using ( var path = new SKPath() ) {
                     path.AddPoly( new[]
                     {
-                        DialPoint( (float)1, DialRadius - 30 ),
-                        DialPoint( (float)1, DialRadius),
+                        DialPoint( 1f, DialRadius - 30 ),
+                        DialPoint( 1f, DialRadius),
                     },
                         true );
                 }
