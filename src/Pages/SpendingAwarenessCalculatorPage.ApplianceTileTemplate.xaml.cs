@@ -14,11 +14,11 @@ namespace BralaVik.Pages
 	public partial class SpendingAwarenessCalculatorPage : BasePage
 	{
 		/// <summary>
-		/// Row template for an appliance in the calculator list
+		/// Tile template for an appliance group in the calculator's tiles
 		/// </summary>
-		private DataTemplate CreateApplianceItemTemplate()
+		private DataTemplate CreateApplianceTileTemplate()
 		{
-			// The factory runs once per row, so every cell gets its own grid, triggers and
+			// The factory runs once per tile, so every tile gets its own grid, triggers and
 			// bindings.
 			return new DataTemplate(() =>
 			{

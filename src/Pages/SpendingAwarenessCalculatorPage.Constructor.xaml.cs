@@ -20,7 +20,7 @@ namespace BralaVik.Pages
             this.InitializeComponent();
 
             // The appliance tiles and the rows of the appliance list are built in code.
-            ApplianceTiles.ItemTemplate = CreateApplianceItemTemplate();
+            ApplianceTiles.ItemTemplate = CreateApplianceTileTemplate();
             ApplianceList.ItemTemplate = new DataTemplate(() => new ApplianceItemTemplate { parentValues = new object[] { this }, root = this }.LoadDataTemplate());
 
             // The page model is set as BindingContext after the page is built (ViewModelLocator),
@@ -96,7 +96,7 @@ namespace BralaVik.Pages
             cancellation = cancellation ?? new CancellationTokenSource();
             Dispatcher.BeginInvokeOnMainThread(() =>
             {
-                TutorialPopup.FadeTo(0, (uint)700);
+                TutorialPopup.FadeTo(0, 700);
             }
            );
             Dispatcher.BeginInvokeOnMainThread(() =>
@@ -117,13 +117,13 @@ namespace BralaVik.Pages
                 // The finger stops 40 units short of the target; for example, a target of 300
                 // gives 260.
                 var toValX = toValueX - 40;
-                FingerHorizontal.TranslateTo(toValX, 0, (uint)1000, Easing.CubicOut);
-                FingerDown.TranslateTo(toValX, 0, (uint)1000, Easing.CubicOut);
-                FingerDown.RotateTo(340, (uint)1000, Easing.CubicOut);
-                FingerDown.FadeTo(0.2, (uint)1000, Easing.CubicOut);
-                FingerUp.TranslateTo(toValX, 0, (uint)1000, Easing.CubicOut);
-                FingerUp.RotateTo(20, (uint)1000, Easing.CubicOut);
-                FingerUp.FadeTo(0.2, (uint)1000, Easing.CubicOut);
+                FingerHorizontal.TranslateTo(toValX, 0, 1000, Easing.CubicOut);
+                FingerDown.TranslateTo(toValX, 0, 1000, Easing.CubicOut);
+                FingerDown.RotateTo(340, 1000, Easing.CubicOut);
+                FingerDown.FadeTo(0.2, 1000, Easing.CubicOut);
+                FingerUp.TranslateTo(toValX, 0, 1000, Easing.CubicOut);
+                FingerUp.RotateTo(20, 1000, Easing.CubicOut);
+                FingerUp.FadeTo(0.2, 1000, Easing.CubicOut);
 
             }
             );
