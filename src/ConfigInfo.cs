@@ -34,8 +34,7 @@ namespace BralaVik
         {
             lock (ConfigInfoLock)
             {
-                var msg = MessageList?.FirstOrDefault(m => m.Name == aName)?.Content;
-                return msg;
+                return MessageList?.FirstOrDefault(m => m.Name == aName)?.Content;
             }
         }
 

@@ -35,9 +35,7 @@ namespace BralaVik.Data
             using (_db.Lock())
             {
                 // Returns every stored row, with no filter or ordering.
-                var savedHostApi = _db.Query<HostApi>("SELECT * FROM [HostApi]");
-
-                return savedHostApi;
+                return _db.Query<HostApi>("SELECT * FROM [HostApi]");
             }
         }
 

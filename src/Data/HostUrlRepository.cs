@@ -47,10 +47,8 @@ namespace BralaVik.Data
             {
                 // SingleOrDefault returns null when nothing matches and throws if two rows share
                 // the same Id.
-                var j = (from l in _db.Query<HostUrl>("SELECT * FROM [HostUrl] WHERE [Id] = ?", hostUrlId)
+                return (from l in _db.Query<HostUrl>("SELECT * FROM [HostUrl] WHERE [Id] = ?", hostUrlId)
                          select l).SingleOrDefault();
-
-                return j;
             }
         }
 

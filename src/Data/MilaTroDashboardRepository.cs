@@ -37,9 +37,7 @@ namespace BralaVik.Data
         {
             using (_db.Lock())
             {
-                var assets = _db.Query<MilaTroDashboard>("SELECT * FROM [" + typeof(MilaTroDashboard).Name + "] ");
-
-                return assets;
+                return _db.Query<MilaTroDashboard>("SELECT * FROM [" + typeof(MilaTroDashboard).Name + "] ");
             }
         }
 
@@ -49,11 +47,9 @@ namespace BralaVik.Data
             {
                 // FirstOrDefault picks an arbitrary row when several share the same account and
                 // consumer number; the ledger lookup throws in that case instead.
-                var wp = (from l in _db.Query<MilaTroDashboard>
+                return (from l in _db.Query<MilaTroDashboard>
                         ("SELECT * FROM [" + typeof(MilaTroDashboard).Name + "] WHERE [AccountNumber] = ? AND" + " [ConsumerNumber] = ?", accountNumber, propertyId)
                     select l).FirstOrDefault();
-
-                return wp;
             }
         }
 

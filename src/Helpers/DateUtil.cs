@@ -6,14 +6,12 @@ namespace BralaVik.Helpers
 	{
 		public static string ToString (DateTime? dt, string defaultValue)
 		{
-			var value = dt.HasValue ? dt.Value.ToString ("d MMMM yyyy") : defaultValue;
-			return value;
+			return dt.HasValue ? dt.Value.ToString ("d MMMM yyyy") : defaultValue;
 		}
 
 		public static string ToShortString (this DateTime? dt, string defaultValue)
 		{
-			var value = dt.HasValue ? dt.Value.ToString ("d MMMM") : defaultValue;
-			return value;
+			return dt.HasValue ? dt.Value.ToString ("d MMMM") : defaultValue;
 		}
 
 		public static string ToString (DateTime? dt)

@@ -32,7 +32,7 @@ namespace BralaVik.Services
         public void Initialise(IAuthenticationService authenticationService)
         {
             // Have to create the notification service object here...
-            var y = NotificationService.GetInstance();
+            NotificationService.GetInstance();
             _authenticationService = authenticationService;
         }
 

@@ -40,9 +40,7 @@ namespace BralaVik.RestClient.Clients
 			// caller.
 			if (!string.IsNullOrEmpty(response))
 			{
-				var result = JsonConvert.DeserializeObject<DataSyncOutageResponse>(response);
-
-				return result;
+				return JsonConvert.DeserializeObject<DataSyncOutageResponse>(response);
 			}
 
 			return null;
