@@ -34,9 +34,7 @@ namespace BralaVik.Data
         {
             using (_db.Lock())
             {
-                var assets = _db.Query<MilaTroLedgers>("SELECT * FROM [" + typeof(MilaTroLedgers).Name + "] ");
-
-                return assets;
+                return _db.Query<MilaTroLedgers>("SELECT * FROM [" + typeof(MilaTroLedgers).Name + "] ");
             }
         }
 
@@ -46,20 +44,18 @@ namespace BralaVik.Data
             {
                 // The consumer number is matched against propertyId. SingleOrDefault throws when
                 // the pair is stored twice.
-                var wp = (from l in _db.Query<MilaTroLedgers>("SELECT * FROM [" + typeof(MilaTroLedgers).Name + "] WHERE [AccountNumber] = ? AND" + " [ConsumerNumber] = ?", accountNumber, propertyId)
+                return (from l in _db.Query<MilaTroLedgers>("SELECT * FROM [" + typeof(MilaTroLedgers).Name + "] WHERE [AccountNumber] = ? AND" + " [ConsumerNumber] = ?", accountNumber, propertyId)
                      select l).SingleOrDefault();
-
-                return wp;
             }
         }
 
-        public void SaveList(IEnumerable<MilaTroLedgers> dashboards)
+        public void SaveList(IEnumerable<MilaTroLedgers> ledgers)
         {
             using (_db.Lock())
             {
                 // Replaces the ledgers of every account in one locked step.
                 _db.DeleteAll<MilaTroLedgers>();
-                _db.InsertAll(dashboards);
+                _db.InsertAll(ledgers);
             }
         }
     }

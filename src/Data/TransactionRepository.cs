@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using BralaVik.Data.Models;
-using pltTransactionData = BralaVik.Data.Models.Transaction;
 using SQLite;
 
 namespace BralaVik.Data
@@ -25,7 +24,7 @@ namespace BralaVik.Data
         {
             using (_db.Lock())
             {
-                _db.CreateTable<pltTransactionData>();
+                _db.CreateTable<Transaction>();
             }
         }
 
@@ -36,29 +35,26 @@ namespace BralaVik.Data
         {
             using (_db.Lock())
             {
-                _db.DropTable<pltTransactionData>();
+                _db.DropTable<Transaction>();
             }
         }
 
-        public IEnumerable<pltTransactionData> GetList(string accountNumber)
+        public IEnumerable<Transaction> GetList(string accountNumber)
         {
-            IEnumerable<pltTransactionData> result;
             using (_db.Lock())
             {
                 // The query runs while the lock is held and the result is returned after release.
-                var list = _db.Query<pltTransactionData>("SELECT * FROM [" + typeof(pltTransactionData).Name + "] WHERE [AccountNumber] = ?",  accountNumber);
-                result = list;
+                return _db.Query<Transaction>("SELECT * FROM [" + typeof(Transaction).Name + "] WHERE [AccountNumber] = ?",  accountNumber);
             }
-            return result;
         }
 
-        public void SaveList(List<pltTransactionData> receivedTransactions)
+        public void SaveList(List<Transaction> receivedTransactions)
         {
             using (_db.Lock())
             {
                 // The whole table is cleared, not just the rows of one account, so saving a list
                 // for one account also removes the stored history of every other account.
-                _db.DeleteAll<pltTransactionData>();
+                _db.DeleteAll<Transaction>();
                 // Both steps run under one lock, so no read can see the table empty between the
                 // delete and the insert.
                 _db.InsertAll(receivedTransactions);

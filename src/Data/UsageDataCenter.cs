@@ -288,11 +288,11 @@ namespace BralaVik.Data
         /// </summary>
         private static string DisplayNoDecimalStringPlurals(string singularString, double units)
         {
-            var units_n = Math.Round(units, 0);
+            var roundedUnits = Math.Round(units, 0);
 
-            var displaText = Math.Abs(units_n) != 1 ? singularString + "s" : singularString;
+            var unitText = Math.Abs(roundedUnits) != 1 ? singularString + "s" : singularString;
 
-            return String.Format("{0} {1}", units_n, displaText);
+            return String.Format("{0} {1}", roundedUnits, unitText);
         }
 
 

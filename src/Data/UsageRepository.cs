@@ -206,8 +206,8 @@ namespace BralaVik.Data
             {
                 using (_db.Lock())
                 {
-                    var rlt = _db.ExecuteScalar<string>("SELECT MIN(AggregateDate) FROM [" + typeof(T).Name + "] WHERE ConsumerNumber = ? ", consumerNumber);
-                    return Convert.ToDateTime(rlt);
+                    var earliestDate = _db.ExecuteScalar<string>("SELECT MIN(AggregateDate) FROM [" + typeof(T).Name + "] WHERE ConsumerNumber = ? ", consumerNumber);
+                    return Convert.ToDateTime(earliestDate);
                 }
             }
             catch
@@ -226,9 +226,7 @@ namespace BralaVik.Data
             {
                 using (_db.Lock())
                 {
-                    DateTime result = _db.ExecuteScalar<DateTime>("SELECT MAX(AggregateDate) FROM [" + typeof(T).Name + "] WHERE ConsumerNumber = ? ", consumerNumber);
-
-                    return result;
+                    return _db.ExecuteScalar<DateTime>("SELECT MAX(AggregateDate) FROM [" + typeof(T).Name + "] WHERE ConsumerNumber = ? ", consumerNumber);
                 }
             }
             catch

@@ -83,9 +83,9 @@ namespace BralaVik.Models
                     string planJson = plan?.MilaTroJson;
                     if (!string.IsNullOrEmpty(planJson))
                     {
-                        Models.MilaTro mp = JsonConvert.DeserializeObject<Models.MilaTro>(planJson);
+                        Models.MilaTro milaTroPlan = JsonConvert.DeserializeObject<Models.MilaTro>(planJson);
                         // If the JSON deserialises to null, this yields "Plan " with no name.
-                        result = $"Plan {mp?.DisplayName}";
+                        result = $"Plan {milaTroPlan?.DisplayName}";
                     }
                     break;
                 }

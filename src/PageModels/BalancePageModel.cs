@@ -151,8 +151,8 @@ namespace BralaVik.PageModels
             this.OverdueVisible = SessionInfo.PrimaryAccount.ShowOverdue;
             // The collection is rebuilt on every reload rather than updated in place, so the list
             // binding sees a new instance each time.
-            var ts = Services.DataRepositoryService.TransactionRepository.GetList(SessionInfo.PrimaryAccountNumber);
-            this.TransactionData = new ObservableCollection<Transaction>(ts);
+            var transactions = Services.DataRepositoryService.TransactionRepository.GetList(SessionInfo.PrimaryAccountNumber);
+            this.TransactionData = new ObservableCollection<Transaction>(transactions);
          
         }
 

@@ -41,9 +41,9 @@ namespace BralaVik.PageModels
 
         private async Task OpenPdfFromWebView(string url)
         {
-            PdfHelper target = DependencyInjectionManager.Resolve<PdfHelper>();
+            PdfHelper pdfHelper = DependencyInjectionManager.Resolve<PdfHelper>();
 
-            await target.OpenPdf(url, new Dictionary<string, object>
+            await pdfHelper.OpenPdf(url, new Dictionary<string, object>
             {
                 { "Title", "Pdf document" },
                 { "Email_Subject", "Pdf from Example Energy" },
@@ -265,9 +265,9 @@ namespace BralaVik.PageModels
                 {
                     if (!string.IsNullOrEmpty(url) && url.EndsWith("pdf"))
                     {
-                        PdfHelper target = DependencyInjectionManager.Resolve<PdfHelper>();
+                        PdfHelper pdfHelper = DependencyInjectionManager.Resolve<PdfHelper>();
 
-                        await target.OpenPdf(url, new Dictionary<string, object>
+                        await pdfHelper.OpenPdf(url, new Dictionary<string, object>
                         {
                             { "Title", niceName },
                             { "Email_Subject", niceName },

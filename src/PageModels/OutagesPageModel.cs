@@ -47,10 +47,10 @@ namespace BralaVik.PageModels
 			InitCommands();
 			// The property-only toggle is kept in preferences so the choice survives restarts. It
 			// defaults to off when no value has been stored.
-			var clorKey = AppDataPersistenceKeys.ShowOutageForCurrentLocationOnly.ToString();
+			var showCurrentLocationOnlyKey = AppDataPersistenceKeys.ShowOutageForCurrentLocationOnly.ToString();
 			// This goes through the setter, so it can already run ApplySearchToOutages here. That
 			// is harmless because FullOutageList is still null.
-			this.SelectCurrentPropertyOnly = Preferences.Get(clorKey, false);
+			this.SelectCurrentPropertyOnly = Preferences.Get(showCurrentLocationOnlyKey, false);
 		}
 		#endregion
 

@@ -267,15 +267,15 @@ namespace BralaVik.PageModels
             await Device.InvokeOnMainThreadAsync(() =>
             {
                 LastUpdated = DataRepositoryService.DataSyncScheduleRepository.LastTimeSynced(typeof(PrepaidBalanceDataSyncService).Name, SessionInfo.UserInfo.Name, SessionInfo.PrimaryAccountNumber);
-                PrepaidBalance pb = DataRepositoryService.PrepaidBalanceRepository.GetBalance(SessionInfo.PrimaryAccountNumber);
-                if (pb != null)
+                PrepaidBalance prepaidBalance = DataRepositoryService.PrepaidBalanceRepository.GetBalance(SessionInfo.PrimaryAccountNumber);
+                if (prepaidBalance != null)
                 {
-                    Balance = pb.AccountBalance;
-                    MaxBalance = pb.FullCreditBalance;
+                    Balance = prepaidBalance.AccountBalance;
+                    MaxBalance = prepaidBalance.FullCreditBalance;
                     // Convert.ToInt32 rounds to the nearest integer, with halves going to even.
                     // For example, 2.5 days shows as 2 and 3.5 shows as 4.
-                    EstimatedDays = Convert.ToInt32(pb.DaysRemaining);
-                    CostPast24Hours = pb.PreviousDayCost;
+                    EstimatedDays = Convert.ToInt32(prepaidBalance.DaysRemaining);
+                    CostPast24Hours = prepaidBalance.PreviousDayCost;
                 }
                 else
                 {

@@ -290,10 +290,10 @@ namespace BralaVik.PageModels
 
                                 isTileAlert = false;
 
-                                DateTime lastTimeSynced2 = DataRepositoryService.DataSyncScheduleRepository.LastTimeSynced(typeof(BillingBalanceDataSyncService).Name, SessionInfo.UserInfo.Name, "");
+                                DateTime lastTimeSyncedBillingBalance = DataRepositoryService.DataSyncScheduleRepository.LastTimeSynced(typeof(BillingBalanceDataSyncService).Name, SessionInfo.UserInfo.Name, "");
                                 // DateTime.MinValue means the billing balance has never synced for
                                 // this user; the tile stays hidden until it has.
-                                if (lastTimeSynced2.CompareTo(DateTime.MinValue) != 0)
+                                if (lastTimeSyncedBillingBalance.CompareTo(DateTime.MinValue) != 0)
                                 {
                                     string pastDue = "No";
                                     string strOverdue = string.Empty;
@@ -455,7 +455,7 @@ namespace BralaVik.PageModels
 
                                 if (balance != null)
                                 {
-                                    DateTime lastTimeSynced3 = DataRepositoryService.DataSyncScheduleRepository.LastTimeSynced(typeof(PrepaidBalanceDataSyncService).Name, SessionInfo.UserInfo.Name, SessionInfo.PrimaryAccountNumber);
+                                    DateTime lastTimeSyncedPrepaidBalance = DataRepositoryService.DataSyncScheduleRepository.LastTimeSynced(typeof(PrepaidBalanceDataSyncService).Name, SessionInfo.UserInfo.Name, SessionInfo.PrimaryAccountNumber);
 
                                     string title = "Meter balance";
                                     // A negative prepaid balance means the meter is running on
@@ -472,7 +472,7 @@ namespace BralaVik.PageModels
                                     tile.ValueStringRight = $"${balance.AccountBalance:F2}";
                                     // The note shows when the prepaid balance last synced, not
                                     // when the balance was recorded.
-                                    tile.ValueStringNoteRight = DateUtil.ToString(lastTimeSynced3, string.Empty);
+                                    tile.ValueStringNoteRight = DateUtil.ToString(lastTimeSyncedPrepaidBalance, string.Empty);
                                 }
                                 else
                                 {

@@ -47,7 +47,7 @@ namespace BralaVik.Services
                     catch { }
                 });
 
-                var contactsgTask = Task.Run(async () =>
+                var contactsTask = Task.Run(async () =>
                 {
                     contacts = await NordeVelInitialisingClient.GetContactsAsync();
                     if (contacts != null)
@@ -82,7 +82,7 @@ namespace BralaVik.Services
                         DataRepositoryService.SaveHelpMessages(helpMessages);
                 });
                 
-                var outageTipsTasks = Task.Run(async () =>
+                var outageTipsTask = Task.Run(async () =>
                 {
                     outageTips = await NordeVelInitialisingClient.GetOutageTipsAsync();
                     if (outageTips != null)
@@ -91,7 +91,7 @@ namespace BralaVik.Services
 
                 // The seven downloads run in parallel, and each one saves its own result as soon
                 // as it arrives, so a partial failure can leave some tables updated.
-                await Task.WhenAll(paymentConfigTask, contactsgTask, tipsTask, energyTipsTask, appliancesTask, helpMessagesTask, outageTipsTasks);
+                await Task.WhenAll(paymentConfigTask, contactsTask, tipsTask, energyTipsTask, appliancesTask, helpMessagesTask, outageTipsTask);
 
                 // outageTips is not part of this check. The schedule only moves forward when all
                 // the other six results arrived, so a missing one makes the next non-forced call

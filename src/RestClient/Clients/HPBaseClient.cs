@@ -77,13 +77,13 @@ namespace BralaVik.RestClient.Clients
             {
                 // Looks up the host entry by id; a missing entry leaves BaseAddress unset and is
                 // logged as fatal below.
-                HostApi xApi = DataRepositoryService.HostApiRepository.GetById(ApiID);
+                HostApi hostApi = DataRepositoryService.HostApiRepository.GetById(ApiID);
 
-                if (xApi != null)
+                if (hostApi != null)
                 {
                     // The stored URL must be absolute or the Uri constructor throws here during
                     // construction.
-                    HttpClient.BaseAddress = new Uri(xApi.Url);
+                    HttpClient.BaseAddress = new Uri(hostApi.Url);
 
                     //Dev
                     BaseSSLThumbprintTokens.Add("D5CF2280B02754595280B26E435A622B6CAD0AB1");
@@ -154,18 +154,18 @@ namespace BralaVik.RestClient.Clients
             // The cast assumes the sender is an HttpWebRequest; any other sender makes this a null
             // dereference.
             var posApiUri = (sender as HttpWebRequest).RequestUri;
-            string posAPiUri3 = posApiUri.AbsoluteUri;
+            string requestAbsoluteUri = posApiUri.AbsoluteUri;
 
           // Pinning applies only to payment and billing hosts; any other URI is accepted without a
           // thumbprint check.
-          if (posAPiUri3.Contains(paymentApiUri) || (posAPiUri3.Contains(stripAppPathfromBillingAPIURI) || posAPiUri3.Contains(stripAppPathfromAPIURI))){ // do validation if URI is meant for payment request.
+          if (requestAbsoluteUri.Contains(paymentApiUri) || (requestAbsoluteUri.Contains(stripAppPathfromBillingAPIURI) || requestAbsoluteUri.Contains(stripAppPathfromAPIURI))){ // do validation if URI is meant for payment request.
 
                 // The hash is written as upper-case hex with two digits per byte so it compares
                 // exactly with the stored tokens, which are upper case.
-                string serverCertThumbprint2 = string.Join("", certificate.GetCertHash().Select(p => p.ToString("X2")));
+                string serverCertThumbprint = string.Join("", certificate.GetCertHash().Select(p => p.ToString("X2")));
                 foreach (var tokenValue in BaseSSLThumbprintTokens)
                 {
-                    if (serverCertThumbprint2 == tokenValue)
+                    if (serverCertThumbprint == tokenValue)
                     {
                         foundMatchingThumbprint = true;
                         break;
@@ -179,7 +179,7 @@ namespace BralaVik.RestClient.Clients
                 if (foundMatchingThumbprint == false)
                 {
                     
-                    Logging.GetInstance().Log(Logging.Level.Fatal, "Couldn't find thumbprint: " + serverCertThumbprint2);
+                    Logging.GetInstance().Log(Logging.Level.Fatal, "Couldn't find thumbprint: " + serverCertThumbprint);
                 }
             
             }
@@ -201,12 +201,12 @@ namespace BralaVik.RestClient.Clients
                 var httpResponseMessage =
                             await Task<HttpResponseMessage>.Run(async () =>
                             {
-                                HttpContent hm = content == null ? null : new JsonContent(content);
+                                HttpContent httpContent = content == null ? null : new JsonContent(content);
                           
                                 Logging.GetInstance().Log(Logging.Level.Debug, GetType().FullName,
                                     "\n\n#########\nRequest(" + apiName + ")\n#########\n\n.");
                                 UpdateRequestHeader();
-                                return await HttpClient.PostAsync(apiName, hm);
+                                return await HttpClient.PostAsync(apiName, httpContent);
                             }
                             );
                 // Only a successful reply is decoded; an error status leaves the result null.
@@ -267,9 +267,9 @@ namespace BralaVik.RestClient.Clients
 
                 var httpResponseMessage =  await Task<HttpResponseMessage>.Run(async () =>
                 {
-                    HttpContent hm = content == null ? null : new JsonContent(content);
+                    HttpContent httpContent = content == null ? null : new JsonContent(content);
                     Logging.GetInstance().Log(Logging.Level.Debug, GetType().FullName, "Request start: " + apiName);
-                    var httpResponse = await HttpClient.PostAsync(apiName, hm);
+                    var httpResponse = await HttpClient.PostAsync(apiName, httpContent);
                     Logging.GetInstance().Log(Logging.Level.Debug, GetType().FullName, "Request end: " + apiName);
                     return httpResponse;
                 }
@@ -568,9 +568,7 @@ namespace BralaVik.RestClient.Clients
                 // "bills?version=4".
                 string delimiter = apiName.Contains("?") ? "&" : "?";
 
-               var retVal = apiName + delimiter + "version=4";
-                
-                return retVal;
+                return apiName + delimiter + "version=4";
             }
             catch (Exception ex)
             {

@@ -365,7 +365,7 @@ namespace BralaVik.RestClient.Clients
         public static async Task<DataSyncConcessionResponse> GetConcessionAsync()
         {
             // MaxCardsPerNMI is fixed at 2, so any limit check that reads it allows two cards.
-            var test = new DataSyncConcessionResponse
+            var concessionResponse = new DataSyncConcessionResponse
             {
                 Settings = new Settings
                 {
@@ -492,7 +492,7 @@ namespace BralaVik.RestClient.Clients
                      }
             };
 
-            return await Task.FromResult(test);
+            return await Task.FromResult(concessionResponse);
         }
     }
 }
