@@ -52,8 +52,8 @@ namespace BralaVik.Data
         {
             using (_db.Lock())
             {
-                // The whole table is cleared, not just the rows of one account, so saving a list
-                // for one account also removes the stored history of every other account.
+                // The received list holds the transactions of all the user's accounts, so the
+                // whole table is replaced.
                 _db.DeleteAll<Transaction>();
                 // Both steps run under one lock, so no read can see the table empty between the
                 // delete and the insert.
