@@ -209,11 +209,7 @@ namespace BralaVik.RestClient.Clients
                                 return await HttpClient.PostAsync(apiName, httpContent);
                             }
                             );
-                // Only a successful reply is decoded; an error status leaves the result null.
-                if (httpResponseMessage.IsSuccessStatusCode)
-                    stringResponse = await Decompress(httpResponseMessage);
-                else
-                    Logging.GetInstance().Log(Logging.Level.Error, string.Format("API responded with an error {0}:{1}", apiName, httpResponseMessage.StatusCode));
+                stringResponse = await DecompressIfSuccessful(httpResponseMessage, apiName);
             }
             catch (Exception requestException)
             {
@@ -275,10 +271,7 @@ namespace BralaVik.RestClient.Clients
                 }
                 );
 
-                if (httpResponseMessage.IsSuccessStatusCode)
-                    stringResponse = await Decompress(httpResponseMessage);
-                else
-                    Logging.GetInstance().Log(Logging.Level.Error, string.Format("API responded with an error {0}:{1}", apiName, httpResponseMessage.StatusCode));
+                stringResponse = await DecompressIfSuccessful(httpResponseMessage, apiName);
             }
             catch (Exception requestException)
             {
@@ -558,6 +551,17 @@ namespace BralaVik.RestClient.Clients
                 // throw if the stream was already used.
                 return await response.Content.ReadAsStringAsync();
             }
+        }
+
+        /// <summary>
+        /// Only a successful reply is decoded; an error status is logged and gives null.
+        /// </summary>
+        private async Task<string> DecompressIfSuccessful(HttpResponseMessage response, string apiName)
+        {
+            if (response.IsSuccessStatusCode)
+                return await Decompress(response);
+            Logging.GetInstance().Log(Logging.Level.Error, string.Format("API responded with an error {0}:{1}", apiName, response.StatusCode));
+            return null;
         }
 
         protected string RequestUrl(string apiName)
