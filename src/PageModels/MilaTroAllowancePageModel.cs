@@ -227,7 +227,7 @@ namespace BralaVik.PageModels
                             throw new DataMisalignedException("amount of discounts are not matching 3");
                         }
                         
-                        // This key is built but never read in this method.
+                        // Names the help message shown for this breach state.
                         key = "AllowanceState_" + milaTroLedgers.BreachState;
                     }
                     catch (Exception e)
@@ -246,7 +246,7 @@ namespace BralaVik.PageModels
                     return;
                 }
                 
-                ExceededText = string.Empty;
+                ExceededText = ConfigInfo.LookupHelpMessage(key);
                 // Active means the discount is still earned: green and a happy face. Otherwise red
                 // and a sad face.
                 FirstIncentiveFontIconColor = discounts[0].Active

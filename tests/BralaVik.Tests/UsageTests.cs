@@ -170,7 +170,9 @@ namespace BralaVik.Tests
 
             var faces = ledger["Discounts"].AsArray().OrderBy(d => (int)d["Order"])
                 .Select(d => Icon((bool)d["Active"] ? StyleSheetValues.FontIcons.HappyFace : StyleSheetValues.FontIcons.SadFace));
-            AssertShows(screen, "Your current allowance\n" + string.Concat(faces.Select(f => $"  {f}\n")));
+            // Under the faces, the server's message for this month's breach state.
+            var state = (string)TestServer.Data["strings"]["AllowanceState_" + (string)ledger["BreachState"]];
+            AssertShows(screen, "Your current allowance\n" + string.Concat(faces.Select(f => $"  {f}\n")) + $"  {state}\n");
             var rows = Regex.Matches(screen, @"\[\d+\] item\n +(\S+)\n +(.+)\n").Select(m => m.Groups[1].Value + " " + m.Groups[2].Value);
             Assert.Equal(ledger["Ledger"].AsArray().Select(e => $"{(DateTime)e["DateTime"]:dd/MM/yyyy} {(string)e["Description"]}"), rows);
         }
