@@ -577,9 +577,9 @@ namespace BralaVik.PageModels
                                     {
                                         NotificationSetting itemBillPrediction = DataRepositoryService.NotificationRepository.GetSetting(SessionInfo.PrimaryPropertyInfo.ConsumerNumber, NotificationSetting.SettingType.BillPrediction.ToString());
                                         // The alert is raised only when the bill prediction
-                                        // setting is active and its value is greater than the
+                                        // setting is active and its value is less than the
                                         // estimated spend for the cycle end.
-                                        if (itemBillPrediction != null && itemBillPrediction.Active && Convert.ToDouble(itemBillPrediction.Value) > forecast.CycleEndSpendEstimate)
+                                        if (itemBillPrediction != null && itemBillPrediction.Active && Convert.ToDouble(itemBillPrediction.Value) < forecast.CycleEndSpendEstimate)
                                         {
                                             isTileAlert = true;
                                         }

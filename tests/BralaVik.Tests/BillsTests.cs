@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using BralaVik.Components;
+using BralaVik.Models;
+using BralaVik.PageModels;
 using BralaVik.Pages;
 using Xamarin.Forms;
 using Xunit;
@@ -114,10 +117,43 @@ namespace BralaVik.Tests
             Assert.Contains("Projected bill has exceeded this amount", atMinimum);
             Assert.Contains("[ Save ]", atMinimum);
 
+            // Saved, the amount under the projection marks the Home tab's projected bill tile.
+            Tap("Save");
+            Answer("Ok");
+            Answer("Ok");
+            Tab("Home");
+            _phone.Settle();
+            Assert.True(Tiles().First(t => t.TitleLeft == "Projected bill").IsAlert);
+            Tab("Bills");
+            Tap("Projected bill");
+            _phone.Settle().Items.First(i => i.Description == "switch").Tap();
+            Answer("Ok");
+
             Enter("Amount", "49");
             var underMinimum = Screen();
             Assert.Contains("Minimum amount is $50", underMinimum);
             Assert.DoesNotContain("[ Save ]", underMinimum);
+        }
+
+        /// <summary>
+        /// The tiles that the Home tab's headlines are built from.
+        /// </summary>
+        IEnumerable<QuickSummaryModel> Tiles()
+        {
+            var pending = new Stack<Element>(new Element[] { _app.MainPage });
+            while (pending.Count > 0)
+            {
+                var element = pending.Pop();
+                if (element.BindingContext is WelcomePageModel home)
+                {
+                    return home.QuickSummaryViewModel.QuickSummaryList;
+                }
+                foreach (var child in ((IElementController)element).LogicalChildren)
+                {
+                    pending.Push(child);
+                }
+            }
+            return Enumerable.Empty<QuickSummaryModel>();
         }
 
         [Fact]
