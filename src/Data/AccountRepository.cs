@@ -114,16 +114,19 @@ namespace BralaVik.Data
                 }
                 using (_db.Lock())
                 {
-                    _db.DeleteAll<Account>();
-                    // Inserting inside a transaction means a duplicate key rolls back the inserts,
-                    // but the earlier DeleteAll is not part of that transaction and stays in
-                    // effect. The failure is logged and not rethrown.
-                    _db.InsertAll(accounts, true);
+                    // The delete and the inserts are one transaction, so a duplicate key rolls
+                    // both back and the stored accounts stay. The failure is logged and rethrown.
+                    _db.RunInTransaction(() =>
+                    {
+                        _db.DeleteAll<Account>();
+                        _db.InsertAll(accounts, true);
+                    });
                 }
             }
             catch (Exception ex)
             {
                 Logging.GetInstance().Log(BralaVik.Helpers.Logging.Level.Fatal, "Duplicated accounts in list", ex.StackTrace);
+                throw;
             }
         }
     }

@@ -145,6 +145,16 @@ namespace BralaVik.Tests
             Assert.Equal("C1", properties.Single().ConsumerNumber);
             Assert.Equal("N1", DataRepositoryService.ConcessionRepository.GetCards("C2").Single().ConcessionCardNumber);
             Assert.Equal("Email", DataRepositoryService.AccountDeliveryChannelRepository.GetDeliveryChannel(account.CurrentDeliveryChannelId).Channel);
+
+            // An answer that holds an account twice fails as a whole and the stored accounts stay.
+            var twice = new DataSyncAccountResponse
+            {
+                Id = "A2", AccountNumber = "201999", Location = "2 High St, Springfield, WA",
+                PostalAddress = new DataSyncAccountResponse.Address(), Properties = new List<AccountProperty>(),
+            };
+            Assert.ThrowsAny<Exception>(() => DataRepositoryService.SaveAccounts(new List<DataSyncAccountResponse> { twice, twice }));
+            Assert.Equal("Olivia Harper", DataRepositoryService.AccountRepository.GetByNumber("201456").AccountName);
+            Assert.Null(DataRepositoryService.AccountRepository.GetByNumber("201999"));
         }
 
         [Fact]
