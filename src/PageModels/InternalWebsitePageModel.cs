@@ -228,8 +228,8 @@ namespace BralaVik.PageModels
 
                     case "DirectDebitPayments":
                         niceName = "Direct Debit information";
-                        htmlContents = this.LoadAutoLoginHtml("MyAccount_RequestExtentionHTML");
-                        scriptProvider = new ConfigJavascriptProvider("MyAccount_RequestExtentionJS");
+                        htmlContents = this.LoadAutoLoginHtml("MyAccount_DirectDebitHTML");
+                        scriptProvider = new ConfigJavascriptProvider("MyAccount_DirectDebitJS");
                         break;
 
                     case "ReportAFault":
