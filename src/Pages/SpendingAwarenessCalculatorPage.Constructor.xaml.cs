@@ -48,10 +48,9 @@ namespace BralaVik.Pages
 
         private void AnimateNextUpFinger(double toValueX, SpendingAwarenessCalculatorPageModel vm)
         {
-            ApplianceList.IsVisible = true;
-
             Dispatcher.BeginInvokeOnMainThread(() =>
             {
+                ApplianceList.IsVisible = true;
                 FingerHorizontalToLeft(FingerHorizontal.X, -200);
 
                 FingerUp.IsVisible = true;
