@@ -173,7 +173,10 @@ namespace BralaVik.Tests
             {
                 var meter = TestServer.Ask(server, "/prepaid/balance", new { AccountNumber = "302789" });
                 AssertTile(prepaid, "Meter balance", $"${(double)meter["AccountBalance"]:F2}");
-                AssertTile(prepaid, "Cost", $"{(double)meter["PreviousDayCost"]:F2}", "Yesterday");
+                // The tile adds up yesterday's hourly costs, each as the server rounds it.
+                var hours = TestServer.Ask(server, "/usage/get", new { ConsumerNumber = "80030022334", Resolution = "Hourly" })["UsageList"].AsArray();
+                var cost = hours.Where(h => Day(h["AggregateDate"]) == DateTime.Today.AddDays(-1)).Sum(h => (double)h["Cost"]);
+                AssertTile(prepaid, "Cost", $"{cost:F2}", "Yesterday");
             }
             Assert.DoesNotContain("Account balance", prepaid);
             Assert.DoesNotContain("Projected bill", prepaid);
