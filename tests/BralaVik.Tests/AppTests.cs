@@ -186,7 +186,7 @@ namespace BralaVik.Tests
             return Encoding.ASCII.GetString(copy.ToArray());
         }
 
-        static IEnumerable<Element> Descendants(Element element) =>
+        protected static IEnumerable<Element> Descendants(Element element) =>
             new[] { element }.Concat(element.LogicalChildren.OfType<Element>().SelectMany(Descendants));
 
         protected void LogIn(string user, string password)

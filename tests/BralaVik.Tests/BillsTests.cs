@@ -138,23 +138,8 @@ namespace BralaVik.Tests
         /// <summary>
         /// The tiles that the Home tab's headlines are built from.
         /// </summary>
-        IEnumerable<QuickSummaryModel> Tiles()
-        {
-            var pending = new Stack<Element>(new Element[] { _app.MainPage });
-            while (pending.Count > 0)
-            {
-                var element = pending.Pop();
-                if (element.BindingContext is WelcomePageModel home)
-                {
-                    return home.QuickSummaryViewModel.QuickSummaryList;
-                }
-                foreach (var child in ((IElementController)element).LogicalChildren)
-                {
-                    pending.Push(child);
-                }
-            }
-            return Enumerable.Empty<QuickSummaryModel>();
-        }
+        IEnumerable<QuickSummaryModel> Tiles() =>
+            Descendants(_app.MainPage).Select(e => e.BindingContext).OfType<WelcomePageModel>().First().QuickSummaryViewModel.QuickSummaryList;
 
         [Fact]
         public void Bills_ShowTheLastSixBillsAndOpenAStatement()
